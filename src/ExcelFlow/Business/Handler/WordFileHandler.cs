@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Http;
 using Syncfusion.DocIO;
 using Syncfusion.DocIO.DLS;
 
-namespace GALREVAN.SLibrary.ExcelFlow.Business.Handler;
+namespace GALREVAN.Framework.BackgroundProcesses.ImportExport;
 
 /// <summary>
 /// Handler dùng để xử lí file word

@@ -14,6 +14,7 @@ using GALREVAN.SLibrary.ExcelFlow.Business;
 using GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier;
 using Syncfusion.Drawing;
 using Syncfusion.XlsIO;
+using Constants = GALREVAN.SLibrary.ExcelFlow.Business.Constants;
 
 namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.OrderSupplier.QuaraTia;
 

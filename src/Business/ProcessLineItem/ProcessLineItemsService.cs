@@ -1,0 +1,9 @@
+namespace GALREVAN.SLibrary.Business.ProcessLineItem
+{
+    /// <summary>
+    /// Book processing of line items; registered, no member is used yet.
+    /// </summary>
+    public class ProcessLineItemsService : IProcessLineItemsService
+    {
+    }
+}

@@ -1,0 +1,3 @@
+namespace GALREVAN.SLibrary.Business.Services.WE.Efile
+{
+}

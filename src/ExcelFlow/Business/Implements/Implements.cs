@@ -1,0 +1,3 @@
+namespace GALREVAN.SLibrary.ExcelFlow.Business.Implements
+{
+}

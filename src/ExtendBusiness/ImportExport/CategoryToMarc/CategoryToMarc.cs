@@ -1,0 +1,3 @@
+namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.CategoryToMarc
+{
+}

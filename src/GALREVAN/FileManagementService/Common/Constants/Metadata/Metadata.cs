@@ -1,0 +1,3 @@
+namespace GALREVAN.FileManagementService.Common.Constants.Metadata
+{
+}

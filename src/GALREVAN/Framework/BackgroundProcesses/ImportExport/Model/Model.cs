@@ -1,0 +1,1 @@
+namespace GALREVAN.Framework.BackgroundProcesses.ImportExport.Model { }

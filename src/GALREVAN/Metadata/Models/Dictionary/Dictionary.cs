@@ -1,0 +1,1 @@
+namespace GALREVAN.Metadata.Models.Dictionary { }

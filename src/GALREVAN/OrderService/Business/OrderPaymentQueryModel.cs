@@ -1,0 +1,11 @@
+namespace GALREVAN.OrderService.Business
+{
+    /// <summary>
+    /// Page of a payment search.
+    /// </summary>
+    public class OrderPaymentQueryModel
+    {
+        public int CurrentPage { get; set; }
+        public int PageSize { get; set; }
+    }
+}

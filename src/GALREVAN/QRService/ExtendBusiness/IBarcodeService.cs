@@ -1,0 +1,9 @@
+namespace GALREVAN.QRService.ExtendBusiness
+{
+    /// <summary>
+    /// Produces barcodes and QR codes.
+    /// </summary>
+    public interface IBarcodeService
+    {
+    }
+}

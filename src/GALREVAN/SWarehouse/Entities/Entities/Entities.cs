@@ -1,0 +1,3 @@
+namespace GALREVAN.SWarehouse.Entities.Entities
+{
+}

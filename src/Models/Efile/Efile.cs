@@ -1,0 +1,3 @@
+namespace GALREVAN.SLibrary.Models.Efile
+{
+}
