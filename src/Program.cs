@@ -56,7 +56,7 @@ foreach (var serviceType in jobServiceTypes)
         {
             route += "/" + method.GetParameters().Length;
         }
-        app.MapMethods(route, new[] { "GET", "POST" }, (HttpContext context) => InvokeAsync(context, serviceType, method));
+        app.MapMethods(route, new[] { "GET", "POST" }, async (HttpContext context) => await (await InvokeAsync(context, serviceType, method)).ExecuteAsync(context));
     }
 }
 
