@@ -575,7 +575,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 worksheet.Range[$"F{i + 4}"].Text = resPartners[i].Date.FormatDate("dd/MM/yyyy");
                 worksheet.Range[$"G{i + 4}"].Text = Hepler.ExcelHelper.GetStatus(resPartners[i].MetadataContentObjs!.GetMetaFieldValue("CardStatus"));
             }
-            worksheet.Range[$"A4:G{resPartners.Count + 1}"].CellStyle = center;
+            worksheet.Range[$"A4:G{resPartners.Count + 3}"].CellStyle = center;
         }
 
         /// <summary>

@@ -81,10 +81,10 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
         }
 
         /// <summary>
-        /// Catalogue excerpt: under a title, one block of paragraphs per record: its number and
-        /// code, then the main entry, the title statement, edition and publication, physical
-        /// description and classification, each built by GetConcatenatedMetadata with the fields'
-        /// prefixes and suffixes; empty parts are left out.
+        /// Catalogue excerpt: a table with a merged title row, a caption row and one row per record
+        /// with its number, its code and its description: the main entry, the title statement,
+        /// edition and publication, physical description and classification, one line each, built
+        /// by GetConcatenatedMetadata with the fields' prefixes and suffixes; empty lines are left out.
         /// </summary>
         private void MapDataToSheetExcerptWord(WordFileHandler handler, List<NodeFullResponseModel> items)
         {
@@ -94,20 +94,33 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
             document.Sections.RemoveAt(0);
             WSection section = document.AddSection() as WSection;
 
-            WParagraphStyle paragraphStyle = document.AddParagraphStyle("Default") as WParagraphStyle;
-            paragraphStyle.CharacterFormat.FontName = "TimesNewRoman";
-            paragraphStyle.CharacterFormat.FontSize = 14f;
-            paragraphStyle.ParagraphFormat.BeforeSpacing = 0f;
-            paragraphStyle.ParagraphFormat.AfterSpacing = 0f;
-            paragraphStyle.ParagraphFormat.LineSpacing = 13.8f;
+            WParagraphStyle tableStyle = document.AddParagraphStyle("Default") as WParagraphStyle;
+            tableStyle.CharacterFormat.FontName = "TimesNewRoman";
+            tableStyle.CharacterFormat.FontSize = 14f;
+            tableStyle.ParagraphFormat.BeforeSpacing = 0f;
+            tableStyle.ParagraphFormat.AfterSpacing = 8f;
+            tableStyle.ParagraphFormat.LineSpacing = 13.8f;
 
-            IWParagraph titleParagraph = section.AddParagraph();
-            IWTextRange titleText = titleParagraph.AppendText("TRÍCH BIỂU GHI BIÊN MỤC");
-            titleText.CharacterFormat.Bold = true;
-            titleText.CharacterFormat.FontSize = 14f;
-            titleText.CharacterFormat.FontName = "TimesNewRoman";
+            IWTable table = section.AddTable();
+            table.ResetCells(items.Count + 2, 3);
+            table.ApplyHorizontalMerge(0, 0, 2);
+
+            IWParagraph titleParagraph = table[0, 0].AddParagraph();
+            titleParagraph.AppendText("Trích biểu ghi biên mục").CharacterFormat.FontSize = 14f;
+            table[0, 0].CellFormat.VerticalAlignment = VerticalAlignment.Middle;
             titleParagraph.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
-            titleParagraph.ParagraphFormat.AfterSpacing = 12f;
+
+            table[1, 0].AddParagraph().AppendText("STT").CharacterFormat.FontSize = 14f;
+            table[1, 1].AddParagraph().AppendText("Mã biểu ghi").CharacterFormat.FontSize = 14f;
+            table[1, 2].AddParagraph().AppendText("Trích biểu ghi").CharacterFormat.FontSize = 14f;
+
+            table.Rows[1].Height = 20;
+            for (int j = 0; j < 3; j++)
+            {
+                table[1, j].CellFormat.BackColor = Syncfusion.Drawing.Color.DarkBlue;
+                table[1, j].CellFormat.VerticalAlignment = VerticalAlignment.Middle;
+                table[1, j].Paragraphs[0].ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
+            }
 
             var blocks = new List<List<string>>
             {
@@ -118,30 +131,16 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
                 new() { "082a", "082b" }
             };
 
-            for (int i = 0; i < items.Count; i++)
+            int row = 2;
+            foreach (var item in items)
             {
-                IWParagraph headParagraph = section.AddParagraph();
-                IWTextRange headText = headParagraph.AppendText($"{i + 1}. {items[i].Code}");
-                headText.CharacterFormat.Bold = true;
-                headText.CharacterFormat.FontSize = 14f;
-                headText.CharacterFormat.FontName = "TimesNewRoman";
-                headParagraph.ParagraphFormat.BeforeSpacing = 10f;
-                headParagraph.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Left;
+                var lines = blocks.Select(fields => GetConcatenatedMetadata(item.MetadataContentObj, fields));
 
-                foreach (var fields in blocks)
-                {
-                    var text = GetConcatenatedMetadata(items[i].MetadataContentObj, fields);
-                    if (string.IsNullOrEmpty(text))
-                    {
-                        continue;
-                    }
-
-                    IWParagraph paragraph = section.AddParagraph();
-                    IWTextRange textRange = paragraph.AppendText(text);
-                    textRange.CharacterFormat.FontSize = 14f;
-                    textRange.CharacterFormat.FontName = "TimesNewRoman";
-                    paragraph.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Left;
-                }
+                table[row, 0].AddParagraph().AppendText($"{row - 1}");
+                table[row, 0].Paragraphs[0].ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
+                table[row, 1].AddParagraph().AppendText(item.Code);
+                table[row, 2].AddParagraph().AppendText(string.Join("\n", lines.Where(x => !string.IsNullOrEmpty(x))));
+                row++;
             }
         }
 

@@ -108,23 +108,23 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
                 workSheet.Range[$"A{i + 2,1}"].Text = ExcelHepler.GetFieldValue(stockInventory[i].MetadataContentObjs,"VoucherDate");
                 workSheet.Range[$"A{i + 2,1}"].CellStyle = style;
                 
-                workSheet.Range[$"B{i + 2,2}"].Text = stockInventory[i].ObjectCode;
-                workSheet.Range[$"B{i + 2,2}"].CellStyle = style;
+                workSheet.Range[$"B{i + 2}"].Text = stockInventory[i].ObjectCode;
+                workSheet.Range[$"B{i + 2}"].CellStyle = style;
                 
                 // Column C gets the same ObjectCode as column B.
-                workSheet.Range[$"C{i + 2,3}"].Text = stockInventory[i].ObjectCode;
-                workSheet.Range[$"C{i + 2,3}"].CellStyle = style;
+                workSheet.Range[$"C{i + 2}"].Text = stockInventory[i].ObjectCode;
+                workSheet.Range[$"C{i + 2}"].CellStyle = style;
                 
-                workSheet.Range[$"D{i + 2,4}"].Text = stockInventory[i].ObjectName;
-                workSheet.Range[$"D{i + 2,4}"].CellStyle = style;
+                workSheet.Range[$"D{i + 2}"].Text = stockInventory[i].ObjectName;
+                workSheet.Range[$"D{i + 2}"].CellStyle = style;
                 
-                workSheet.Range[$"E{i + 2,5}"].Text = ExcelHepler.GetFieldValueTexts(stockInventory[i].MetadataContentObjs, "ArchiveTypeId");
-                workSheet.Range[$"E{i + 2,5}"].CellStyle = style;
+                workSheet.Range[$"E{i + 2}"].Text = ExcelHepler.GetFieldValueTexts(stockInventory[i].MetadataContentObjs, "ArchiveTypeId");
+                workSheet.Range[$"E{i + 2}"].CellStyle = style;
                 
                 // Convert.ToUInt32 throws for negative or out-of-range quantities. That exception
                 // surfaces from GetFileExcel as ArgumentException.
-                workSheet.Range[$"F{i + 2,6}"].Text = Convert.ToUInt32(stockInventory[i].ProductQuantity).ToString();
-                workSheet.Range[$"F{i + 2,6}"].CellStyle = style;
+                workSheet.Range[$"F{i + 2}"].Text = Convert.ToUInt32(stockInventory[i].ProductQuantity).ToString();
+                workSheet.Range[$"F{i + 2}"].CellStyle = style;
             }
             // Row heights are fitted once, after all text is written, so wrapped cells show in
             // full.

@@ -1,6 +1,7 @@
 using GALREVAN.FileManagementService.Entities;
 using GALREVAN.FileManagementService.Entities.Enums;
 using GALREVAN.FileManagementService.Models;
+using GALREVAN.SLibrary.DB;
 using System;
 using System.Linq;
 
@@ -37,7 +38,8 @@ namespace GALREVAN.FileManagementService.Business
             }
             if (queryModel.CreatedOnDateTo.HasValue)
             {
-                query = query.Where(x => x.CreatedOnDate <= queryModel.CreatedOnDateTo);
+                var to = DbDates.UpperBound(queryModel.CreatedOnDateTo);
+                query = query.Where(x => x.CreatedOnDate <= to);
             }
             return query.OrderBy(x => x.CreatedOnDate).ThenBy(x => x.Code);
         }

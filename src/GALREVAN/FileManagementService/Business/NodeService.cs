@@ -2,6 +2,7 @@ using GALREVAN.FileManagementService.Entities;
 using GALREVAN.FileManagementService.Models;
 using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Common;
+using GALREVAN.SLibrary.Business.Node.FilenetRecord.Interceptors;
 using GALREVAN.SLibrary.DB;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -12,15 +13,17 @@ using System.Threading.Tasks;
 namespace GALREVAN.FileManagementService.Business
 {
     /// <summary>
-    /// Nodes from the Nodes table.
+    /// Nodes from the Nodes table; saved nodes are put into the search index at once.
     /// </summary>
     public class NodeService : INodeService
     {
         private readonly SLibraryDbContext _context;
+        private readonly FilenetRecordSearchIndexJob _searchIndexJob;
 
-        public NodeService(SLibraryDbContext context)
+        public NodeService(SLibraryDbContext context, FilenetRecordSearchIndexJob searchIndexJob)
         {
             _context = context;
+            _searchIndexJob = searchIndexJob;
         }
 
         public async Task<Pagination<NodeEntity>> GetAllAsync(Guid applicationId, NodeQueryModel queryModel)
@@ -78,6 +81,10 @@ namespace GALREVAN.FileManagementService.Business
                 }
             }
             await _context.SaveChangesAsync();
+            foreach (var node in list)
+            {
+                await _searchIndexJob.IndexAsync(node);
+            }
         }
 
         public Task SaveAsync(Guid applicationId, List<NodeEntity> nodes, RequestUser actor)

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 namespace GALREVAN.FileManagementService.Models
 {
     /// <summary>
-    /// A node as the services hand it out.
+    /// A node as the services hand it out; its metadata lists are empty, not null, when none is stored.
     /// </summary>
     public class NodeFullResponseModel
     {
@@ -34,8 +34,8 @@ namespace GALREVAN.FileManagementService.Models
                 ImageUrl = entity.ImageUrl,
                 NodeTypeObj = entity.NodeTypeObj,
                 FileMetadataObject = entity.FileMetadataObject,
-                MetadataObj = entity.MetadataObj,
-                MetadataContentObj = entity.MetadataContentObj
+                MetadataObj = entity.MetadataObj ?? new List<MetaField>(),
+                MetadataContentObj = entity.MetadataContentObj ?? new List<MetaField>()
             };
         }
     }

@@ -35,7 +35,8 @@ namespace GALREVAN.Identity.Business
             }
             if (queryModel.CreatedOnDateTo.HasValue)
             {
-                query = query.Where(x => x.CreatedOnDate <= queryModel.CreatedOnDateTo);
+                var to = DbDates.UpperBound(queryModel.CreatedOnDateTo);
+                query = query.Where(x => x.CreatedOnDate <= to);
             }
             query = query.OrderBy(x => x.CreatedOnDate).ThenBy(x => x.UserName);
             if (queryModel.PageSize > 0)

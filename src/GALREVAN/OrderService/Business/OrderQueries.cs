@@ -3,6 +3,7 @@ using GALREVAN.Metadata.Models.Query;
 using GALREVAN.OrderService.Entities;
 using GALREVAN.SLibrary.DB;
 using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,7 +35,8 @@ namespace GALREVAN.OrderService.Business
             }
             if (queryModel.CustomTermEndDateTo.HasValue)
             {
-                query = query.Where(x => x.CustomTermEndDate <= queryModel.CustomTermEndDateTo);
+                var to = DbDates.UpperBound(queryModel.CustomTermEndDateTo);
+                query = query.Where(x => x.CustomTermEndDate <= to);
             }
             if (queryModel.CreateOnDateFrom.HasValue)
             {
@@ -42,7 +44,8 @@ namespace GALREVAN.OrderService.Business
             }
             if (queryModel.CreateOnDateTo.HasValue)
             {
-                query = query.Where(x => x.CreatedOnDate <= queryModel.CreateOnDateTo);
+                var to = DbDates.UpperBound(queryModel.CreateOnDateTo);
+                query = query.Where(x => x.CreatedOnDate <= to);
             }
             var orders = await query.OrderByDescending(x => x.CreatedOnDate).ThenBy(x => x.OrderNumber).ToListAsync();
             return orders.Where(x => MatchesMetadata(x.MetadataContentObjs, queryModel.MetaDataQueries)).ToList();
@@ -104,7 +107,8 @@ namespace GALREVAN.OrderService.Business
         /// Queries are joined by the LinkCombineOperators of each following query ("OR", else AND);
         /// the filters of a query by its CombineOperators ("OR", else AND); the comparisons of a
         /// filter by the filter's LinkCombineOperators ("AND", else OR). EQ compares a field's
-        /// FieldValues, INCLUDE looks for the value inside them, both ignoring case.
+        /// FieldValues, INCLUDE looks for the value inside them, both ignoring case; with DataType
+        /// "LIST" one entry of the field's list must match.
         /// </summary>
         public static bool MatchesMetadata(List<MetaField> metadata, List<MetadataFilterQuery> queries)
         {
@@ -151,9 +155,30 @@ namespace GALREVAN.OrderService.Business
         private static bool MatchesCompare(string value, CompareModel compare)
         {
             var expected = compare.FieldValues ?? "";
+            var values = string.Equals(compare.DataType, "LIST", StringComparison.OrdinalIgnoreCase)
+                ? ListValues(value)
+                : new List<string> { value };
             return string.Equals(compare.FieldOperator, "INCLUDE", StringComparison.OrdinalIgnoreCase)
-                ? value.Contains(expected, StringComparison.OrdinalIgnoreCase)
-                : string.Equals(value, expected, StringComparison.OrdinalIgnoreCase);
+                ? values.Any(x => x.Contains(expected, StringComparison.OrdinalIgnoreCase))
+                : values.Any(x => string.Equals(x, expected, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// The entries of a LIST value: a JSON array, or text separated by "," or ";".
+        /// </summary>
+        private static List<string> ListValues(string value)
+        {
+            if (value.TrimStart().StartsWith("["))
+            {
+                try
+                {
+                    return JsonConvert.DeserializeObject<List<string>>(value) ?? new List<string>();
+                }
+                catch (JsonException)
+                {
+                }
+            }
+            return value.Split(',', ';').Select(x => x.Trim()).ToList();
         }
 
         private static bool IsOr(string combineOperator)

@@ -5,6 +5,7 @@ namespace GALREVAN.Identity.Entities.Enums
     /// </summary>
     public enum UserTypeEnum
     {
-        Reader
+        Reader,
+        Staff
     }
 }
