@@ -17,42 +17,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
         /// </summary>
         private void MapDataToSheetWord(WordFileHandler handler, List<NodeFullResponseModel> items)
         {
-            handler.DefaultConfigureWord();
-
-            WordDocument document = handler.GetDocument();
-            // The template's first section is removed so the table goes into a fresh section.
-            document.Sections.RemoveAt(0);
-            WSection section = document.AddSection() as WSection;
-
-            WParagraphStyle tableStyle = document.AddParagraphStyle("Default") as WParagraphStyle;
-            tableStyle.CharacterFormat.FontName = "TimesNewRoman";
-            tableStyle.CharacterFormat.FontSize = 14f;
-            tableStyle.ParagraphFormat.BeforeSpacing = 0f;
-            tableStyle.ParagraphFormat.AfterSpacing = 8f;
-            tableStyle.ParagraphFormat.LineSpacing = 13.8f;
-
-            IWTable table = section.AddTable();
-            // Row 0 is the title, row 1 the captions; records start at row 2.
-            table.ResetCells(items.Count + 2, 4);
-            table.ApplyHorizontalMerge(0, 0, 3);
-
-            IWParagraph titleParagraph = table[0, 0].AddParagraph();
-            titleParagraph.AppendText("Danh mục tài liệu biên mục").CharacterFormat.FontSize = 14f;
-            table[0, 0].CellFormat.VerticalAlignment = VerticalAlignment.Middle;
-            titleParagraph.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
-
-            table[1, 0].AddParagraph().AppendText("STT").CharacterFormat.FontSize = 14f;
-            table[1, 1].AddParagraph().AppendText("Nhan đề").CharacterFormat.FontSize = 14f;
-            table[1, 2].AddParagraph().AppendText("Tác giả").CharacterFormat.FontSize = 14f;
-            table[1, 3].AddParagraph().AppendText("Thông tin xuất bản").CharacterFormat.FontSize = 14f;
-
-            table.Rows[1].Height = 20;
-            for (int j = 0; j < 4; j++)
-            {
-                table[1, j].CellFormat.BackColor = Syncfusion.Drawing.Color.DarkBlue;
-                table[1, j].CellFormat.VerticalAlignment = VerticalAlignment.Middle;
-                table[1, j].Paragraphs[0].ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
-            }
+            IWTable table = AddTitledTable(handler, "Danh mục tài liệu biên mục", items.Count, "STT", "Nhan đề", "Tác giả", "Thông tin xuất bản");
 
             int row = 2;
             foreach (var item in items)
@@ -88,39 +53,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
         /// </summary>
         private void MapDataToSheetExcerptWord(WordFileHandler handler, List<NodeFullResponseModel> items)
         {
-            handler.DefaultConfigureWord();
-
-            WordDocument document = handler.GetDocument();
-            document.Sections.RemoveAt(0);
-            WSection section = document.AddSection() as WSection;
-
-            WParagraphStyle tableStyle = document.AddParagraphStyle("Default") as WParagraphStyle;
-            tableStyle.CharacterFormat.FontName = "TimesNewRoman";
-            tableStyle.CharacterFormat.FontSize = 14f;
-            tableStyle.ParagraphFormat.BeforeSpacing = 0f;
-            tableStyle.ParagraphFormat.AfterSpacing = 8f;
-            tableStyle.ParagraphFormat.LineSpacing = 13.8f;
-
-            IWTable table = section.AddTable();
-            table.ResetCells(items.Count + 2, 3);
-            table.ApplyHorizontalMerge(0, 0, 2);
-
-            IWParagraph titleParagraph = table[0, 0].AddParagraph();
-            titleParagraph.AppendText("Trích biểu ghi biên mục").CharacterFormat.FontSize = 14f;
-            table[0, 0].CellFormat.VerticalAlignment = VerticalAlignment.Middle;
-            titleParagraph.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
-
-            table[1, 0].AddParagraph().AppendText("STT").CharacterFormat.FontSize = 14f;
-            table[1, 1].AddParagraph().AppendText("Mã biểu ghi").CharacterFormat.FontSize = 14f;
-            table[1, 2].AddParagraph().AppendText("Trích biểu ghi").CharacterFormat.FontSize = 14f;
-
-            table.Rows[1].Height = 20;
-            for (int j = 0; j < 3; j++)
-            {
-                table[1, j].CellFormat.BackColor = Syncfusion.Drawing.Color.DarkBlue;
-                table[1, j].CellFormat.VerticalAlignment = VerticalAlignment.Middle;
-                table[1, j].Paragraphs[0].ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
-            }
+            IWTable table = AddTitledTable(handler, "Trích biểu ghi biên mục", items.Count, "STT", "Mã biểu ghi", "Trích biểu ghi");
 
             var blocks = new List<List<string>>
             {
@@ -142,6 +75,48 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
                 table[row, 2].AddParagraph().AppendText(string.Join("\n", lines.Where(x => !string.IsNullOrEmpty(x))));
                 row++;
             }
+        }
+
+        /// <summary>
+        /// Loads the template, replaces its first section by a new one with the "Default" paragraph
+        /// style, and adds a table with room for the records: row 0 the merged title, row 1 the
+        /// captions on dark blue, one column each.
+        /// </summary>
+        private static IWTable AddTitledTable(WordFileHandler handler, string title, int recordCount, params string[] captions)
+        {
+            handler.DefaultConfigureWord();
+
+            WordDocument document = handler.GetDocument();
+            // The template's first section is removed so the table goes into a fresh section.
+            document.Sections.RemoveAt(0);
+            WSection section = document.AddSection() as WSection;
+
+            WParagraphStyle tableStyle = document.AddParagraphStyle("Default") as WParagraphStyle;
+            tableStyle.CharacterFormat.FontName = "TimesNewRoman";
+            tableStyle.CharacterFormat.FontSize = 14f;
+            tableStyle.ParagraphFormat.BeforeSpacing = 0f;
+            tableStyle.ParagraphFormat.AfterSpacing = 8f;
+            tableStyle.ParagraphFormat.LineSpacing = 13.8f;
+
+            IWTable table = section.AddTable();
+            // Row 0 is the title, row 1 the captions; records start at row 2.
+            table.ResetCells(recordCount + 2, captions.Length);
+            table.ApplyHorizontalMerge(0, 0, captions.Length - 1);
+
+            IWParagraph titleParagraph = table[0, 0].AddParagraph();
+            titleParagraph.AppendText(title).CharacterFormat.FontSize = 14f;
+            table[0, 0].CellFormat.VerticalAlignment = VerticalAlignment.Middle;
+            titleParagraph.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
+
+            table.Rows[1].Height = 20;
+            for (int j = 0; j < captions.Length; j++)
+            {
+                table[1, j].AddParagraph().AppendText(captions[j]).CharacterFormat.FontSize = 14f;
+                table[1, j].CellFormat.BackColor = Syncfusion.Drawing.Color.DarkBlue;
+                table[1, j].CellFormat.VerticalAlignment = VerticalAlignment.Middle;
+                table[1, j].Paragraphs[0].ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
+            }
+            return table;
         }
 
         /// <summary>
