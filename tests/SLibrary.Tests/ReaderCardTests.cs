@@ -11,6 +11,7 @@ using GALREVAN.Identity.DB.Entities;
 using GALREVAN.SLibrary.DB;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using UglyToad.PdfPig;
 
 namespace SLibrary.Tests;
 
@@ -156,6 +157,11 @@ public class ReaderCardTests : IClassFixture<SLibraryFactory>
         // The rejected upload drew 000001 for its first row before failing on the second.
         Assert.Equal(new[] { "000002 Đỗ Văn Hải 0911000111", "000003 Ngô Thị Lan " }, cards.Select(x => $"{x.Code} {x.Name} {x.PhoneNumber}"));
         Assert.Equal("Khoa Một", cards[0].MetadataContentObjs.Single(x => x.FieldName == "DepartmentGroup").FieldValueTexts);
+
+        using var card = PdfDocument.Open(await Bytes(await _client.GetAsync(Route + "GetReaderCards?code=000002")));
+        Assert.Matches("Số thẻ: ?000002.*Ngày sinh: ?05/03/2001", card.GetPage(1).Text);
+        var info = Sheet(await Bytes(await _client.GetAsync(Route + "GetInfoUserCard?code=000002")));
+        Assert.Equal(new[] { "SỐ: 000002", "Năm sinh: 05/03/2001" }, new[] { "C1", "C5" }.Select(x => info.Cell(x).GetString().TrimEnd('\u00A0')));
     }
 
     [Fact]
@@ -222,10 +228,10 @@ public class ReaderCardTests : IClassFixture<SLibraryFactory>
     [Fact]
     public async Task CardsArePrintedWithTheirTemplateColoursAndTheRulesOfTheSelection()
     {
-        var card = Pdf(await Bytes(await _client.GetAsync(Route + "GetReaderCards?code=000103&template=blue")));
+        var card = Pdf(await Bytes(await _client.GetAsync(Route + "GetReaderCards?code=000101&template=blue")));
         Assert.Contains("/MediaBox[0 0 153 244]", card.Replace(" [", "["));
-        Assert.NotEqual(HttpStatusCode.OK, (await _client.GetAsync(Route + "GetReaderCards?code=000103&template=grey")).StatusCode);
-        Assert.NotEqual(HttpStatusCode.OK, (await _client.GetAsync(Route + "GetReaderCards?code=000101")).StatusCode);
+        Assert.NotEqual(HttpStatusCode.OK, (await _client.GetAsync(Route + "GetReaderCards?code=000101&template=grey")).StatusCode);
+        Assert.NotEqual(HttpStatusCode.OK, (await _client.GetAsync(Route + "GetReaderCards?code=000103")).StatusCode);
 
         var sheet = Pdf(await Bytes(await Post("GetManyReaderCards?option=not-barcode", "{\"startCode\":101,\"endCode\":103}")));
         Assert.Contains("/Count 1", sheet);

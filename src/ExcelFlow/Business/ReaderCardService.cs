@@ -610,12 +610,12 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
         }
 
         /// <summary>
-        /// Looks up the code under type "user-card". Option and template control image, barcode and
+        /// Looks up the code under type "reader-card". Option and template control image, barcode and
         /// colours as in the batch sheet.
         /// </summary>
         public virtual async Task<MemoryStream> GetReaderCards(Guid applicationId, string code, string option, string template)
         {
-            ResPartnerEntity resPartner = await _resPartnerService.FindByCodeAsync(applicationId, "user-card", code);
+            ResPartnerEntity resPartner = await _resPartnerService.FindByCodeAsync(applicationId, "reader-card", code);
             if (resPartner == null) 
             {
                 throw new Exception("ResPartnerNotFound");
@@ -1673,9 +1673,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             string dateOfBirth = "";
             if (resPartners.MetadataContentObjs != null && !string.IsNullOrEmpty(Hepler.ExcelHelper.GetFieldValue(resPartners.MetadataContentObjs, "Birthday")))
             {
-                // The stored birthday must be exactly ISO UTC with milliseconds, such as
-                // "2001-03-05T00:00:00.000Z". Otherwise ParseExact throws.
-                DateTime dob = DateTime.ParseExact(Hepler.ExcelHelper.GetFieldValue(resPartners.MetadataContentObjs, "Birthday"), "yyyy-MM-dd'T'HH:mm:ss.fff'Z'", CultureInfo.InvariantCulture);
+                // The stored birthday is ISO UTC with milliseconds, such as "2001-03-05T00:00:00.000Z",
+                // or the "yyyy-MM-dd" that the import stores. Otherwise ParseExact throws.
+                DateTime dob = DateTime.ParseExact(Hepler.ExcelHelper.GetFieldValue(resPartners.MetadataContentObjs, "Birthday"), new[] { "yyyy-MM-dd'T'HH:mm:ss.fff'Z'", "yyyy-MM-dd" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
                 dateOfBirth = dob.ToString("dd/MM/yyyy");
             }
             // bôi đen và tạo size cho ô
