@@ -48,6 +48,11 @@ namespace GALREVAN.SLibrary.Business
         
         }
 
+        /// <summary>
+        /// As a queued job, the filter stops a second save of the same month from being queued while
+        /// one is already waiting.
+        /// </summary>
+        [DisableMultipleQueuedItemsFilter]
         public async Task<List<Entities.EtlLibraryStatistic>> SaveAsync(Guid applicationId, ETLLibraryStatisticQueryModel model)
         {
             List<Entities.EtlLibraryStatistic> listStatisticLibrary = new List<Entities.EtlLibraryStatistic>();
@@ -208,11 +213,10 @@ namespace GALREVAN.SLibrary.Business
             List<LibraryCount> borrowedBooksCountObj = new List<LibraryCount>();
             borrowedBooksCountObj.AddRange(borrowedBooksCounts);
 
-            // Reader accounts are read with a page size of 99, so at most 99 new readers per month
-            // are grouped.
+            // Every reader account created in the month is read and grouped, however many there are.
             var users = await _userService.ListAsync(applicationId, new UserQueryModel()
             {
-                PageSize = 99,
+                PageSize = int.MaxValue,
                 UserTypes = new List<UserTypeEnum> { UserTypeEnum.Reader },
                 CreatedOnDateFrom = fromDate,
                 CreatedOnDateTo = toDate
@@ -376,10 +380,9 @@ namespace GALREVAN.SLibrary.Business
 
 
         /// <summary>
-        /// The filter is meant to stop a second copy of the same job from being queued while one is
-        /// already waiting.
+        /// The filter on SaveAsync stops a second save of the same month from being queued while one
+        /// is already waiting.
         /// </summary>
-        [DisableMultipleQueuedItemsFilter]
         public void JobSaveAsync(Guid applicationId, DateTime date)
         {
 

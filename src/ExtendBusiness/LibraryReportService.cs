@@ -247,6 +247,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness
             }
             catch (Exception)
             {
+                throw;
             }
             var totalItem = models.Count();
             int skipAmount = (queryModel.CurrentPage.Value - 1) * queryModel.PageSize.Value;
@@ -324,20 +325,18 @@ namespace GALREVAN.SLibrary.ExtendBusiness
             var dataTable = await _libraryStatisticService.GetListThongKeLuotMuonTaiLieu(applicationId, queryModel);
 
             var template = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateNumberOfDocumentLoans.xlsx");
-            var vituralFile = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateNumberOfDocumentLoans.xlsx");
-            // When there is no data, an unfilled copy of a different template file is returned
-            // instead of the loans template.
+            var vituralFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateNumberOfDocumentLoans.xlsx");
+            // When there is no data, an unfilled copy of the loans template is returned.
             if (dataTable.Content.ToList() == null || !dataTable.Content.ToList().Any())
             {
-                return await ExcelHelper.GetFileTemplate(ExcelFlowConstants.FolderPath, "TemplateStockImport.xlsx");
+                return await ExcelHelper.GetFileTemplate(ExcelFlowConstants.FolderPath, "TemplateNumberOfDocumentLoans.xlsx");
             }
 
             ExcelFileHandler excelFileHandler = null;
             try
             {
-                // The template is copied so that it is never written to. File.Copy without
-                // overwrite throws if the working file already exists. The finally block deletes
-                // the working file on both success and failure.
+                // The template is copied to a working file of this call's own, so that it is never
+                // written to. The finally block deletes the working file on both success and failure.
                 System.IO.File.Copy(template, vituralFile);
                 excelFileHandler = new ExcelFileHandler(vituralFile, System.IO.FileMode.Open);
                 excelFileHandler.DefaultConfigureExcel();
@@ -399,7 +398,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness
         public async virtual Task<System.IO.MemoryStream> ExportFileWordFileNetRecored(Guid applicationId, NodeQueryModel nodeQuery)
         {
             var templateFile = System.IO.Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), $"TemplateFileNetRecord.docx");
-            var virtualFile = System.IO.Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), $"virtual_TemplateFileNetRecord.docx");
+            var virtualFile = System.IO.Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), $"virtual_{Guid.NewGuid()}_TemplateFileNetRecord.docx");
 
             var nodes = await _nodeService.GetAllAsync(applicationId, nodeQuery);
 
@@ -415,11 +414,11 @@ namespace GALREVAN.SLibrary.ExtendBusiness
 
             try
             {
-                // Here the copy overwrites any working file already left in the folder.
+                // Each call copies to a working file of its own.
                 System.IO.File.Copy(templateFile, virtualFile, overwrite: true);
                 wordFileHandler = new WordFileHandler(virtualFile, System.IO.FileMode.Open);
 
-                MapDataToSheetLibraryFileNetRecord(wordFileHandler, nodes.Content.ToList());
+                await MapDataToSheetLibraryFileNetRecord(wordFileHandler, nodes.Content.ToList());
 
                 return await Task.FromResult(wordFileHandler.SaveMemoryStream());
             }

@@ -120,14 +120,11 @@ public class LibraryStatisticService : ILibraryStatisticService
         parameters.Add("GroupId", queryModel.GroupId);
         parameters.Add("UserId", queryModel.UserId);
         var result = await _dbContext.Database.GetDbConnection().QueryAsync<BaoCaoSoMuonTheoKieuBanDoc>("BaoCaoSoMuonTheoKieuBanDoc", param: parameters, commandType: CommandType.StoredProcedure);
-        var total = result.Count();
-        // Paging is applied to the flat procedure rows before they are grouped by reader. With
-        // PageSize 20, page 2 takes rows 21–40, so one reader's loans can be split across pages. A
-        // page can also hold fewer than 20 readers, and total counts rows, not readers.
+        // Paging is applied to readers after the flat procedure rows are grouped. With PageSize 20,
+        // page 2 takes readers 21–40, each with all of their loans, and total counts readers.
         var skip = (queryModel.CurrentPage.Value - 1) * queryModel.PageSize.Value;
-        // Grouping runs only on the page slice. Each group becomes one reader with the loans from
-        // that slice as LineItems.
-        var content = result.Skip(skip).Take(queryModel.PageSize.Value).ToList().GroupBy(x => new 
+        // Each group becomes one reader with all of that reader's loans as LineItems.
+        var content = result.ToList().GroupBy(x => new 
         {
             x.SoThe,
             x.UserId,
@@ -153,9 +150,10 @@ public class LibraryStatisticService : ILibraryStatisticService
                 BorrowDate = c.BorrowDate,
                 PaymentTerm = c.PaymentTerm,
             })
-        });
+        }).ToList();
+        var total = content.Count();
 
-        return new Pagination<BaoCaoSoMuonTheoKieuBanDocResponseModel>(content, total, queryModel.CurrentPage.Value, queryModel.PageSize.Value);
+        return new Pagination<BaoCaoSoMuonTheoKieuBanDocResponseModel>(content.Skip(skip).Take(queryModel.PageSize.Value), total, queryModel.CurrentPage.Value, queryModel.PageSize.Value);
     }
 
     public async Task<IEnumerable<ThongKeSoLuongDocGiaCapTheResponseModel>> GetListThongKeSoLuongDocGiaCapThe(Guid applicationId, ThongKeSoLuongDocGiaCapTheQueryModel queryModel)

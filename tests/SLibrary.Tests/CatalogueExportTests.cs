@@ -137,6 +137,9 @@ public class CatalogueExportTests : IClassFixture<SLibraryFactory>
         Assert.Equal(row, sheet.Row(2).Cells(1, 7).Select(x => x.GetString()));
         Assert.True(sheet.Row(3).IsEmpty());
         Assert.Contains(string.Join("|", row), word);
+        // Two exports at once each fill a working copy of their own.
+        var twice = await Task.WhenAll(Enumerable.Range(0, 2).Select(_ => Download("LibraryReportService/ExportFileWordFileNetRecored", query)));
+        Assert.All(twice, x => Assert.Equal(word, WordText(x)));
     }
 
     [Fact]
@@ -174,7 +177,10 @@ public class CatalogueExportTests : IClassFixture<SLibraryFactory>
         Assert.Equal(new[] { "1", "dkcb-001", "Sách dkcb-001 - Trần B", "005 / N", "2" }, sheet.Row(3).Cells(1, 5).Select(x => x.GetString()));
         Assert.Equal(new[] { "2", "dkcb-003", "Sách dkcb-003 - Trần B", "005 / N", "1" }, sheet.Row(4).Cells(1, 5).Select(x => x.GetString()));
         Assert.True(sheet.Row(5).IsEmpty());
-        Assert.Equal("DANH SÁCH NHẬP KHO", blank.Cell("A1").GetString());
+        Assert.Equal("THỐNG KÊ LƯỢT MƯỢN TÀI LIỆU", blank.Cell("A1").GetString());
+        // Two exports at once each fill a working copy of their own.
+        var twice = await Task.WhenAll(Enumerable.Range(0, 2).Select(_ => Download("LibraryReportService/GetFileExcelNumberOfDocumentLoans", """{"MetaDataQueries":[{}]}""")));
+        Assert.All(twice, x => Assert.Equal(string.Join("|", sheet.Range("A1:E5").Cells().Select(c => c.GetString())), string.Join("|", Sheet(x).Range("A1:E5").Cells().Select(c => c.GetString()))));
     }
 
     [Fact]

@@ -47,6 +47,16 @@ public class EtlLibraryStatisticTests : IClassFixture<SLibraryFactory>
 
         AssertMarch(Assert.Single(saved));
         AssertMarch(Assert.Single(await Rows(3, 2024)));
+
+        // More than 99 new readers in one month are all counted.
+        using (var scope = _factory.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<SLibraryDbContext>();
+            db.IdmUsers.AddRange(Enumerable.Range(1, 120).Select(i => User(_factory.ApplicationId, UserTypeEnum.Reader, Students, "Students", new DateTime(2028, 7, 1 + i % 28))));
+            db.SaveChanges();
+        }
+        var july = JsonConvert.DeserializeObject<List<EtlLibraryStatistic>>(await Post("EtlLibraryStatisticService/SaveAsync", "{\"Month\":7,\"Year\":2028}"));
+        Assert.Equal(new[] { $"{Students}|Students|120" }, Counts(Assert.Single(july).ReaderCountObjs));
     }
 
     [Fact]

@@ -41,6 +41,24 @@ namespace GALREVAN.SLibrary.ExtendBusiness.Metadata
         public override async Task<IEnumerable<MetadataEntity>> SaveAsync(Guid applicationId, Guid nodeId, bool isMetadataContent, IEnumerable<MetadataEntity> metadataEntities, RequestUser actor)
         {
             var metadataList = BuildMetadataList(applicationId, nodeId, isMetadataContent, metadataEntities);
+            // As on the batch path, an empty field name stops the save before anything runs, and
+            // before-save interceptors run on each built entry before the repository saves it.
+            if (metadataList.Any(x => string.IsNullOrEmpty(x.MetaFieldName)))
+            {
+                throw new ArgumentException("Message_MetaFieldNameNotNullOrEmpty");
+            }
+
+            if (MetadataBeforeSavedInterceptors != null && MetadataBeforeSavedInterceptors.Any())
+            {
+                foreach (var metadataBeforeSave in metadataList)
+                {
+                    foreach (var m in MetadataBeforeSavedInterceptors.OrderBy(x => x.Order))
+                    {
+                        await m.Intercept(applicationId, metadataBeforeSave, actor);
+                    }
+                }
+            }
+
             var res = await _metadataRepository.SaveAsync(applicationId, nodeId, isMetadataContent, metadataList);
             // After-saved interceptors get the repository result, not the built list.
             await AfterSavedInterceptor(applicationId, new[] { nodeId }, res, actor);

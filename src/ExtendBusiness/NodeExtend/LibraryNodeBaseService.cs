@@ -38,9 +38,9 @@ namespace GALREVAN.SLibrary.ExtendBusiness.NodeExtend
             // stored node, not from the request.
             var exist = await FindAsync(applicationId, nodeId, actor);
 
-            // A non-null ParentId is handled as a move: the AllowToMove flag decides it, and
-            // AllowToModify is not checked on this path.
-            if (model.ParentId != null)
+            // A ParentId other than the current parent is handled as a move: the AllowToMove flag
+            // decides it. A null ParentId or the current one is no move, so AllowToModify decides.
+            if (model.ParentId != null && model.ParentId != exist.ParentId)
             {
                 // check allow to move
                 if (!exist.AllowToMove)

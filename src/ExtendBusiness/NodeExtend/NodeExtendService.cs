@@ -15,6 +15,9 @@ namespace GALREVAN.SLibrary.ExtendBusiness.NodeExtend
     public class NodeExtendService : INodeExtendService
     {
         private readonly IElasticSearchSettingResolver _searchSettingResolver;
+        // One handler for every call, so connections are pooled and reused rather than left open
+        // by each call's own client.
+        private static readonly HttpMessageHandler _httpHandler = new SocketsHttpHandler();
 
         public NodeExtendService(IElasticSearchSettingResolver searchSettingResolver)
         {
@@ -30,7 +33,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.NodeExtend
             var url = BuildUrl(applicationId);
             string httpContent = body;
             var content = new StringContent(httpContent, System.Text.Encoding.UTF8, "application/json");
-            var client = new HttpClient();
+            using var client = new HttpClient(_httpHandler, disposeHandler: false);
 
             // Basic credentials come from the user-info part of the configured URL; with none, the
             // header carries an empty value.
@@ -39,7 +42,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.NodeExtend
             var userInfo = System.Text.Encoding.ASCII.GetBytes(compactUserInfo);
 
             client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Convert.ToBase64String(userInfo));
-            var test = await client.PostAsync(url, content);
+            using var test = await client.PostAsync(url, content);
             string s = await test.Content.ReadAsStringAsync();
             return s;
         }

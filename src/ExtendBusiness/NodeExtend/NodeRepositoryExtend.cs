@@ -117,13 +117,17 @@ namespace GALREVAN.SLibrary.ExtendBusiness.NodeExtend
                 .GroupBy(x => (x.ApplicationId, x.NodeId))
                 .ToDictionary(g => g.Key, g => g.ToList());
 
-            // Every node is visited once per application id. A pass whose id has no rows for a
-            // node still assigns empty metadata and ACLs. With several ids, the values from the
-            // last id in the sequence are the ones left on the node.
+            // Each node is filled only in the pass of its own application id, so a later id never
+            // overwrites its metadata and ACLs. A node with no rows still gets empty ones.
             foreach (var applicationId in applicationIds)
             {
                 foreach (var node in nodeEntities)
                 {
+                    if (node.ApplicationId != applicationId)
+                    {
+                        continue;
+                    }
+
                     // META
                     var meta = metaByNodeAndType.TryGetValue((applicationId, node.Id, true), out var m)
                         ? m

@@ -52,11 +52,12 @@ public class LibraryReportJobService : ILibraryReportJobService
 
     private string EnqueueJob(Guid userId, Job job)
     {
-        // The job is created before its parameters are set, so a fast worker may read it before
-        // OwnerId and Status exist.
-        var jobId = _jobs.Create(job, new EnqueuedState(QueueName));
+        // The job is created scheduled and enqueued only after OwnerId and Status are set, so no
+        // worker reads it before they exist or has its Processing status overwritten.
+        var jobId = _jobs.Create(job, new ScheduledState(TimeSpan.FromDays(1)));
         SetParameter(jobId, "OwnerId", userId.ToString());
         SetParameter(jobId, "Status", "Queued");
+        _jobs.ChangeState(jobId, new EnqueuedState(QueueName), ScheduledState.StateName);
         return jobId;
     }
 
