@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.IO.Compression;
 using System.Net;
 using System.Text;
 using System.Xml.Linq;
@@ -7,8 +9,10 @@ using GALREVAN.FileManagementService.Entities;
 using GALREVAN.Framework.Entities.Metadata;
 using GALREVAN.Identity.DB.Entities;
 using GALREVAN.OrderService.Entities;
+using GALREVAN.OrderService.Business;
 using GALREVAN.OrderService.Entities.Enums;
 using GALREVAN.SLibrary.DB;
+using GALREVAN.SLibrary.ExcelFlow.Business.Circulate;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace SLibrary.Tests;
@@ -41,7 +45,7 @@ public class CirculationExportTests : IClassFixture<SLibraryFactory>
     [Fact]
     public async Task BorrowListExcelWordAndStatistic()
     {
-        var sheet = Sheet(await Post("BorrowExcelService/GetFileExcel", Loans));
+        var sheet = Sheet(await PostTwice("BorrowExcelService/GetFileExcel", Loans));
         Assert.Equal(new[]
         {
             "1|DKCB0001|01/01/2025|15/01/2025|Lập trình C#|005|85,000đ|Quá hạn",
@@ -49,9 +53,24 @@ public class CirculationExportTests : IClassFixture<SLibraryFactory>
             "3|DKCB0003|05/02/2025|20/02/2025|Văn học Việt Nam|895|50,000đ|",
             "Cộng:||||||255,000đ|",
         }, Rows(sheet, 6, 9, 8));
-        Assert.Equal("(Trị giá: hai trăm năm mươi năm nghìn đồng)", sheet.Cell("A13").GetString());
+        Assert.Equal("(Trị giá: hai trăm năm mươi lăm nghìn đồng)", sheet.Cell("A13").GetString());
+        Assert.Equal("(Trị giá: hai trăm linh năm nghìn đồng)",
+            Sheet(await Post("BorrowExcelService/GetFileExcel", Loans.Replace("{\"Meta", "{\"ListItemId\":[\"DKCB0001\",\"DKCB0002\"],\"Meta"))).Cell("A12").GetString());
+        // A server culture that groups thousands with "." spells the same total.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("vi-VN");
+        try
+        {
+            using var scope = _factory.Services.CreateScope();
+            var vietnamese = await scope.ServiceProvider.GetRequiredService<IBorrowExcelService>().GetFileExcel(_factory.ApplicationId, null, null, Newtonsoft.Json.JsonConvert.DeserializeObject<OrderLineItemQueryModel>(Loans));
+            Assert.Equal("(Trị giá: hai trăm năm mươi lăm nghìn đồng)", Sheet(vietnamese.ToArray()).Cell("A13").GetString());
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
 
-        var word = WordRows(await Post("BorrowExcelService/GetFileWord", Loans));
+        var word = WordRows(await PostTwice("BorrowExcelService/GetFileWord", Loans));
         Assert.Equal("Số ĐKCB|Nhan đề|Năm xuất bản|Nhà xuát bản|KH phân loại|Kiểu tài liệu|Trạng thái", word[1]);
         Assert.Equal(new[]
         {
@@ -61,7 +80,9 @@ public class CirculationExportTests : IClassFixture<SLibraryFactory>
         }, word.Skip(2));
 
         Assert.Equal(new[] { "1|Kho B|05/02/2025|1|1", "2|Kho A|01/01/2025|1|2", "", "||Tổng: |2|3" },
-            Rows(Sheet(await Post("BorrowExcelService/GetFileExcelStatistic", Loans)), 2, 5, 5));
+            Rows(Sheet(await PostTwice("BorrowExcelService/GetFileExcelStatistic", Loans)), 2, 5, 5));
+        Assert.Equal(new[] { "1|Kho B|05/02/2025|1|1", "", "||Tổng: |1|1" },
+            Rows(Sheet(await Post("BorrowExcelService/GetFileExcelStatistic", "{\"ListItemId\":[\"DKCB0003\"]}")), 2, 4, 5));
     }
 
     [Fact]
@@ -71,12 +92,21 @@ public class CirculationExportTests : IClassFixture<SLibraryFactory>
         {
             "PM002|DG002|Trần Thị Bình|5 Trần Phú|05/02/2025|20/02/2025|Hoàn thành",
             "PM001|DG001|Nguyễn Văn An|12 Lê Lợi|01/01/2025|15/01/2025|Quá hạn",
-        }, Rows(Sheet(await Post("BorrowTicketService/GetFileExcelBorrowTicket", "{}")), 2, 3, 7));
+        }, Rows(Sheet(await PostTwice("BorrowTicketService/GetFileExcelBorrowTicket", "{}")), 2, 3, 7));
         Assert.Equal(new[]
         {
             "PM002|Quản trị Minh|Thủ thư Lan|05/02/2025|19/02/2025",
             "PM001|Thủ thư Lan|Quản trị Minh|01/01/2025|20/01/2025",
-        }, Rows(Sheet(await Post("BorrowTicketService/GetFileExcel?type=history-borrow", "{}")), 2, 3, 5));
+        }, Rows(Sheet(await PostTwice("BorrowTicketService/GetFileExcel?type=history-borrow", "{}")), 2, 3, 5));
+        // A user no longer in the user list leaves the name empty.
+        var app = Guid.NewGuid();
+        using (var scope = _factory.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<SLibraryDbContext>();
+            db.OrderGroups.Add(Order(app, Guid.NewGuid(), "PM009", "Lê Thị Hoa", "DG009", "1 Hùng Vương", "2025-03-15", OrderStatusEnum.Completed, "2025-03-01", "2025-03-02", Guid.NewGuid(), Guid.NewGuid()));
+            db.SaveChanges();
+        }
+        Assert.Equal("PM009|||01/03/2025|02/03/2025", Rows(Sheet(await Post("BorrowTicketService/GetFileExcelHistoryBorrow", "{}", app)), 2, 2, 5)[0]);
         var other = await _client.PostAsync($"/api/{_factory.ApplicationId}/BorrowTicketService/GetFileExcel?type=other", Json("{}"));
         Assert.Equal(HttpStatusCode.BadRequest, other.StatusCode);
     }
@@ -84,18 +114,20 @@ public class CirculationExportTests : IClassFixture<SLibraryFactory>
     [Fact]
     public async Task BooksToBringAndOverdueBooks()
     {
+        // Both lists share one template; asked for at once, each gets its own rows.
+        var both = await Task.WhenAll(Post("BringExpiredBookService/GetFileExcelBringBook", "{}"), Post("BringExpiredBookService/GetFileExcelExpiredBook", "{\"OrderStatusObj\":\"OverdueTime\"}"));
         Assert.Equal(new[]
         {
             "DKCB0003|Văn học Việt Nam|Hoài Thanh|Tạp chí|Trần Thị Bình|PM002",
             "DKCB0002|Cơ sở dữ liệu|Lê Minh|Sách|Nguyễn Văn An|PM001",
             "DKCB0001|Lập trình C#|Phạm Hùng|Sách|Nguyễn Văn An|PM001",
-        }, Rows(Sheet(await Post("BringExpiredBookService/GetFileExcelBringBook", "{}")), 2, 4, 6));
+        }, Rows(Sheet(both[0]), 2, 4, 6));
         Assert.Equal(new[]
         {
             "DKCB0002|Cơ sở dữ liệu|Lê Minh|Sách|Nguyễn Văn An|PM001",
             "DKCB0001|Lập trình C#|Phạm Hùng|Sách|Nguyễn Văn An|PM001",
             "",
-        }, Rows(Sheet(await Post("BringExpiredBookService/GetFileExcelExpiredBook", "{\"OrderStatusObj\":\"OverdueTime\"}")), 2, 4, 6));
+        }, Rows(Sheet(both[1]), 2, 4, 6));
     }
 
     [Fact]
@@ -130,14 +162,14 @@ public class CirculationExportTests : IClassFixture<SLibraryFactory>
         {
             "Giáo trình Lý|Công ty Sách ABC|02/03/2025||3|Đã hoàn thành",
             "Giáo trình Toán|Công ty Sách ABC|01/03/2025|10/03/2025|5|Chờ thanh toán",
-        }, Rows(Sheet(await Post("OrderSupplierService/GetFileExcelAdditionalStatistics", Supplies)), 2, 3, 6));
+        }, Rows(Sheet(await PostTwice("OrderSupplierService/GetFileExcelAdditionalStatistics", Supplies)), 2, 3, 6));
         var plan = new[]
         {
-            "Giáo trình Lý|Công ty Sách ABC|02-03-2025|02-03-2025|DKCB0101|Returned",
-            "Giáo trình Toán|Công ty Sách ABC|01-03-2025|01-03-2025|DKCB0100|New",
+            "Giáo trình Lý|Công ty Sách ABC|02-03-2025||DKCB0101|Returned",
+            "Giáo trình Toán|Công ty Sách ABC|01-03-2025|10-03-2025|DKCB0100|New",
         };
-        Assert.Equal(plan, Rows(Sheet(await Post("OrderSupplierService/GetFileExcelShoppingPlan", Supplies)), 3, 4, 6));
-        Assert.Equal(plan, WordRows(await Post("OrderSupplierService/GetFileWordShoppingPlan", Supplies)).Skip(2));
+        Assert.Equal(plan, Rows(Sheet(await PostTwice("OrderSupplierService/GetFileExcelShoppingPlan", Supplies)), 3, 4, 6));
+        Assert.Equal(plan, WordRows(await PostTwice("OrderSupplierService/GetFileWordShoppingPlan", Supplies)).Skip(2));
     }
 
     [Fact]
@@ -145,13 +177,13 @@ public class CirculationExportTests : IClassFixture<SLibraryFactory>
     {
         // BM001 has copies DKCB0001 (lent) and DKCB0009, BM002 only DKCB0003 (lent).
         Assert.Equal(new[] { "BM002|Văn học Việt Nam|Hoài Thanh|Tạp chí|100.00%", "BM001|Lập trình C#|Phạm Hùng|Sách|50.00%", "" },
-            Rows(Sheet(await Post("OrderSupplierService/GetFileExcelBorrowingRate", "{}")), 2, 4, 5));
+            Rows(Sheet(await PostTwice("OrderSupplierService/GetFileExcelBorrowingRate", "{}")), 2, 4, 5));
     }
 
     [Fact]
     public async Task BorrowVoteOfOneOrder()
     {
-        var sheet = Sheet(await Post($"OrderSupplierService/GetFileExcelBorrowVote?orderId={AnOrderId}", "{}"));
+        var sheet = Sheet(await PostTwice($"OrderSupplierService/GetFileExcelBorrowVote?orderId={AnOrderId}", "{}"));
         Assert.Equal("PHIẾU MƯỢN TÀI LIỆU - THƯ VIỆN", sheet.Cell("A1").GetString());
         Assert.Equal(new[] { "Nguyễn Văn An", "12 Lê Lợi", "Số thẻ: DG001" }, new[] { "B6", "B7", "D6" }.Select(x => sheet.Cell(x).GetString()));
         Assert.Equal(new[] { "Cơ sở dữ liệu|DKCB0002|01/01/2025|15/01/2025", "Lập trình C#|DKCB0001|01/01/2025|15/01/2025" },
@@ -159,6 +191,20 @@ public class CirculationExportTests : IClassFixture<SLibraryFactory>
         Assert.Equal("1|2", sheet.Cell("A10").GetString() + "|" + sheet.Cell("A11").GetString());
         Assert.StartsWith("Lạng Sơn, ngày ", sheet.Cell("C13").GetString());
         Assert.Equal("Bạn đọc|Thủ thư|Nguyễn Văn An", $"{sheet.Cell("B14").GetString()}|{sheet.Cell("C14").GetString()}|{sheet.Cell("B18").GetString()}");
+
+        // A line without a loan date leaves its date cell empty.
+        var app = Guid.NewGuid();
+        var order = Order(app, Guid.NewGuid(), "PM010", "Lê Thị Hoa", "DG010", "1 Hùng Vương", "2025-03-15", OrderStatusEnum.NotReturned, "2025-03-01", "2025-03-01", Guid.NewGuid(), Guid.NewGuid(),
+            Item(app, "DKCB0200", "Địa lý", "Lê Thị Hoa", OrderStatusEnum.NotReturned, 1, 1, "2025-03-01", "Type=borrow"));
+        using (var scope = _factory.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<SLibraryDbContext>();
+            db.SysParams.AddRange(new SysParam { Id = Guid.NewGuid(), ApplicationId = app, Key = "galrevan-BorrowVoteSetting-TitleName", Value = "PHIẾU MƯỢN" },
+                new SysParam { Id = Guid.NewGuid(), ApplicationId = app, Key = "galrevan-BorrowVoteSetting-ProvinceName", Value = "Huế" });
+            db.OrderGroups.Add(order);
+            db.SaveChanges();
+        }
+        Assert.Equal("Địa lý|DKCB0200||15/03/2025", Rows(Sheet(await Post($"OrderSupplierService/GetFileExcelBorrowVote?orderId={order.Id}", "{}", app)), 10, 10, 5)[0][2..]);
     }
 
     [Fact]
@@ -166,10 +212,9 @@ public class CirculationExportTests : IClassFixture<SLibraryFactory>
     {
         var none = Guid.NewGuid();
         var exportFile = Path.Combine(AppContext.BaseDirectory, "ExportFile");
-        // The statistic answers with the list's template, TemplateBorrowExcel.xlsx, unchanged.
-        var listTemplate = File.ReadAllBytes(Path.Combine(exportFile, "TemplateBorrowExcel.xlsx"));
-        Assert.Equal(listTemplate, await Post("BorrowExcelService/GetFileExcel", Loans, none));
-        Assert.Equal(listTemplate, await Post("BorrowExcelService/GetFileExcelStatistic", Loans, none));
+        // Each list answers with its own template unchanged.
+        Assert.Equal(File.ReadAllBytes(Path.Combine(exportFile, "TemplateBorrowExcel.xlsx")), await Post("BorrowExcelService/GetFileExcel", Loans, none));
+        Assert.Equal(File.ReadAllBytes(Path.Combine(exportFile, "TemplateBorrowExcel2.xlsx")), await Post("BorrowExcelService/GetFileExcelStatistic", Loans, none));
         Assert.Equal(File.ReadAllBytes(Path.Combine(exportFile, "TemplateBorrowVote.xlsx")),
             await Post($"OrderSupplierService/GetFileExcelBorrowVote?orderId={Guid.NewGuid()}", "{}", none));
         foreach (var route in new[] { "BorrowTicketService/GetFileExcelBorrowTicket", "BringExpiredBookService/GetFileExcelExpiredBook", "BorrowStatusService/GetFileExcel", "OrderSupplierService/GetFileExcelAdditionalStatistics", "OrderSupplierService/GetFileExcelBorrowingRate" })
@@ -204,6 +249,19 @@ public class CirculationExportTests : IClassFixture<SLibraryFactory>
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         return await response.Content.ReadAsByteArrayAsync();
     }
+
+    /// <summary>Posts the route twice at once; both answers succeed and read alike.</summary>
+    private async Task<byte[]> PostTwice(string route, string json)
+    {
+        var both = await Task.WhenAll(Post(route, json), Post(route, json));
+        Assert.Equal(Content(both[0]), Content(both[1]));
+        return both[0];
+    }
+
+    /// <summary>The sheets, shared strings or document body of a workbook or Word file.</summary>
+    private static string Content(byte[] bytes) => string.Concat(new ZipArchive(new MemoryStream(bytes)).Entries
+        .Where(x => x.FullName.StartsWith("xl/worksheets/") || x.FullName is "xl/sharedStrings.xml" or "word/document.xml")
+        .Select(x => new StreamReader(x.Open()).ReadToEnd()));
 
     private static StringContent Json(string json) => new(json, Encoding.UTF8, "application/json");
 

@@ -9,6 +9,8 @@ using GALREVAN.Dictionary.Entities;
 using GALREVAN.Framework.Entities.Metadata;
 using GALREVAN.Identity.DB.Entities;
 using GALREVAN.SLibrary.DB;
+using GALREVAN.SLibrary.ExcelFlow.Business;
+using GALREVAN.SLibrary.Models;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using UglyToad.PdfPig;
@@ -86,6 +88,19 @@ public class ReaderCardTests : IClassFixture<SLibraryFactory>
         }
         return await _client.PostAsync(Route + method, form);
     }
+
+    /// <summary>Posts twice at once; both answers succeed and read alike.</summary>
+    private async Task<byte[]> Twice(string method, string json)
+    {
+        var both = await Task.WhenAll(Post(method, json), Post(method, json));
+        var first = await Bytes(both[0]);
+        Assert.Equal(Content(first), Content(await Bytes(both[1])));
+        return first;
+    }
+
+    private static string Content(byte[] bytes) => string.Concat(new ZipArchive(new MemoryStream(bytes)).Entries
+        .Where(x => x.FullName.StartsWith("xl/worksheets/") || x.FullName is "xl/sharedStrings.xml" or "word/document.xml")
+        .Select(x => new StreamReader(x.Open()).ReadToEnd()));
 
     private static byte[] Workbook(byte[] template, params (string Cell, string Value)[] cells)
     {
@@ -168,32 +183,34 @@ public class ReaderCardTests : IClassFixture<SLibraryFactory>
     public async Task ReaderAndSupplierListsHoldTheirRowsInExcelAndWord()
     {
         const string readers = "{\"Codes\":[\"000101\",\"000102\"]}";
-        var list = Sheet(await Bytes(await Post("GetFileExcel", readers)));
+        var list = Sheet(await Twice("GetFileExcel", readers));
         Assert.Equal(new[] { "1", "000101", "Lê Văn Cường", "Học sinh", "Sinh viên", "31/12/2026", "Kích hoạt" }, list.Range("A4:G4").Cells().Select(x => x.GetString()));
         Assert.Equal("Hủy thẻ", list.Cell("G5").GetString());
         Assert.Equal(XLBorderStyleValues.Thin, list.Cell("G5").Style.Border.BottomBorder);
 
-        var renewal = Sheet(await Bytes(await Post("GetFilterRenewalExcel", readers)));
+        var renewal = Sheet(await Twice("GetFilterRenewalExcel", readers));
         Assert.Equal("Lê Văn Cường\n0901234567\n12 Lê Lợi", renewal.Cell("C4").GetString());
         Assert.Equal(new[] { "20-11-1999", "Học sinh", "10-01-2026", "31/12/2026", "N/Ađ", "Hủy thẻ" }, renewal.Range("D5:I5").Cells().Select(x => x.GetString()));
         Assert.Equal("50000đ", renewal.Cell("H4").GetString());
         Assert.Equal("Tổng số thẻ bạn đọc : 2", renewal.Cell("A7").GetString());
 
-        var suppliers = Sheet(await Bytes(await Post("GetSupplierExcelAsync", "{\"Type\":\"supplier\"}")));
+        var suppliers = Sheet(await Twice("GetSupplierExcelAsync", "{\"Type\":\"supplier\"}"));
         Assert.Equal(new[] { "NCC01", "Nhà sách Fahasa", "0281234567", "fahasa@example.com", "60 Lê Lợi", "15/01/2026", "Đang hoạt động" }, suppliers.Range("A3:G3").Cells().Select(x => x.GetString()));
         Assert.Equal(new[] { "161B Lý Chính Thắng", "20/02/2026", "Không hoạt động" }, suppliers.Range("E4:G4").Cells().Select(x => x.GetString()));
         Assert.Equal("", Sheet(await Bytes(await Post("GetSupplierExcelAsync", "{\"Type\":\"none\"}"))).Cell("A3").GetString());
 
-        var renewalWord = WordText(await Bytes(await Post("GetFilterRenewalWord", readers)));
+        var renewalWord = WordText(await Twice("GetFilterRenewalWord", readers));
         Assert.Matches("THẺ BẠN ĐỌC.*Lệ phí.*000101.*Lê Văn Cường.*50000đ.*000102.*Phạm Thị Dung.*20-11-1999.*Tổng số thẻ bạn đọc : 2", renewalWord);
-        var supplierWord = WordText(await Bytes(await Post("GetSupplierWordAsync", "{\"Type\":\"supplier\"}")));
+        var supplierWord = WordText(await Twice("GetSupplierWordAsync", "{\"Type\":\"supplier\"}"));
         Assert.Matches("Danh sách nhà cung cấp.*Trạng thái.*NCC01.*Nhà sách Fahasa.*Đang hoạt động.*NCC02.*161B Lý Chính Thắng.*Không hoạt động", supplierWord);
     }
 
     [Fact]
     public async Task InfoSheetFillsOneReaderAndFailsForAnUnknownCode()
     {
-        var info = Sheet(await Bytes(await _client.GetAsync(Route + "GetInfoUserCard?code=000101")));
+        var infos = await Task.WhenAll(_client.GetAsync(Route + "GetInfoUserCard?code=000101"), _client.GetAsync(Route + "GetInfoUserCard?code=000101"));
+        Assert.Equal(Content(await Bytes(infos[1])), Content(await Bytes(infos[0])));
+        var info = Sheet(await Bytes(infos[0]));
         Assert.Equal(new[] { "SỐ: 000101", "Họ và tên: Lê Văn Cường", "Năm sinh: 05/03/2001", "Chỗ ở hiện tại: 12 Lê Lợi", "Là độc giả thư viện từ ngày: 10/01/2026", "Số điện thoại: 0901234567", "(Ký tên)" },
             new[] { "C1", "C3", "C5", "C9", "C10", "C11", "C13" }.Select(x => info.Cell(x).GetString().TrimEnd('\u00A0')));
         Assert.NotEqual(HttpStatusCode.OK, (await _client.GetAsync(Route + "GetInfoUserCard?code=000103")).StatusCode);
@@ -236,6 +253,21 @@ public class ReaderCardTests : IClassFixture<SLibraryFactory>
         var sheet = Pdf(await Bytes(await Post("GetManyReaderCards?option=not-barcode", "{\"startCode\":101,\"endCode\":103}")));
         Assert.Contains("/Count 1", sheet);
         Assert.Contains("/MediaBox[0 0 595 842]", sheet.Replace(" [", "["));
+
+        // A reader whose stored photo is missing still gets a card, alone or on the sheet, and
+        // the sheet's stream can be read by the caller.
+        using (var scope = _factory.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<SLibraryDbContext>();
+            var lost = Partner("reader-card", "000104", "Đặng Văn Hùng", "2000-01-01", "32");
+            lost.ImageUrl = $"{_factory.ApplicationId}/reader-card/000104.jpg";
+            db.ResPartners.Add(lost);
+            db.SaveChanges();
+            Assert.Matches("Số thẻ: ?000104", PdfDocument.Open(await Bytes(await _client.GetAsync(Route + "GetReaderCards?code=000104"))).GetPage(1).Text);
+            var cards = await scope.ServiceProvider.GetRequiredService<IReaderCardService>().GetManyReaderCards(_factory.ApplicationId, new ReaderCardQueryModel { codes = ["000101", "000104"] }, null, null);
+            Assert.True(cards.CanRead);
+            Assert.Contains("000104", PdfDocument.Open(cards.ToArray()).GetPage(1).Text);
+        }
         var tooMany = await Post("GetManyReaderCards", "{\"codes\":[" + string.Join(",", Enumerable.Range(0, 101).Select(i => $"\"B{i:000}\"")) + "]}");
         Assert.Equal(HttpStatusCode.BadRequest, tooMany.StatusCode);
         Assert.Contains("vượt quá giới hạn 100", await tooMany.Content.ReadAsStringAsync());
@@ -248,5 +280,7 @@ public class ReaderCardTests : IClassFixture<SLibraryFactory>
         Assert.Equal(new[] { "000101", "000102" }, page["Content"]!.Select(x => (string)x["Code"]));
         Assert.Equal(HttpStatusCode.BadRequest, (await Post("GetManyReaderCardsByCodes?startCode=0&endCode=1001", "{}")).StatusCode);
         Assert.Equal(2, JsonConvertList(await Bytes(await Post("GetPartnerEntities", "{\"Type\":\"supplier\",\"PageSize\":1}"))).Count);
+        // Asked from the second page on, every page is still read once.
+        Assert.Equal(new[] { "NCC01", "NCC02" }, JsonConvertList(await Bytes(await Post("GetPartnerEntities", "{\"Type\":\"supplier\",\"PageSize\":1,\"CurrentPage\":2}"))).Select(x => x.Code).Order());
     }
 }

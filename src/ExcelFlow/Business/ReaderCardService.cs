@@ -222,7 +222,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
 		public async Task<MemoryStream> GetFileExcel(Guid applicationId, ResPartnerQueryModel queryModel)
         {
             string templateFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, @"TemplateCardReaderExport.xlsx");
-            string vituralFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, @"Virtual_TemplateCardReaderExport.xlsx");
+            string vituralFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, $@"Virtual_{Guid.NewGuid()}_TemplateCardReaderExport.xlsx");
             List<ResPartnerEntity> resPartners = await GetPartnerEntities(applicationId, queryModel);
             ExcelFileHandler? handler = null;
             try
@@ -579,12 +579,13 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
         }
 
         /// <summary>
-        /// Loads every page. The first request uses whatever page queryModel already holds, then
-        /// pages 2 to TotalPages follow. queryModel.CurrentPage is left on the last page fetched.
+        /// Loads every page, from page 1 to TotalPages. queryModel.CurrentPage is left on the last
+        /// page fetched.
         /// </summary>
         public async Task<List<ResPartnerEntity>> GetPartnerEntities(Guid applicationId, ResPartnerQueryModel queryModel)
         {
             List<ResPartnerEntity> resPartners = new List<ResPartnerEntity>();
+            queryModel.CurrentPage = 1;
             Pagination<ResPartnerEntity> response = await this._resPartnerService.GetAllAsync(applicationId, queryModel);
             if (response != null || response.Content.Any())
             {
@@ -603,7 +604,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 }
                 catch (Exception ex)
                 {
-
+                    throw new ArgumentException(ex.Message, ex);
                 }
             }
             return resPartners;
@@ -715,14 +716,15 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 fileName = Path.Combine(Constants.ExcelFlowConstants.FolderPath, "defaultavatar.jpg");
                 imageStream = new FileStream(fileName, FileMode.Open);
             }
-            PdfBitmap image = new PdfBitmap(imageStream);
+            PdfBitmap image = imageStream == null ? null : new PdfBitmap(imageStream);
 
             float imageWidth = 50;
             float imageHeight = 68;
 
             RectangleF bounds = new RectangleF(textY + 5, -(textX + 115), imageWidth, imageHeight);
 
-            graphics.DrawImage(image, bounds);
+            // A stored photo that cannot be opened leaves the photo box empty.
+            if (image != null) graphics.DrawImage(image, bounds);
 
             // The title row sits at h = 244 − 120 = 124. Each later row moves 20 points closer to
             // the left edge, and the issue-date value moves 13.
@@ -1010,7 +1012,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 // the right of the card's left edge, in rotated coordinates.
                 RectangleF bounds = new RectangleF(y + 5 + textY, -(x + 115 + textX), imageWidth, imageHeight);
 
-                graphics.DrawImage(image, bounds);
+                // A stored photo that cannot be read leaves the photo box empty.
+                if (image != null) graphics.DrawImage(image, bounds);
 
                 // h is the card's horizontal text position in rotated space. Per card it moves by
                 // −80, −20, −20, −20, −20 and −13, a total of −173. The +350 after the card gives
@@ -1103,18 +1106,16 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 }
             }
 
-            using (MemoryStream stream = new MemoryStream())
-            {
-                document.Save(stream);
-                return stream;
-            }
+            MemoryStream stream = new MemoryStream();
+            document.Save(stream);
+            return stream;
         }
 
 
         public async Task<MemoryStream> GetFilterRenewalExcel(Guid applicationId, ResPartnerQueryModel queryModel)
         {
             string templateFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, @"TemplateReaderRenewal.xlsx");
-            string vituralFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, @"Virtual_TemplateReaderRenewal.xlsx");
+            string vituralFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, $@"Virtual_{Guid.NewGuid()}_TemplateReaderRenewal.xlsx");
             List<ResPartnerEntity> resPartners = await GetPartnerEntities(applicationId, queryModel);
             ExcelFileHandler? handler = null;
             try
@@ -1217,7 +1218,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
         public async Task<MemoryStream> GetFilterRenewalWord(Guid applicationId, ResPartnerQueryModel queryModel)
         {
             string templateFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, @"TemplateCatalogingWord.docx");
-            string virtualFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, @"Virtual_TemplateCatalogingWord.docx");
+            string virtualFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, $@"Virtual_{Guid.NewGuid()}_TemplateCatalogingWord.docx");
 
             List<ResPartnerEntity> resPartners = await GetPartnerEntities(applicationId, queryModel);
             WordFileHandler? handler = null;
@@ -1354,7 +1355,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
 
             string vituralFile = Path.Combine(
                 Constants.ExcelFlowConstants.FolderPath,
-                "Virtual_TemplateSupplier.xlsx");
+                $"Virtual_{Guid.NewGuid()}_TemplateSupplier.xlsx");
 
             List<ResPartnerEntity> suppliers = await GetPartnerEntities(applicationId, queryModel);
             ExcelFileHandler? handler = null;
@@ -1432,7 +1433,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
 
             string virtualFile = Path.Combine(
                 Constants.ExcelFlowConstants.FolderPath,
-                "Virtual_TemplateSupplier.docx");
+                $"Virtual_{Guid.NewGuid()}_TemplateSupplier.docx");
 
             List<ResPartnerEntity> suppliers = await GetPartnerEntities(applicationId, queryModel);
             WordFileHandler? handler = null;
@@ -1615,7 +1616,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
         public async Task<MemoryStream> GetInfoUserCard(Guid applicationId, string code)
         {
             string templateFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, @"TemplateInfoUserCard.xlsx");
-            string vituralFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, @"Virtual_TemplateInfoUserCard.xlsx");
+            string vituralFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, $@"Virtual_{Guid.NewGuid()}_TemplateInfoUserCard.xlsx");
             var resPartner = await _resPartnerService.FindByCodeAsync(applicationId, "reader-card", code);
             if (resPartner == null)
             {

@@ -38,7 +38,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
         public async Task<MemoryStream> GetFileExcel(Guid applicationId, string rootPath, string fileName, OrderLineItemQueryModel queryModel)
         {
             var templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateBorrowExcel.xlsx");
-            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateBorrowExcel.xlsx");
+            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowExcel.xlsx");
             var result = new GALREVAN.Framework.Common.Pagination<BaseOrderLineItemEntity>();
             // The requested page size is overwritten, so only this page of results is exported.
             queryModel.PageSize = 500;
@@ -97,7 +97,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
         public async Task<MemoryStream> GetFileWord(Guid applicationId, string rootPath, string fileName, OrderLineItemQueryModel queryModel)
         {
             var templateFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), "TemplateBorrowWord.docx");
-            var virtualFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), "virtual_TemplateBorrowWord.docx");
+            var virtualFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), $"virtual_{Guid.NewGuid()}_TemplateBorrowWord.docx");
             var result = new GALREVAN.Framework.Common.Pagination<BaseOrderLineItemEntity>();
             queryModel.PageSize = 999;
             result = await this._orderLineItemRepository.GetAllAsync(applicationId, new OrderLineItemQueryModel()
@@ -124,7 +124,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
                 File.Copy(templateFile, virtualFile, true);
                 handler = new WordFileHandler(virtualFile, FileMode.Open);
                 // Build document
-                BuildWordOrder(handler, result.Content.ToList());
+                await BuildWordOrder(handler, result.Content.ToList());
                 // Save file word
                 return await Task.FromResult(handler.SaveMemoryStream());
             }
@@ -202,7 +202,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
         public async Task<MemoryStream> GetFileExcelStatistic(Guid applicationId, string rootPath, string fileName, OrderLineItemQueryModel queryModel)
         {
             var templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateBorrowExcel2.xlsx");
-            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateBorrowExcel2.xlsx");
+            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowExcel2.xlsx");
             var result = new GALREVAN.Framework.Common.Pagination<BaseOrderLineItemEntity>();
             result = await this._orderLineItemRepository.GetAllAsync(applicationId, new OrderLineItemQueryModel()
             {
@@ -213,12 +213,14 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
                 OrderStatusObj = queryModel.OrderStatusObj,
                 Sort = queryModel.Sort,
                 OrigLineItemId = queryModel.OrigLineItemId,
+                ListOrderStatusObj = queryModel.ListOrderStatusObj,
+                ListItemId = queryModel.ListItemId,
             });
 
-            // With no data this returns the detailed-sheet template, not TemplateBorrowExcel2.
+            // With no data this returns the statistic template, TemplateBorrowExcel2.
             if (result == null || !result.Content.Any())
             {
-                return await ExcelHepler.GetFileTemplate(ExcelFlowConstants.FolderPath, "TemplateBorrowExcel.xlsx");
+                return await ExcelHepler.GetFileTemplate(ExcelFlowConstants.FolderPath, "TemplateBorrowExcel2.xlsx");
             }
             ExcelFileHandler handler = null;
             try
@@ -342,9 +344,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
             // Trị giá:
             workSheet.Range[$"A{rowSum + 5}:F{rowSum + 5}"].Merge();
             workSheet.Range[$"A{rowSum + 5}:F{rowSum + 5}"].Text = $"Trị giá: " + totalAmount;
-            // The comma-stripped total must fit in an int. A total above int.MaxValue makes
-            // Convert.ToInt32 throw and aborts the export.
-            var amountInWords = NumberToVietnameseWord(Convert.ToInt32(totalAmount.Replace("đ", "").Replace(",", "").Trim()));
+            // The total, stripped of the culture's group separators, must fit in an int. A total
+            // above int.MaxValue makes Convert.ToInt32 throw and aborts the export.
+            var amountInWords = NumberToVietnameseWord(Convert.ToInt32(totalAmount.Replace("đ", "").Replace(NumberFormatInfo.CurrentInfo.NumberGroupSeparator, "").Trim()));
             workSheet.Range[$"A{rowSum + 6}:F{rowSum + 6}"].Merge();
             workSheet.Range[$"A{rowSum + 6}:F{rowSum + 6}"].Text = $"(Trị giá: " + amountInWords + " đồng)";
             workSheet.Range[$"A{rowSum + 6}:F{rowSum + 6}"].CellStyle.Font.Italic = true;
@@ -581,6 +583,13 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
                     hundreds = hundreds % 100;
                 }
 
+                // A lone unit after a hundreds digit or a higher group is read after "linh", so
+                // 105 becomes "một trăm linh năm".
+                if (hundreds > 0 && hundreds < 10 && number >= 100)
+                {
+                    result += "linh ";
+                }
+
                 if (hundreds >= 10)
                 {
                     if (hundreds >= 20)
@@ -590,8 +599,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
                     }
                     else
                     {
-                        // For 10 to 19, "mười" is written and 10 is subtracted, so 15 becomes
-                        // "mười năm".
+                        // For 10 to 19, "mười" is written and 10 is subtracted.
                         result += teens[1] + " ";
                         hundreds -= 10;
                     }
@@ -599,7 +607,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
 
                 if (hundreds > 0)
                 {
-                    result += units[hundreds];
+                    // After a tens word 5 reads "lăm", and from twenty on 1 reads "mốt", so 15
+                    // becomes "mười lăm" and 21 "hai mươi mốt".
+                    result += number % 100 >= 10 && hundreds == 5 ? "lăm" : number % 100 >= 20 && hundreds == 1 ? "mốt" : units[hundreds];
                 }
             }
 

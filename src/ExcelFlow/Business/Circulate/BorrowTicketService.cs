@@ -63,7 +63,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
             {
                 case "borrow-ticket":
                     templateFile = Path.Combine(_folderPath, "TemplateBorrowTicket.xlsx");
-                    vituralFile = Path.Combine(_folderPath, "Virtual_TemplateBorrowTicket.xlsx");
+                    vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowTicket.xlsx");
                     // With no matching records the untouched template is returned and no working
                     // copy is made.
                     if (orderGroups is null || !orderGroups.Content.Any())
@@ -73,7 +73,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
                     break;
                 case "history-borrow":
                     templateFile = Path.Combine(_folderPath, "TemplateHistoryBorrow.xlsx");
-                    vituralFile = Path.Combine(_folderPath, "Virtual_TemplateHistoryBorrow.xlsx");
+                    vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateHistoryBorrow.xlsx");
                     if (orderGroups is null || !orderGroups.Content.Any())
                     {
                         return await ExcelHelper.GetFileTemplate(_folderPath, "TemplateHistoryBorrow.xlsx");
@@ -86,8 +86,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
             ImportExportHepler.ExcelFileHandler handler = null;
             try
             {
-                // File.Copy does not overwrite, so a working copy already present at this fixed
-                // path makes the export fail; concurrent exports of the same kind share that path.
+                // Each call copies the template to a working file of its own name, so concurrent
+                // exports of the same kind do not meet.
                 File.Copy(templateFile, vituralFile);
 
                 handler = new ImportExportHepler.ExcelFileHandler(vituralFile, FileMode.Open);
@@ -118,8 +118,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
             {
                 handler?.Dispose();
 
-                // Runs even after a failed copy, removing the working copy so the next export of
-                // this kind can recreate it.
+                // Runs even after a failed copy, removing this call's working copy.
                 File.Delete(vituralFile);
             }
         }
@@ -186,11 +185,10 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
         //GetUserName
         public string GetUserNameById(List<IdentityServiceEntities.IdmUser> users, Guid userId)
         {
-            // The user list must contain the id; otherwise user is null and reading Name throws,
-            // aborting the export.
+            // An id missing from the user list, e.g. a deleted user, gives an empty name.
             var user = users.Where(x => x.Id == userId).FirstOrDefault();
 
-            return user.Name;
+            return user?.Name ?? "";
         }
     }
 }

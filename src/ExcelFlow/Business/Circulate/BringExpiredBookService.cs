@@ -35,9 +35,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
         private async Task<MemoryStream> GetFileExcelType(Guid applicationId, OrderServiceBusiness.OrderLineItemQueryModel queryModel, string type)
         {
             var templateFile = Path.Combine(_folderPath, "TemplateBringExpiredBook.xlsx");
-            // Both export types share one working-copy path, so a borrowed and an overdue export
-            // running together collide on it.
-            var vituralFile = Path.Combine(_folderPath, "Virtual_TemplateBringExpiredBook.xlsx");
+            // Each call gets a working copy of its own, so exports running together do not collide.
+            var vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBringExpiredBook.xlsx");
 
             // Starts with an empty page so an unknown type falls through to the blank-template
             // return below.
@@ -97,8 +96,6 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
             ExcelFileHandler handler = null;
             try
             {
-                // File.Copy does not overwrite, so a working copy left at this path makes the
-                // export fail until it is removed.
                 File.Copy(templateFile, vituralFile);
 
                 handler = new ExcelFileHandler(vituralFile, FileMode.Open);
@@ -118,8 +115,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
             {
                 handler?.Dispose();
 
-                // Deletes the working copy even on failure so later exports can copy the template
-                // again.
+                // Deletes this call's working copy, even on failure.
                 File.Delete(vituralFile);
             }
         }

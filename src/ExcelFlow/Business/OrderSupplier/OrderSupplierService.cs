@@ -66,7 +66,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
             if (type.Equals("supplier-orders"))
             {
                 templateFile = Path.Combine(_folderPath, "TemplateAdditionalStatistics.xlsx");
-                vituralFile = Path.Combine(_folderPath, "Virtual_TemplateAdditionalStatistics.xlsx");
+                vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateAdditionalStatistics.xlsx");
                 if (data == null || !data.Content.Any())
                 {
                     return await ExcelHelper.GetFileTemplate(_folderPath, "TemplateAdditionalStatistics.xlsx");
@@ -75,7 +75,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
             if (type.Equals("borrow"))
             {
                 templateFile = Path.Combine(_folderPath, "TemplateBorrowingRate.xlsx");
-                vituralFile = Path.Combine(_folderPath, "Virtual_TemplateBorrowingRate.xlsx");
+                vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowingRate.xlsx");
                 if (data == null || !data.Content.Any())
                 {
                     return await ExcelHelper.GetFileTemplate(_folderPath, "TemplateBorrowingRate.xlsx");
@@ -86,9 +86,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
 
             try
             {
-                // The handler edits a working copy and never the template itself. File.Copy here
-                // does not overwrite, so the finally block deleting the copy is what lets the next
-                // call copy again.
+                // The handler edits a working copy of this call's own and never the template
+                // itself; the finally block deletes the copy.
                 File.Copy(templateFile, vituralFile);
                 handler = new ExcelFileHandler(vituralFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
@@ -137,7 +136,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
                await connection.QueryAsync<ThongKeTiLeDatMuonResponseModel>
                ("BctkTiLeDatMuon", parameters, null, null, CommandType.StoredProcedure);
             templateFile = Path.Combine(_folderPath, "TemplateBorrowingRate.xlsx");
-            vituralFile = Path.Combine(_folderPath, "Virtual_TemplateBorrowingRate.xlsx");
+            vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowingRate.xlsx");
             // An empty result returns the plain template instead of an empty filled sheet.
             if (data == null || !data.Any())
             {
@@ -244,7 +243,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
         {
 
             string templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateBorrowVote.xlsx");
-            string virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateBorrowVote.xlsx");
+            string virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowVote.xlsx");
 
             // When no order matches, the unfilled template is returned instead of an error.
             IOrderGroup? order = await _orderService.FindAsync(applicationId, (OrderId)orderId);
@@ -332,8 +331,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
                 workSheet.Range[$"B{initialRow}"].Text = item.ItemName;
                 workSheet.Range[$"B{initialRow}"].CellStyle.WrapText = true;
                 workSheet.Range[$"C{initialRow}"].Text = item.ItemId;
-                // NgayMuon is parsed with the current culture and reformatted as day/month/year.
-                workSheet.Range[$"D{initialRow}"].Text = DateTime.Parse(ExcelHepler.GetFieldValue(item.MetadataContentObjs, "NgayMuon")).ToString("dd/MM/yyyy");
+                // NgayMuon is parsed with the current culture and reformatted as day/month/year; a
+                // missing or unreadable value leaves the cell blank.
+                workSheet.Range[$"D{initialRow}"].Text = DateTime.TryParse(ExcelHepler.GetFieldValue(item.MetadataContentObjs, "NgayMuon"), out DateTime ngayMuon) ? ngayMuon.ToString("dd/MM/yyyy") : "";
                 workSheet.Range[$"E{initialRow}"].Text = order.CustomTermEndDate?.ToString("dd/MM/yyyy");
                 workSheet.Range[$"A{initialRow}:E{initialRow}"].BorderAround(ExcelLineStyle.Thin, Color.Black);
 
@@ -381,7 +381,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
         public async Task<MemoryStream> GetFileExcelShoppingPlan(Guid applicationId, OrderLineItemQueryModel queryModel)
         {
             string templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateShoppingPlan.xlsx");
-            string virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateShoppingPlan.xlsx");
+            string virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateShoppingPlan.xlsx");
 
             // Paging is forced to the first page of 999 lines, so at most 999 line items are
             // listed.
@@ -434,7 +434,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
                 workSheet.Range[$"B{initialRow}"].CellStyle = leftStyle;
                 workSheet.Range[$"C{initialRow}"].Text = item.CreatedOnDate?.ToString("dd-MM-yyyy") ?? "";
                 workSheet.Range[$"C{initialRow}"].CellStyle = rightStyle;
-                workSheet.Range[$"D{initialRow}"].Text = item.CreatedOnDate?.ToString("dd-MM-yyyy") ?? "";
+                workSheet.Range[$"D{initialRow}"].Text = DateTime.TryParse(ExcelHepler.GetFieldValue(item.MetadataContentObjs, "NgayNhanHang"), out DateTime ngayNhanHang) ? ngayNhanHang.ToString("dd-MM-yyyy") : "";
                 workSheet.Range[$"D{initialRow}"].CellStyle = rightStyle;
                 workSheet.Range[$"E{initialRow}"].Text = item.ItemId ?? "";
                 workSheet.Range[$"E{initialRow}"].CellStyle = centerStyle;
@@ -450,7 +450,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
         public async Task<MemoryStream> GetFileWordShoppingPlan(Guid applicationId, OrderLineItemQueryModel queryModel)
         {
             string templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateShoppingPlan.docx");
-            string virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateShoppingPlan.docx");
+            string virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateShoppingPlan.docx");
 
             queryModel.CurrentPage = 1;
             queryModel.PageSize = 999;
@@ -465,10 +465,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
 
             try
             {
-                // The copy overwrites any leftover working file of the same name.
                 File.Copy(templateFile, virtualFile, true);
                 handler = new WordFileHandler(virtualFile, FileMode.Open);
-                BuildWorkSheetWordShoppingPlan(handler, data.Content.ToList()!);
+                await BuildWorkSheetWordShoppingPlan(handler, data.Content.ToList()!);
 
                 return await Task.FromResult(handler.SaveMemoryStream());
             }
@@ -537,7 +536,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
                 table[row, 0].AddParagraph().AppendText($"{item.ItemName ?? ""}");
                 table[row, 1].AddParagraph().AppendText($"{item.CustomerName}");
                 table[row, 2].AddParagraph().AppendText($"{item.CreatedOnDate?.ToString("dd-MM-yyyy") ?? ""}");
-                table[row, 3].AddParagraph().AppendText($"{item.CreatedOnDate?.ToString("dd-MM-yyyy") ?? ""}");
+                table[row, 3].AddParagraph().AppendText($"{(DateTime.TryParse(ExcelHepler.GetFieldValue(item.MetadataContentObjs, "NgayNhanHang"), out DateTime ngayNhanHang) ? ngayNhanHang.ToString("dd-MM-yyyy") : "")}");
                 table[row, 4].AddParagraph().AppendText($"{item.ItemId ?? ""}");
                 table[row, 5].AddParagraph().AppendText($"{Enum.GetName(typeof(LibraryLineItemStatusEnum), item.Status) ?? ""}");
 

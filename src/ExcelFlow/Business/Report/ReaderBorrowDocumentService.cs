@@ -55,7 +55,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Report
 
         /// <summary>
         /// Pages through all order groups 1000 at a time, overwriting paging on the caller's model;
-        /// a failing page is skipped silently.
+        /// a failing page fails the export.
         /// </summary>
         private async Task<List<IOrderGroup>> GetBaseOrder(Guid applicationId, BaseOrderQueryModel queryModel)
         {
@@ -81,8 +81,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Report
                         totalPages = pagination.TotalPages;
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    throw new ArgumentException(ex.Message, ex);
                 }
             }
 

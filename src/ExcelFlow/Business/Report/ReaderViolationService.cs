@@ -65,7 +65,10 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Report
                 // starting in row 2 under the template header.
                 worksheet.Range[$"E{i + 2}"].Text = paymentEntities[i]?.Amount.ToString("N0") ?? "";
             }
-            worksheet.Range[$"A2:E{paymentEntities.Count + 1}"].CellStyle = styleTableRow;
+            if (paymentEntities.Count > 0)
+            {
+                worksheet.Range[$"A2:E{paymentEntities.Count + 1}"].CellStyle = styleTableRow;
+            }
         }
 
         /// <summary>
@@ -94,7 +97,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Report
                     // shorten the loop, unless the first answer reported a single page.
                     if (totalPages == 1) { totalPages = result.TotalPages; }
                 }
-                catch { }
+                catch (Exception e) { throw new ArgumentException(e.Message, e); }
             }
             return baseOrderFormPayments;
         }

@@ -139,8 +139,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.TrackingLog
             // grows after page 1; with 3 pages it runs pages 1, 2 and 3.
             for (int page = 1; page <= totalPages; page++)
             {
-                // Any exception on a page, including a null response reaching TotalPages, is
-                // swallowed, so that page's rows are silently left out.
+                // Any exception on a page, including a null response reaching TotalPages, fails
+                // the export.
                 try
                 {
                     queryModel.CurrentPage = page;
@@ -157,8 +157,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.TrackingLog
                         totalPages = pagination.TotalPages;
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    throw new ArgumentException(ex.Message, ex);
                 }
             }
 
@@ -191,8 +192,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.TrackingLog
                         totalPages = pagination.TotalPages;
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    throw new ArgumentException(ex.Message, ex);
                 }
             }
 
@@ -225,8 +227,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.TrackingLog
                         totalPages = pagination.TotalPages;
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    throw new ArgumentException(ex.Message, ex);
                 }
             }
 
@@ -255,8 +258,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.TrackingLog
                 else
                 {
                     // Later readers start right after the previous block, e.g. start 2 with 3
-                    // items puts the next reader at row 5.
-                    index += trackingLogReaderTypes[i - 1].LineItems.Count();
+                    // items puts the next reader at row 5; a reader with no items takes one row.
+                    index += Math.Max(1, trackingLogReaderTypes[i - 1].LineItems.Count());
                 }
 
                 workSheet.Range[$"A{index}"].Text = trackingLogReaderTypes[i].SoThe;
@@ -276,9 +279,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.TrackingLog
 
                 for (int col = 1; col <= 5; col++)
                 {
-                    // Merges rows index through index + count − 1; with zero items this range runs
-                    // upward by one row.
-                    workSheet[index, col, index - 1 + sachTrongSoMuons.Count, col].Merge();
+                    // Merges rows index through index + count − 1; a reader with zero items keeps
+                    // its single row.
+                    workSheet[index, col, index - 1 + Math.Max(1, sachTrongSoMuons.Count), col].Merge();
                 }
             }
 
