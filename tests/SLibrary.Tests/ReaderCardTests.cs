@@ -254,12 +254,12 @@ public class ReaderCardTests : IClassFixture<SLibraryFactory>
         Assert.Contains("/Count 1", sheet);
         Assert.Contains("/MediaBox[0 0 595 842]", sheet.Replace(" [", "["));
 
-        // A reader whose stored photo is missing still gets a card, alone or on the sheet, and
-        // the sheet's stream can be read by the caller.
+        // A reader whose stored photo is missing and who has no birthday, as the partner import
+        // leaves him, still gets a card, alone or on the sheet; the sheet's stream stays readable.
         using (var scope = _factory.Services.CreateScope())
         {
             var db = scope.ServiceProvider.GetRequiredService<SLibraryDbContext>();
-            var lost = Partner("reader-card", "000104", "Đặng Văn Hùng", "2000-01-01", "32");
+            var lost = Partner("reader-card", "000104", "Đặng Văn Hùng", "", "32");
             lost.ImageUrl = $"{_factory.ApplicationId}/reader-card/000104.jpg";
             db.ResPartners.Add(lost);
             db.SaveChanges();

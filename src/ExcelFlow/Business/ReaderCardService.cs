@@ -756,7 +756,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             h -= 20;
             SizeF measureBirthDate = bodyNormalFont.MeasureString("Ngày sinh: ", stringFormat);
             graphics.DrawString("Ngày sinh: ", bodyNormalFont, CreateBrushFromHex(bodyTextColor.Value), new PointF(imageWidth + 20, -h));
-            graphics.DrawString(DateTime.Parse(Hepler.ExcelHelper.GetFieldValue(resPartner.MetadataContentObjs, "Birthday")).ToString("dd/MM/yyyy"), bodyNormalFont, CreateBrushFromHex(bodyTextColor.Value), new PointF(imageWidth + Convert.ToInt32(measureBirthDate.Width) + 25, -h));
+            graphics.DrawString(DateTime.TryParse(Hepler.ExcelHelper.GetFieldValue(resPartner.MetadataContentObjs, "Birthday"), out DateTime birthday) ? birthday.ToString("dd/MM/yyyy") : "", bodyNormalFont, CreateBrushFromHex(bodyTextColor.Value), new PointF(imageWidth + Convert.ToInt32(measureBirthDate.Width) + 25, -h));
 
             h -= 20;
 
@@ -1047,9 +1047,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 h -= 20;
                 SizeF measureBirthDate = bodyNormalFont.MeasureString("Ngày sinh: ", stringFormat);
                 graphics.DrawString("Ngày sinh: ", bodyNormalFont, CreateBrushFromHex(bodyTextColor.Value), new PointF(imageWidth + 40 + textY, -h));
-                // The birthday metadata must be parseable by DateTime.Parse under the current
-                // culture. Otherwise the whole PDF fails.
-                graphics.DrawString(DateTime.Parse(Hepler.ExcelHelper.GetFieldValue(resPartner.MetadataContentObjs, "Birthday")).ToString("dd/MM/yyyy"), bodyNormalFont, CreateBrushFromHex(bodyTextColor.Value), new PointF(imageWidth + Convert.ToInt32(measureBirthDate.Width) + 45 + textY, -h));
+                // The birthday metadata is read by DateTime.TryParse under the current culture; a
+                // reader without one, as the partner import stores him, gets an empty date.
+                graphics.DrawString(DateTime.TryParse(Hepler.ExcelHelper.GetFieldValue(resPartner.MetadataContentObjs, "Birthday"), out DateTime birthday) ? birthday.ToString("dd/MM/yyyy") : "", bodyNormalFont, CreateBrushFromHex(bodyTextColor.Value), new PointF(imageWidth + Convert.ToInt32(measureBirthDate.Width) + 45 + textY, -h));
 
                 h -= 20;
 
