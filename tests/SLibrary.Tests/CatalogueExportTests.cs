@@ -124,6 +124,11 @@ public class CatalogueExportTests : IClassFixture<SLibraryFactory>
         Assert.Equal(new[] { "Kinh tế học", "", "", "01/04/2024", "-" }, sheet.Row(4).Cells(1, 5).Select(x => x.GetString()));
         Assert.True(sheet.Row(5).IsEmpty());
         Assert.Contains("\nLập trình C#|||05/03/2024|-\nKinh tế học|||01/04/2024|-\n", word);
+        // Two exports at once each work on a copy of their own.
+        var sheets = await Task.WhenAll(Download("ExportDocumentNodeSearchService/GetFileExcelDocumentFile", query), Download("ExportDocumentNodeSearchService/GetFileExcelDocumentFile", query));
+        var words = await Task.WhenAll(Download("ExportDocumentNodeSearchService/GetFileWordDocumentFile", query), Download("ExportDocumentNodeSearchService/GetFileWordDocumentFile", query));
+        Assert.All(sheets, x => Assert.Equal(sheet.Rows(3, 5).Select(r => r.Cells(1, 5).Select(c => c.GetString())), Sheet(x).Rows(3, 5).Select(r => r.Cells(1, 5).Select(c => c.GetString()))));
+        Assert.All(words, x => Assert.Equal(word, WordText(x)));
     }
 
     [Fact]
@@ -151,6 +156,11 @@ public class CatalogueExportTests : IClassFixture<SLibraryFactory>
         Assert.StartsWith("Hình thức hợp đồng: Trọn gói\n", sheet.Cell("C3").GetString());
         Assert.EndsWith("Số tiền hợp đồng: 2000000", sheet.Cell("C3").GetString());
         Assert.Contains("HD-01|Hình thức: Bảo lãnh ngân hàng\nNgân hàng bảo lãnh: VCB\n", word);
+        // Two exports at once each work on a copy of their own.
+        var sheets = await Task.WhenAll(Download("LibraryContract/GetFileExcelContract", query), Download("LibraryContract/GetFileExcelContract", query));
+        var words = await Task.WhenAll(Download("LibraryContract/GetFileWordContract", query), Download("LibraryContract/GetFileWordContract", query));
+        Assert.All(sheets, x => Assert.Equal(sheet.Cell("B3").GetString(), Sheet(x).Cell("B3").GetString()));
+        Assert.All(words, x => Assert.Equal(word, WordText(x)));
     }
 
     [Fact]
@@ -196,15 +206,20 @@ public class CatalogueExportTests : IClassFixture<SLibraryFactory>
         }
         SaveNodes(factory, files.ToArray());
 
-        var response = await client.PostAsync($"/api/{factory.ApplicationId}/ExportDocumentNodeSearchService/GetFolderDocument", Json($$"""{"Id":"{{folder}}"}"""));
+        var folders = Directory.GetDirectories(".");
+        // Two exports of the folder at once, each building it in a working directory of its own.
+        var responses = await Task.WhenAll(Enumerable.Range(0, 2).Select(_ => client.PostAsync($"/api/{factory.ApplicationId}/ExportDocumentNodeSearchService/GetFolderDocument", Json($$"""{"Id":"{{folder}}"}"""))));
 
-        response.EnsureSuccessStatusCode();
-        using var zip = new ZipArchive(await response.Content.ReadAsStreamAsync());
         var root = files[0].Code;
-        Assert.Equal(new[] { root + "/", root + "/a.txt", root + "/b.txt" }, zip.Entries.Select(x => x.FullName).Order());
-        Assert.Equal("nội dung b.txt", new StreamReader(zip.GetEntry(root + "/b.txt").Open()).ReadToEnd());
-        // The job builds the folder under the working directory and leaves it there.
-        Directory.Delete(root, true);
+        foreach (var response in responses)
+        {
+            response.EnsureSuccessStatusCode();
+            using var zip = new ZipArchive(await response.Content.ReadAsStreamAsync());
+            Assert.Equal(new[] { root + "/", root + "/a.txt", root + "/b.txt" }, zip.Entries.Select(x => x.FullName).Order());
+            Assert.Equal("nội dung b.txt", new StreamReader(zip.GetEntry(root + "/b.txt").Open()).ReadToEnd());
+        }
+        // The working directories are gone once the zips are made.
+        Assert.Equal(folders, Directory.GetDirectories("."));
     }
 
     private static MetaField Meta(string name, string value, string text = null) => new() { Id = Guid.NewGuid(), FieldName = name, FieldValues = value, FieldValueTexts = text };

@@ -47,6 +47,10 @@ public class ImportTests : IClassFixture<SLibraryFactory>
         var exported = "CategoryManagementService/GetFile?type=reader-type";
         Assert.Equal(new[] { "SV|Sinh viên|Sinh viên|1|Đang hoạt động", "GV|Giảng viên|Giảng viên|2|Không hoạt động" },
             Rows(Sheet(await Get(exported)), 2, 3, 5));
+        // Exports and the blank form at once each work on a copy of their own.
+        var atOnce = await Task.WhenAll(Get(exported), Get(exported), Get("CategoryManagementService/GetTemplateFile"));
+        Assert.Equal(Rows(Sheet(atOnce[0]), 1, 3, 5), Rows(Sheet(atOnce[1]), 1, 3, 5));
+        Assert.Equal("Mã|Tên|Tên hiển thị|Thứ tự|Trạng thái", Rows(Sheet(atOnce[2]), 1, 1, 5)[0]);
 
         var header = new object[] { "Mã", "Tên", "Tên hiển thị", "Thứ tự", "Trạng thái" };
         Assert.Equal("2", await Upload("CategoryManagementService/ImportByFileExcel?type=reader-type", header,
@@ -112,7 +116,10 @@ public class ImportTests : IClassFixture<SLibraryFactory>
         // The second record has no MARC fields, as the catalogue import leaves them: its card is blank.
         var record = await SaveRecord("PH001", "852j=Kho A; Kho B", "245a=Toán cao cấp", "100a=Nguyễn Văn A", "260b=NXB Giáo dục", "082a=510", "082b=NG-A");
         var bare = await SaveRecord("PH002");
-        var cards = Sheet(await Post("ImportFileNetRecordService/ExportFilePhichOfFileNetRecord", $"{{\"PageSize\":10,\"ListIds\":[\"{record}\",\"{bare}\"]}}"));
+        var cardsQuery = $"{{\"PageSize\":10,\"ListIds\":[\"{record}\",\"{bare}\"]}}";
+        var cards = Sheet(await Post("ImportFileNetRecordService/ExportFilePhichOfFileNetRecord", cardsQuery));
+        var cardsAtOnce = await Task.WhenAll(Post("ImportFileNetRecordService/ExportFilePhichOfFileNetRecord", cardsQuery), Post("ImportFileNetRecordService/ExportFilePhichOfFileNetRecord", cardsQuery));
+        Assert.All(cardsAtOnce, x => Assert.Equal(Rows(cards, 1, 7, 5), Rows(Sheet(x), 1, 7, 5)));
         Assert.Equal(new[] { "Kho A\nKho B", "\nNGUYỄN VĂN A\n     Toán cao cấp  NXB Giáo dục", "510", "NG-A", "", "" },
             new[] { "A1", "C1", "C2", "C3", "A5", "C6" }.Select(x => cards.Cell(x).GetString()));
         Assert.Equal(("\n\n", "C6:E6"), (cards.Cell("C5").GetString().TrimEnd(' '), cards.Cell("C6").MergedRange().RangeAddress.ToString()));
@@ -166,6 +173,16 @@ public class ImportTests : IClassFixture<SLibraryFactory>
             $"2|Tin tức hai|{codes[1]}|Trần B|NXB Giáo dục|80|510||Tóm tắt hai|toán|Chưa số hóa",
             "||||||||||",
         }, rows);
+
+        // A workbook with a title row above the captions: its two records, and no empty one from the row below them.
+        await Upload("LibraryNodeImportExportService/ImportAsync?metaContentType=notice", new object[] { "DANH SÁCH BIÊN MỤC" }, new object[] { "STT", "Nhan đề", "Mã" },
+            new object[] { 1, "Thông báo một", "", "Lê C", "NXB Trẻ", "10", "001", "Sách", "", "", "Đã số hóa" },
+            new object[] { 2, "Thông báo hai", "", "Lê D", "NXB Trẻ", "12", "002", "Sách", "", "", "Chưa số hóa" });
+        var notices = await Until(() => Nodes(x => x.MetaContentType == "notice"), x => x.Count >= 2);
+        Assert.Equal(new[] { "Thông báo hai", "Thông báo một" }, notices.Select(x => x.Name).Order());
+        // Once the job has deleted its uploads, it holds none of them open.
+        await Until(() => Task.FromResult(Directory.GetFiles(_factory.StoragePath, "node-virtual-*", SearchOption.AllDirectories)), x => x.Length == 0);
+        Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd").Select(x => new FileInfo(x).LinkTarget), x => x?.Contains("node-virtual-") == true);
     }
 
     private BaseCategoryEntity Category(string type, string code, string name, int order, byte status) => new()

@@ -272,14 +272,14 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExportNews
         }
         public async Task ImportJobAsync(Guid applicationId, ImportModel importModel, RequestUser actor)
         {
-            // The uploaded file is always deleted afterwards, whether the import succeeds or
-            // fails. So if the job fails after the file is gone, a Hangfire retry returns early or
-            // fails to open the file.
+            // The handler is disposed when the try block ends, and the uploaded file is then
+            // always deleted, whether the import succeeds or fails. So if the job fails after the
+            // file is gone, a Hangfire retry returns early or fails to open the file.
             if (string.IsNullOrEmpty(importModel.ImportPath)) return;
 
             try
             {
-                ExcelFileHandler handler = new ExcelFileHandler(importModel.ImportPath, FileMode.Open);
+                using ExcelFileHandler handler = new ExcelFileHandler(importModel.ImportPath, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 var sheet = handler.GetWorksheet(0);
 
@@ -325,14 +325,14 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExportNews
 
         private async Task<IEnumerable<NodeEntity>> BuildNodeEntities(Guid applicationId, string metaContentType, IWorksheet worksheet)
         {
-            // Counts non-blank rows and then reads that many minus one, starting at sheet row 3.
-            // This assumes the two header rows are non-blank and data rows are contiguous. Blank
-            // rows in between shift the range.
-            var countTotal = worksheet.Rows.Where(x => !x.IsBlank).Count();
+            // Counts non-blank rows less the non-blank ones of the two header rows, and reads that
+            // many, starting at sheet row 3. This assumes data rows are contiguous. Blank rows in
+            // between shift the range.
+            var countTotal = worksheet.Rows.Where(x => !x.IsBlank).Count() - worksheet.Range["A1:K2"].Rows.Count(x => !x.IsBlank);
             var nodes = new List<NodeEntity>();
             // Đọc data từng hàng một, đọc xong 1 node thì lập tức cho vào list nodes
 
-            for (int rowIndex = 0; rowIndex < countTotal - 1; rowIndex++)
+            for (int rowIndex = 0; rowIndex < countTotal; rowIndex++)
             {
                 var metadataContentObjs = new List<MetaField>();
                 var metadataObjs = new List<MetaField>();

@@ -36,7 +36,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.CategoryManagement
         public async Task<MemoryStream> GetTemplateFile()
         {
             var templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateCategoryManagementExcel.xlsx");
-            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateCategoryManagementExcel.xlsx");
+            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateCategoryManagementExcel.xlsx");
 
             ExcelFileHandler? handler = null;
             try
@@ -68,7 +68,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.CategoryManagement
         public async Task<MemoryStream> GetFile(Guid applicationId, string type, BaseCategoryQueryModel queryModel)
         {
             var templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateCategoryManagementExcel.xlsx");
-            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateCategoryManagementExcel.xlsx");
+            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateCategoryManagementExcel.xlsx");
 
             // Categories are read before the file work starts, so a failure here is not rewrapped
             // as ArgumentException.
@@ -77,7 +77,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.CategoryManagement
             ExcelFileHandler? handler = null;
             try
             {
-                // The copy uses the same fixed path as GetTemplateFile and is deleted in finally.
+                // Each call copies to a working file of its own, deleted in finally.
                 System.IO.File.Copy(templateFile, virtualFile, overwrite: true);
                 handler = new ExcelFileHandler(virtualFile, FileMode.Open);
 

@@ -28,7 +28,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Contract
         public async Task<MemoryStream> GetFileExcelContract(Guid applicationId, NodeQueryModel nodoQueryModel)
         {
             string templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateContract.xlsx");
-            string virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateContract.xlsx");
+            string virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateContract.xlsx");
 
             nodoQueryModel.CurrentPage = 1;
             // Only the first page of up to 999 nodes is exported; any further nodes are left out
@@ -45,10 +45,8 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Contract
             ExcelFileHandler? handler = null;
             try
             {
-                // The working copy keeps the shared template untouched. Without overwrite,
-                // File.Copy throws if the copy already exists, so an earlier run that left it
-                // behind, or two exports running at once, fail here and the error comes back as an
-                // ArgumentException.
+                // The working copy keeps the shared template untouched. Each export copies to a
+                // file name of its own, so two exports running at once do not meet.
                 File.Copy(templateFile, virtualFile);
                 handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
@@ -67,9 +65,8 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Contract
             finally
             {
                 handler?.Dispose();
-                // Runs after the handler is disposed so the file is no longer held open. It also
-                // runs when File.Copy itself failed, and then it can delete a working copy that a
-                // concurrent export is still using.
+                // Runs after the handler is disposed so the file is no longer held open; it
+                // deletes only this export's own working copy.
                 File.Delete(virtualFile);
             }
         }
@@ -135,7 +132,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Contract
         public async Task<MemoryStream> GetFileWordContract(Guid applicationId, NodeQueryModel nodoQueryModel)
         {
             string templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateContract.docx");
-            string virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateContract.docx");
+            string virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateContract.docx");
 
             nodoQueryModel.CurrentPage = 1;
             // Same paging as the spreadsheet export: one page of at most 999 nodes, set on the
@@ -152,8 +149,8 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Contract
             WordFileHandler? handler = null;
             try
             {
-                // Unlike the spreadsheet export, this copy overwrites, so a leftover file does not
-                // block the export. Two concurrent exports still share the same working path.
+                // Unlike the spreadsheet export, this copy overwrites; each export still works on a
+                // file name of its own.
                 File.Copy(templateFile, virtualFile, true);
                 handler = new WordFileHandler(virtualFile, FileMode.Open);
 

@@ -39,7 +39,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.ExportDocumentSearch
         public async Task<MemoryStream> GetFileExcelDocumentFile(Guid applicationId, FileSearchQueryModel queryModel, RequestUser actor)
         {
             var templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateFileSearch.xlsx");
-            string virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateFileSearch.xlsx");
+            string virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateFileSearch.xlsx");
 
             queryModel.CurrentPage = 1;
             queryModel.PageSize = 999;
@@ -98,7 +98,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.ExportDocumentSearch
         public async Task<MemoryStream> GetFileWordDocumentFile(Guid applicationId, FileSearchQueryModel queryModel, RequestUser actor)
         {
             var templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateFileSearch.docx");
-            string virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateFileSearch.docx");
+            string virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateFileSearch.docx");
 
             queryModel.CurrentPage = 1;
             queryModel.PageSize = 999;
@@ -114,7 +114,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.ExportDocumentSearch
             {
                 File.Copy(templateFile, virtualFile, true);
                 handler = new WordFileHandler(virtualFile, FileMode.Open);
-                BuildWorkSheetWordDocumentFile(handler, resultSearch.Content.ToList());
+                await BuildWorkSheetWordDocumentFile(handler, resultSearch.Content.ToList());
                 return handler.SaveMemoryStream();
             }
             catch (Exception ex)
@@ -187,7 +187,9 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.ExportDocumentSearch
         public async Task<MemoryStream> GetFolderDocument(Guid applicationId, ExportFolderQueryModel exportFolderQuery, RequestUser actor)
         {
             var getFolder = await _nodeBaseService.FindAsync(applicationId, exportFolderQuery.Id, actor);
-            string folderPath = Path.Combine(getFolder.Code ?? "");
+            // Mỗi lần xuất dùng một thư mục làm việc riêng, xoá sau khi nén
+            string workFolder = Guid.NewGuid().ToString();
+            string folderPath = Path.Combine(workFolder, getFolder.Code ?? "");
             Directory.CreateDirectory(folderPath);
 
             var queryModel = new NodeQueryModel
@@ -199,8 +201,15 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.ExportDocumentSearch
                 PageSize = 999
             };
 
-            await GetFolderDocumentByParentId(applicationId, queryModel, actor, folderPath);
-            return await ZipFolderAsync(folderPath);
+            try
+            {
+                await GetFolderDocumentByParentId(applicationId, queryModel, actor, folderPath);
+                return await ZipFolderAsync(folderPath);
+            }
+            finally
+            {
+                Directory.Delete(workFolder, true);
+            }
         }
 
         private async Task GetFolderDocumentByParentId(

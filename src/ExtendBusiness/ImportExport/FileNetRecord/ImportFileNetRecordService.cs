@@ -207,7 +207,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.FileNetRecord
         public virtual async Task<MemoryStream> ExportFilePhichOfFileNetRecord(Guid applicationId, NodeImportFilePhichModel queryModel, RequestUser actor)
         {
             var templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplatePhich.xlsx");
-            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplatePhich.xlsx");
+            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplatePhich.xlsx");
 
             var hasListIds = queryModel.ListIds != null && queryModel.ListIds.Any();
             queryModel.CurrentPage = 1;
@@ -238,8 +238,8 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.FileNetRecord
                 // Thực hiện copy file cũ
                 File.Copy(templateFile, virtualFile, true);
 
-                // Works on a copy so the template itself is never changed; the copy has a fixed
-                // name and is deleted in the finally block.
+                // Works on a copy so the template itself is never changed; each call's copy has a
+                // name of its own and is deleted in the finally block.
                 handler = new(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 var worksheet = handler.GetWorksheet(0);

@@ -54,7 +54,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.FileNetRecord
         public override async Task<MemoryStream> ExportFilePhichOfFileNetRecord(Guid applicationId, NodeImportFilePhichModel queryModel, RequestUser actor)
         {
             var templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplatePhich.xlsx");
-            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplatePhich.xlsx");
+            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplatePhich.xlsx");
 
             var hasListIds = queryModel.ListIds != null && queryModel.ListIds.Any();
             queryModel.CurrentPage = 1;

@@ -65,9 +65,9 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Report
                 worksheet.Range[$"C{i + 2}"].Text = thongKeDocGiaList[i].NgayMuon.ToString("yyyy-MM-dd");
                 worksheet.Range[$"D{i + 2}"].Text = thongKeDocGiaList[i].SoLuongTaiLieu.ToString();
             }
-            // With an empty list the range becomes A2:D1, which still covers row 1 and row 2, so
-            // the header row also gets the centred style.
-            worksheet.Range[$"A2:D{thongKeDocGiaList.Count + 1}"].CellStyle = styleCenter;
+            // Only written rows get the centred style; an empty list leaves the header row as it is.
+            if (thongKeDocGiaList.Count > 0)
+                worksheet.Range[$"A2:D{thongKeDocGiaList.Count + 1}"].CellStyle = styleCenter;
         }
     }
 }

@@ -60,9 +60,10 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Report
                 worksheet.Range[$"A{i + 2}"].Text = thongKeDocGiaList[i].LoaiTaiLieu;
                 worksheet.Range[$"B{i + 2}"].Text = thongKeDocGiaList[i].SoLuongDocGia.ToString();
             }
-            // The style range ends at row Count + 1, the last row written; for an empty list A2:B1
-            // also takes in the header row.
-            worksheet.Range[$"A2:B{thongKeDocGiaList.Count + 1}"].CellStyle = styleCenter;
+            // The style range ends at row Count + 1, the last row written; an empty list leaves the
+            // header row as it is.
+            if (thongKeDocGiaList.Count > 0)
+                worksheet.Range[$"A2:B{thongKeDocGiaList.Count + 1}"].CellStyle = styleCenter;
         }
     }
 }

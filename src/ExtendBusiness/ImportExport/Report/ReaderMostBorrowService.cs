@@ -60,9 +60,9 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Report
                 // Counts are written as text, so these cells hold strings rather than numbers.
                 worksheet.Range[$"B{i + 2}"].Text = thongKeDocGiaList[i].SoLanGhiMuon.ToString();
             }
-            // Row Count + 1 is the last data row; an empty list gives A2:B1, which reaches back
-            // into the header row.
-            worksheet.Range[$"A2:B{thongKeDocGiaList.Count + 1}"].CellStyle = styleCenter;
+            // Row Count + 1 is the last data row; an empty list leaves the header row as it is.
+            if (thongKeDocGiaList.Count > 0)
+                worksheet.Range[$"A2:B{thongKeDocGiaList.Count + 1}"].CellStyle = styleCenter;
         }
     }
 }

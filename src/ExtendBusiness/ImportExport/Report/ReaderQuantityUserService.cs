@@ -60,9 +60,10 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Report
                 worksheet.Range[$"A{i + 2}"].Text = thongKeDocGiaList[i].KyGiaoNhan.ToString("yyyy-MM-dd");
                 worksheet.Range[$"B{i + 2}"].Text = thongKeDocGiaList[i].SoDocGia.ToString();
             }
-            // The style covers columns A to D even though only A and B are filled; for an empty
-            // list the range A2:D1 also takes in the header row.
-            worksheet.Range[$"A2:D{thongKeDocGiaList.Count + 1}"].CellStyle = styleCenter;
+            // The style covers columns A to D even though only A and B are filled; an empty list
+            // leaves the header row as it is.
+            if (thongKeDocGiaList.Count > 0)
+                worksheet.Range[$"A2:D{thongKeDocGiaList.Count + 1}"].CellStyle = styleCenter;
         }
     }
 }

@@ -52,7 +52,7 @@ public class OrderSupplierTQService : GALREVAN.SLibrary.ExcelFlow.Business.Order
     public override async Task<MemoryStream> GetFileExcelBorrowVote(Guid applicationId, Guid orderId)
     {
         var templateFile = Path.Combine(Constants.ExcelFlowConstants.FolderPath, "TemplateBorrowVoteTQ.xlsx");
-        var virtualFile = Path.Combine(Constants.ExcelFlowConstants.FolderPath, "Virtual_TemplateBorrowVoteTQ.xlsx");
+        var virtualFile = Path.Combine(Constants.ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowVoteTQ.xlsx");
         var order = await _orderService.FindAsync(applicationId, orderId);
         if (order == null)
         {
@@ -62,8 +62,8 @@ public class OrderSupplierTQService : GALREVAN.SLibrary.ExcelFlow.Business.Order
         ExcelFileHandler handler = null;
         try
         {
-            // Works on a copy so the template is never modified; File.Copy throws if the copy
-            // already exists, so two concurrent calls can collide on the same file name.
+            // Works on a copy so the template is never modified; each call's copy has a name of
+            // its own, so two concurrent calls do not collide.
             File.Copy(templateFile, virtualFile);
             handler = new ExcelFileHandler(virtualFile);
             handler.DefaultConfigureExcel();
@@ -140,9 +140,8 @@ public class OrderSupplierTQService : GALREVAN.SLibrary.ExcelFlow.Business.Order
             workSheet.Range[$"C{currentRow}"].Text = item.ItemId;
             workSheet.Range[$"C{currentRow}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignCenter;
             workSheet.Range[$"C{currentRow}"].CellStyle.VerticalAlignment = ExcelVAlign.VAlignCenter;
-            // DateTime.Parse throws on a missing or unparsable loan date, which aborts the whole
-            // sheet.
-            workSheet.Range[$"D{currentRow}"].Text = $"{DateTime.Parse(ExcelHepler.GetFieldValue(item.MetadataContentObjs, "NgayMuon")).ToString("dd/MM/yyyy")}";
+            // A missing or unparsable loan date leaves the cell empty.
+            workSheet.Range[$"D{currentRow}"].Text = DateTime.TryParse(ExcelHepler.GetFieldValue(item.MetadataContentObjs, "NgayMuon"), out var ngayMuon) ? ngayMuon.ToString("dd/MM/yyyy") : "";
             workSheet.Range[$"D{currentRow}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignCenter;
             workSheet.Range[$"D{currentRow}"].CellStyle.VerticalAlignment = ExcelVAlign.VAlignCenter;
             // Every row shows the order-level due date, not a per-item one; it is left empty when

@@ -48,10 +48,8 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.OrderSupplier.TuyenQuang
             // Each request works on a copy of the template so the original file is never written
             // to.
             var filePath = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateBorrowVoteTQ.xlsx");
-            // The copy has a fixed name, so two overlapping requests collide: File.Copy throws if
-            // the copy already exists, and the first request's finally deletes the file the second
-            // one is using.
-            var filePath2 = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateBorrowVoteTQ.xlsx");
+            // The copy has a name of its own per request, so overlapping requests do not collide.
+            var filePath2 = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowVoteTQ.xlsx");
             var order = await _orderService.FindAsync(applicationId, orderId);
             // A missing order returns the unfilled template instead of failing.
             if (order == null)
@@ -120,10 +118,12 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.OrderSupplier.TuyenQuang
             fontHeader.Size = 14;
             fontHeader.FontName = "Times New Roman";
             // The bold 14pt font covers only the characters after the label. For a card number of
-            // 6 characters it spans indexes 8 to 13, the end index being inclusive.
+            // 6 characters it spans indexes 8 to 13, the end index being inclusive; with no card
+            // number there is nothing to set it on.
             var lengthHeader = $"Số thẻ: ".Length;
-            workSheet.Range["D3"].RichText.SetFont(lengthHeader, lengthHeader + cardNumber.Length - 1,
-                fontHeader);
+            if (!string.IsNullOrEmpty(cardNumber))
+                workSheet.Range["D3"].RichText.SetFont(lengthHeader, lengthHeader + cardNumber.Length - 1,
+                    fontHeader);
 
             var items = order.OrderForms?.SelectMany(x => x.LineItems);
             // Sorting on the cancel flag puts non-cancelled lines first, so for each ItemId the
@@ -152,9 +152,9 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.OrderSupplier.TuyenQuang
                 workSheet.Range[$"C{rowIndex}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignCenter;
                 workSheet.Range[$"C{rowIndex}"].CellStyle.VerticalAlignment = ExcelVAlign.VAlignCenter;
 
-                // Throws if the borrow date field is missing or unparsable. The result is printed
+                // A missing or unparsable borrow date leaves the cell empty. The result is printed
                 // as day/month/year whatever format was stored.
-                workSheet.Range[$"D{rowIndex}"].Text = DateTime.Parse(item.MetadataContentObjs.GetFieldValue("NgayMuon")).ToString("dd/MM/yyyy");
+                workSheet.Range[$"D{rowIndex}"].Text = DateTime.TryParse(item.MetadataContentObjs.GetFieldValue("NgayMuon"), out var ngayMuon) ? ngayMuon.ToString("dd/MM/yyyy") : "";
                 workSheet.Range[$"D{rowIndex}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignCenter;
                 workSheet.Range[$"D{rowIndex}"].CellStyle.VerticalAlignment = ExcelVAlign.VAlignCenter;
 
