@@ -73,8 +73,8 @@ public class OrderSupplierTQService : GALREVAN.SLibrary.ExcelFlow.Business.Order
         }
         catch (Exception ex)
         {
-            // Every failure, including a missing template or a bad date, surfaces as
-            // ArgumentException with the original as inner exception.
+            // Every failure, including a missing template, surfaces as ArgumentException with the
+            // original as inner exception.
             throw new ArgumentException($"{ex.Message}", ex);
         }
         finally

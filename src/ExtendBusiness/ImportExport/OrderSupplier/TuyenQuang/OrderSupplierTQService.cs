@@ -70,7 +70,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.OrderSupplier.TuyenQuang
             }
             catch (Exception ex)
             {
-                // Every failure, including file and parse errors, reaches the caller as an
+                // Every failure, including file errors, reaches the caller as an
                 // ArgumentException that keeps the original as its inner exception.
                 throw new ArgumentException(ex.Message, ex);
             }
