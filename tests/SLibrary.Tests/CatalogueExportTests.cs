@@ -12,6 +12,9 @@ using GALREVAN.Framework.Entities.Enums;
 using GALREVAN.Framework.Entities.Metadata;
 using GALREVAN.OrderService.Entities;
 using GALREVAN.SLibrary.DB;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace SLibrary.Tests;
@@ -81,6 +84,14 @@ public class CatalogueExportTests : IClassFixture<SLibraryFactory>
         Assert.True(sheet.Row(4).IsEmpty());
         Assert.Contains("\n1|Lập trình C# cơ bản T.1|Nguyễn Văn A|Hà Nội NXB Giáo dục 2020\n2|Kinh tế học|Viện Kinh tế|NXB Thống kê 2019\n", word);
         Assert.Contains("\n1|bg001|Nguyễn Văn A\nLập trình C# cơ bản T.1\nHà Nội NXB Giáo dục 2020\n300 tr.\n005.133\n2|bg002|Viện Kinh tế\nKinh tế học\nNXB Thống kê 2019\n", excerpt);
+        // Two calls at once each give the same file as one call.
+        Assert.All(await Twice("CatalogingExportService/GetFileExcelCataloging", "{}"), x => Assert.Equal(Cells(sheet), Cells(Sheet(x))));
+        Assert.All(await Twice("CatalogingExportService/GetFileWordCataloging", "{}"), x => Assert.Equal(word, WordText(x)));
+        Assert.All(await Twice("CatalogingExportService/GetExcerptFileWordCataloging", "{}"), x => Assert.Equal(excerpt, WordText(x)));
+
+        // With the search index out of reach the list fails, instead of coming back empty.
+        using var searchDown = _factory.WithWebHostBuilder(x => x.UseSetting("ElasticSearchSettings:ElasticSearchUrl", "http://127.0.0.1:9/"));
+        Assert.False((await searchDown.CreateClient().PostAsync($"/api/{_factory.ApplicationId}/CatalogingExportService/GetFileExcelCataloging", Json("{}"))).IsSuccessStatusCode);
     }
 
     [Fact]
@@ -93,6 +104,15 @@ public class CatalogueExportTests : IClassFixture<SLibraryFactory>
         Assert.Equal(new[] { "05/03/2024", "BG001", "NGUYỄN VĂN A. Lập trình C# cơ bản T.1", "", "", "", "Hà Nội", "2020", "120000", "", "005" }, sheet.Row(4).Cells(1, 11).Select(x => x.GetString()));
         Assert.Equal(new[] { "01/04/2024", "BG002", "Kinh tế học" }, sheet.Row(5).Cells(1, 3).Select(x => x.GetString()));
         Assert.Contains("\nbg001|Lập trình C#|2020|NXB Giáo dục|005.133/|Tài liệu sẵn sàng cho mượn\nbg002|Kinh tế học|2019|NXB Thống kê|/|Tài liệu không sẵn sàng cho mượn\n", word);
+        Assert.All(await Twice("CatalogingExportService/GetFileExcelIndividual", "{}"), x => Assert.Equal(Cells(sheet), Cells(Sheet(x))));
+        Assert.All(await Twice("CatalogingExportService/GetFileWordIndividual", "{}"), x => Assert.Equal(word, WordText(x)));
+
+        // A record without 952d, 260a or parent, as the news import makes them, has empty cells for them.
+        var undated = Guid.NewGuid();
+        await using var scope = _factory.Services.CreateAsyncScope();
+        await scope.ServiceProvider.GetRequiredService<INodeService>().SaveAsync(undated, new[] { new NodeEntity { Code = "bg003", Name = "Vật lý", Type = "filenet-record", MetadataContentObj = [Meta("245a", "Vật lý")] } }, false, new RequestUser());
+        var register = await _client.PostAsync($"/api/{undated}/CatalogingExportService/GetFileExcelIndividual", Json("{}"));
+        Assert.Equal(new[] { "", "BG003", "Vật lý" }, Sheet(await register.EnsureSuccessStatusCode().Content.ReadAsByteArrayAsync()).Row(4).Cells(1, 3).Select(x => x.GetString()));
     }
 
     [Fact]
@@ -111,6 +131,24 @@ public class CatalogueExportTests : IClassFixture<SLibraryFactory>
         Assert.True(report.Row(4).IsEmpty() && author.Row(4).IsEmpty() && category.Row(4).IsEmpty());
         Assert.Equal("Mã tài liệu", none.Cell("A1").GetString());
         Assert.True(none.Row(2).IsEmpty());
+        // Two calls at once each give the same sheet as one call.
+        Assert.All(await Twice("CatalogingReportService/GetFileExcel", query), x => Assert.Equal(Cells(report), Cells(Sheet(x))));
+        Assert.All(await Twice("DocumentAuthorService/GetFileExcel", "{}"), x => Assert.Equal(Cells(author), Cells(Sheet(x))));
+        Assert.All(await Twice("DocumentCategoryService/GetFileExcel", query), x => Assert.Equal(Cells(category), Cells(Sheet(x))));
+
+        // With the search index out of reach the report fails, instead of coming back empty.
+        using var searchDown = _factory.WithWebHostBuilder(x => x.UseSetting("ElasticSearchSettings:ElasticSearchUrl", "http://127.0.0.1:9/"));
+        Assert.False((await searchDown.CreateClient().PostAsync($"/api/{_factory.ApplicationId}/CatalogingReportService/GetFileExcel", Json(query))).IsSuccessStatusCode);
+
+        // More than 999 records (put straight into the index, which is all this export reads): the author list holds every one.
+        var many = Guid.NewGuid();
+        var bulk = string.Concat(Enumerable.Range(0, 1000).Select(i => $"{{\"index\":{{\"_id\":\"{Guid.NewGuid()}\"}}}}\n" +
+            $"{{\"objectType\":\"filenet-record\",\"additionProperties\":{{\"Code\":\"m{i:D4}\",\"ApplicationId\":\"{many}\",\"CreatedOnDate\":\"2024-01-01\"}}}}\n"));
+        var index = _factory.Services.GetRequiredService<IConfiguration>()["ElasticSearchSettings:ElasticSearchUrl"] + _factory.Database;
+        (await new HttpClient().PostAsync(index + "/_bulk?refresh=true", new StringContent(bulk, Encoding.UTF8, "application/x-ndjson"))).EnsureSuccessStatusCode();
+        var all = Sheet(await (await _client.PostAsync($"/api/{many}/DocumentAuthorService/GetFileExcel", Json("{}"))).EnsureSuccessStatusCode().Content.ReadAsByteArrayAsync());
+        Assert.Equal(("M0000", "M0999"), (all.Cell("A2").GetString(), all.Cell("A1001").GetString()));
+        Assert.True(all.Row(1002).IsEmpty());
     }
 
     [Fact]
@@ -228,6 +266,11 @@ public class CatalogueExportTests : IClassFixture<SLibraryFactory>
     }
 
     private static IXLWorksheet Sheet(byte[] bytes) => new XLWorkbook(new MemoryStream(bytes)).Worksheet(1);
+
+    private static string Cells(IXLWorksheet sheet) => string.Join("|", sheet.CellsUsed().Select(x => x.Address + "=" + x.GetString()));
+
+    /// <summary>The route called twice at once; both calls must succeed.</summary>
+    private async Task<byte[][]> Twice(string route, string json) => await Task.WhenAll(Download(route, json), Download(route, json));
 
     /// <summary>
     /// The document's paragraphs, one a line; the cells of a table row joined by "|", a break as "\n".

@@ -90,6 +90,12 @@ public class ImportTests : IClassFixture<SLibraryFactory>
             new object[] { 3, "BG010", "Giải tích", "Sách", "Thư viện trung tâm", "Bộ sưu tập A" }));
         Assert.Equal(new[] { "B3: Mã biểu ghi đã tồn tại !!", "C4: Không để trống !!", "D4: Không tìm thấy: Tạp chí" },
             checkedSheet.CellsUsed(XLCellsUsedOptions.Comments).Where(x => x.HasComment).Select(x => $"{x.Address}: {x.GetComment().Text}"));
+        // A blank row inside the data does not keep the rows below it from being checked.
+        var gapSheet = Sheet(await UploadBytes("CatalogingExportService/ValidateFileExcel", title, header,
+            new object[] { 1, "BG010", "Giải tích", "Sách", "Thư viện trung tâm", "Bộ sưu tập A" },
+            new object[0],
+            new object[] { 2, "BG011", "Báo sáng", "Báo", "Thư viện trung tâm", "Bộ sưu tập A" }));
+        Assert.Contains("D5: Không tìm thấy: Báo", gapSheet.CellsUsed(XLCellsUsedOptions.Comments).Where(x => x.HasComment).Select(x => $"{x.Address}: {x.GetComment().Text}"));
     }
 
     [Fact]
@@ -124,14 +130,19 @@ public class ImportTests : IClassFixture<SLibraryFactory>
     public async Task DocumentDataAreReadForTheRecordsTheWorkbookNames()
     {
         var record = await SaveRecord("DD001", "245a=Vật lý đại cương", "100a=Trần B", "110a=Viện Vật lý");
+        await SaveRecord("DD002", "245a=Hóa học");
+        // A blank row inside the data does not cut off the rows below it.
         var answer = await Upload($"AdditionalManagementService/ReadDocumentDataFromExcel?actorId={Guid.NewGuid()}",
             new object[] { "Mã", "Số lượng", "Giá", "Chiết khấu" },
             new object[] { "DD001", 3, 120000, 10 },
             new object[] { "DD001", 9, 1, 1 },
-            new object[] { "KHONGCO", 2, 1, 1 });
-        var item = JArray.Parse(answer).Single();
-        Assert.Equal($"{record}|DD001|Vật lý đại cương|Trần B, Viện Vật lý|Sách|3|120000|10",
-            string.Join("|", new[] { "Id", "Code", "Name", "AuthorNames", "ArchiveTypeName", "Quantity", "PlacedPrice", "Discount" }.Select(x => item[x])));
+            new object[] { "KHONGCO", 2, 1, 1 },
+            new object[0],
+            new object[] { "DD002", 1, 50000, 0 });
+        var items = JArray.Parse(answer).OrderBy(x => (string)x["Code"]).ToList();
+        Assert.Equal(new[] { $"{record}|DD001|Vật lý đại cương|Trần B, Viện Vật lý|Sách|3|120000|10", "DD002|Hóa học|1|50000" },
+            new[] { string.Join("|", new[] { "Id", "Code", "Name", "AuthorNames", "ArchiveTypeName", "Quantity", "PlacedPrice", "Discount" }.Select(x => items[0][x])),
+                string.Join("|", new[] { "Code", "Name", "Quantity", "PlacedPrice" }.Select(x => items.Last()[x])) });
     }
 
     [Fact]

@@ -23,6 +23,7 @@ public class StatisticExportTests : IClassFixture<SLibraryFactory>, IAsyncLifeti
 {
     private static readonly Guid ExportVoucherId = Guid.NewGuid();
     private static readonly Guid MinutesId = Guid.NewGuid();
+    private static readonly Guid ManyVouchers = Guid.NewGuid();
     private readonly SLibraryFactory _factory;
 
     public StatisticExportTests(SLibraryFactory factory)
@@ -34,7 +35,9 @@ public class StatisticExportTests : IClassFixture<SLibraryFactory>, IAsyncLifeti
 
     /// <summary>
     /// Seeds once per class: stock vouchers, lines and moves; a book-export minutes; two records (one with two
-    /// copies, both lent in one borrow order of card SV001, with a deposit and a fine) and a second card SV002.
+    /// copies, both lent in one borrow order of card SV001, with a deposit and a fine) and a second card SV002;
+    /// in application ManyVouchers, 1000 vouchers of each type in 2025 and one of each in 2020, and 1000 export moves
+    /// before one import move.
     /// </summary>
     public async Task InitializeAsync()
     {
@@ -49,6 +52,13 @@ public class StatisticExportTests : IClassFixture<SLibraryFactory>, IAsyncLifeti
             new StockInventory { Id = Guid.NewGuid(), ApplicationId = app, VoucherType = "stock-import", Name = "phiếu nhập 1", VoucherDate = new DateTime(2025, 3, 5, 10, 0, 0), LocationDestName = "Kho A", AccoungtingObjectName = "NXB Giáo dục", StateObj = StockStateEnum.Approved },
             new StockInventory { Id = Guid.NewGuid(), ApplicationId = app, VoucherType = "stock-import", Name = "phiếu nhập 2", VoucherDate = new DateTime(2025, 4, 1), LocationDestName = "Kho B", AccoungtingObjectName = "Tặng", StateObj = StockStateEnum.Draft },
             new StockInventory { Id = ExportVoucherId, ApplicationId = app, VoucherType = "stock-export", Name = "phiếu xuất 1", VoucherDate = new DateTime(2025, 3, 20), LocationSrcName = "Kho A", LocationDestName = "Kho C", AccoungtingObjectName = "Thư viện huyện", Origin = "Điều chuyển", StateObj = StockStateEnum.Approved });
+        foreach (var type in new[] { "stock-import", "stock-export" })
+        {
+            db.StockInventories.AddRange(Enumerable.Range(0, 1000).Select(i => new StockInventory { Id = Guid.NewGuid(), ApplicationId = ManyVouchers, VoucherType = type, Name = $"{type} {i}", VoucherDate = new DateTime(2025, 1, 1).AddHours(i) }));
+            db.StockInventories.Add(new StockInventory { Id = Guid.NewGuid(), ApplicationId = ManyVouchers, VoucherType = type, Name = $"{type} 2020", VoucherDate = new DateTime(2020, 6, 15) });
+        }
+        db.StockMoves.AddRange(Enumerable.Range(0, 1000).Select(i => new StockMoveEntity { Id = Guid.NewGuid(), ApplicationId = ManyVouchers, ReferenceType = "stock-export", Reference = $"PX{i}", Date = new DateTime(2025, 1, 1).AddHours(i) }));
+        db.StockMoves.Add(new StockMoveEntity { Id = Guid.NewGuid(), ApplicationId = ManyVouchers, ReferenceType = "stock-import", Reference = "PN999", Date = new DateTime(2025, 6, 1), ProductQty = 1 });
         db.StockInventoryLines.AddRange(
             new StockInventoryLine { Id = Guid.NewGuid(), ApplicationId = app, StockInventoryId = ExportVoucherId, ObjectCode = "TL001", ObjectName = "Toán 6", PackageName = "Hộp", Unit = "cuốn", ProductQuantity = 3, MetadataContentObjs = [Meta("VoucherDate", "20/03/2025"), Meta("ArchiveTypeId", "x", "Sách")] },
             new StockInventoryLine { Id = Guid.NewGuid(), ApplicationId = app, StockInventoryId = ExportVoucherId, ObjectCode = "TL002", ObjectName = "Văn 6", PackageName = "Gói", Unit = "cuốn", ProductQuantity = 2 });
@@ -107,6 +117,9 @@ public class StatisticExportTests : IClassFixture<SLibraryFactory>, IAsyncLifeti
         return new XLWorkbook(await response.Content.ReadAsStreamAsync()).Worksheet(1);
     }
 
+    /// <summary>The route called twice at once; both calls must succeed.</summary>
+    private async Task<IXLWorksheet[]> Twice(string route, object body = null) => await Task.WhenAll(Sheet(route, body), Sheet(route, body));
+
     private static string[] Row(IXLWorksheet sheet, int row, int columns) =>
         Enumerable.Range(1, columns).Select(c => sheet.Cell(row, c).GetFormattedString()).ToArray();
 
@@ -119,55 +132,78 @@ public class StatisticExportTests : IClassFixture<SLibraryFactory>, IAsyncLifeti
 
         Assert.Equal(rows, Enumerable.Range(2, rows.Length).Select(r => string.Join("|", Row(sheet, r, 4))));
         Assert.True(sheet.Row(rows.Length + 2).IsEmpty());
+        // Two calls at once each give the same rows as one call.
+        Assert.All(await Twice("ExportWarehouseService/GetFileExcel", new { VoucherType = type }), x => Assert.Equal(rows, Enumerable.Range(2, rows.Length).Select(r => string.Join("|", Row(x, r, 4)))));
+        // The date filter reaches past the first 999 vouchers of the type.
+        var old = await Sheet("ExportWarehouseService/GetFileExcel", new { VoucherType = type, VoucherDateTo = "2020-12-31T00:00:00" }, ManyVouchers);
+        Assert.Equal([$"{type} 2020", "15/06/2020"], Row(old, 2, 2));
+        Assert.True(old.Row(3).IsEmpty());
     }
 
     [Fact]
     public async Task StockVoucherListKeepsTheWholeStartDayAndNamesTheDestinationForImports()
     {
-        var sheet = await Sheet("ExportStockService/GetFileExcel", new { VoucherType = "stock-import", VoucherDateFrom = "2025-03-05T15:00:00" });
-
-        Assert.Equal("Địa điểm đích", sheet.Cell("C1").GetString());
-        Assert.Equal(["PHIẾU NHẬP 2", "01/04/2025", "Kho B", "Tặng", "Bản nháp"], Row(sheet, 2, 5));
-        Assert.Equal(["PHIẾU NHẬP 1", "05/03/2025", "Kho A", "NXB Giáo dục", "Đã duyệt"], Row(sheet, 3, 5));
+        var body = new { VoucherType = "stock-import", VoucherDateFrom = "2025-03-05T15:00:00" };
+        foreach (var sheet in (await Twice("ExportStockService/GetFileExcel", body)).Prepend(await Sheet("ExportStockService/GetFileExcel", body)))
+        {
+            Assert.Equal("Địa điểm đích", sheet.Cell("C1").GetString());
+            Assert.Equal(["PHIẾU NHẬP 2", "01/04/2025", "Kho B", "Tặng", "Bản nháp"], Row(sheet, 2, 5));
+            Assert.Equal(["PHIẾU NHẬP 1", "05/03/2025", "Kho A", "NXB Giáo dục", "Đã duyệt"], Row(sheet, 3, 5));
+        }
+        // The date filter reaches past the first 999 vouchers of the type.
+        var old = await Sheet("ExportStockService/GetFileExcel", new { VoucherType = "stock-export", VoucherDateTo = "2020-12-31T00:00:00" }, ManyVouchers);
+        Assert.Equal(["STOCK-EXPORT 2020", "15/06/2020"], Row(old, 2, 2));
+        Assert.True(old.Row(3).IsEmpty());
     }
 
     [Fact]
     public async Task StockImportListHasTheImportMovesByDateThenTheSignatures()
     {
-        var sheet = await Sheet("InventoryExportService/GetFileExcelStockImport", new { });
-
-        Assert.Equal(["05/03/2025", "PN001", "Kho A", "TL001", "Toán 6", "10", "cuốn"], Row(sheet, 5, 7));
-        Assert.Equal(["01/04/2025", "PN002", "Kho B", "TL002", "Văn 6", "4", "cuốn"], Row(sheet, 6, 7));
-        Assert.True(sheet.Cell("A7").IsEmpty());
-        Assert.Equal("NGƯỜI LẬP PHIẾU", sheet.Cell("A10").GetString());
+        // One call and two calls at once each give the same sheet.
+        foreach (var sheet in (await Twice("InventoryExportService/GetFileExcelStockImport", new { })).Prepend(await Sheet("InventoryExportService/GetFileExcelStockImport", new { })))
+        {
+            Assert.Equal(["05/03/2025", "PN001", "Kho A", "TL001", "Toán 6", "10", "cuốn"], Row(sheet, 5, 7));
+            Assert.Equal(["01/04/2025", "PN002", "Kho B", "TL002", "Văn 6", "4", "cuốn"], Row(sheet, 6, 7));
+            Assert.True(sheet.Cell("A7").IsEmpty());
+            Assert.Equal("NGƯỜI LẬP PHIẾU", sheet.Cell("A10").GetString());
+        }
+        // An import move past the first 999 moves is listed too.
+        var late = await Sheet("InventoryExportService/GetFileExcelStockImport", new { }, ManyVouchers);
+        Assert.Equal(["01/06/2025", "PN999"], Row(late, 5, 2));
+        Assert.True(late.Cell("A6").IsEmpty());
     }
 
     [Fact]
     public async Task StockExportDetailHasTheVoucherAndItsLines()
     {
-        var sheet = await Sheet($"InventoryExportService/GetFileExcelStockExportDetail?id={ExportVoucherId}");
-
-        Assert.Equal(["phiếu xuất 1", "Thư viện huyện", "Kho A", "20/03/2025", "Điều chuyển"], Enumerable.Range(3, 5).Select(r => sheet.Cell(r, 2).GetString()));
-        Assert.Equal(["TL001", "Toán 6", "Hộp", "3", "cuốn"], Row(sheet, 10, 5));
-        Assert.Equal(["TL002", "Văn 6", "Gói", "2", "cuốn"], Row(sheet, 11, 5));
+        var route = $"InventoryExportService/GetFileExcelStockExportDetail?id={ExportVoucherId}";
+        foreach (var sheet in (await Twice(route)).Prepend(await Sheet(route)))
+        {
+            Assert.Equal(["phiếu xuất 1", "Thư viện huyện", "Kho A", "20/03/2025", "Điều chuyển"], Enumerable.Range(3, 5).Select(r => sheet.Cell(r, 2).GetString()));
+            Assert.Equal(["TL001", "Toán 6", "Hộp", "3", "cuốn"], Row(sheet, 10, 5));
+            Assert.Equal(["TL002", "Văn 6", "Gói", "2", "cuốn"], Row(sheet, 11, 5));
+        }
     }
 
     [Fact]
     public async Task BookExportMinutesDetailHasTheNodeAndItsInventoryDetails()
     {
-        var sheet = await Sheet($"InventoryExportService/GetFileExcelBookExportMinutesDetail?id={MinutesId}");
-
-        Assert.Equal(["BB001", "Biên bản xuất 1", "Trường A", "02/05/2025", "09/05/2025"], Enumerable.Range(3, 5).Select(r => sheet.Cell(r, 2).GetString()));
-        Assert.Equal(["Toán 6", "Kho A", "Hộp", "7", "cuốn"], Row(sheet, 11, 5));
+        var route = $"InventoryExportService/GetFileExcelBookExportMinutesDetail?id={MinutesId}";
+        foreach (var sheet in (await Twice(route)).Prepend(await Sheet(route)))
+        {
+            Assert.Equal(["BB001", "Biên bản xuất 1", "Trường A", "02/05/2025", "09/05/2025"], Enumerable.Range(3, 5).Select(r => sheet.Cell(r, 2).GetString()));
+            Assert.Equal(["Toán 6", "Kho A", "Hộp", "7", "cuốn"], Row(sheet, 11, 5));
+        }
     }
 
     [Fact]
     public async Task StockInventoryLinesListHasOneRowPerLine()
     {
-        var sheet = await Sheet("DocumentExportService/GetFileExcel", new { });
-
-        Assert.Equal(["20/03/2025", "TL001", "TL001", "Toán 6", "Sách", "3"], Row(sheet, 2, 6));
-        Assert.Equal(["", "TL002", "TL002", "Văn 6", "", "2"], Row(sheet, 3, 6));
+        foreach (var sheet in (await Twice("DocumentExportService/GetFileExcel", new { })).Prepend(await Sheet("DocumentExportService/GetFileExcel", new { })))
+        {
+            Assert.Equal(["20/03/2025", "TL001", "TL001", "Toán 6", "Sách", "3"], Row(sheet, 2, 6));
+            Assert.Equal(["", "TL002", "TL002", "Văn 6", "", "2"], Row(sheet, 3, 6));
+        }
     }
 
     [Theory]
@@ -202,11 +238,13 @@ public class StatisticExportTests : IClassFixture<SLibraryFactory>, IAsyncLifeti
     [InlineData("TrackingLogService/GetFileExcelByIndividual", 3, "2025/01/10|DKCB001|Toán học|Nguyễn Văn A|NXB Giáo dục|Hà Nội|2020|50000", "2025/01/11|DKCB002|Toán học|Nguyễn Văn A|NXB Giáo dục|Hà Nội|2020|60000")]
     public async Task StatisticReportHasOneRowPerProcedureRowOrIndexBucket(string route, int firstRow, params string[] rows)
     {
-        var sheet = await Sheet(route);
-
         var columns = rows[0].Split('|').Length;
-        Assert.Equal(rows, Enumerable.Range(firstRow, rows.Length).Select(r => string.Join("|", Row(sheet, r, columns))));
-        Assert.True(sheet.Row(firstRow + rows.Length).IsEmpty());
+        // One call and two calls at once each give these rows.
+        foreach (var sheet in (await Twice(route)).Prepend(await Sheet(route)))
+        {
+            Assert.Equal(rows, Enumerable.Range(firstRow, rows.Length).Select(r => string.Join("|", Row(sheet, r, columns))));
+            Assert.True(sheet.Row(firstRow + rows.Length).IsEmpty());
+        }
     }
 
     [Fact]

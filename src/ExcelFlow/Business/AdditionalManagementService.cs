@@ -63,10 +63,10 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
 
         private async Task<IEnumerable<DocumentDataReadFromExcelResponseModel>> BuildDocumentDatas(Guid applicationId, IWorksheet worksheet, Guid actorId)
         {
-            // Row 1 is the header and data starts at row 2, so totalRows - 1 rows are read. Blank
-            // rows are left out of the count, so a blank row inside the data moves the end up and
-            // cuts off rows at the bottom.
-            var totalRows = worksheet.Rows.Where(x => !x.IsBlank).Count();
+            // Row 1 is the header and data starts at row 2, so totalRows - 1 rows are read.
+            // totalRows runs to the last non-blank row, so a blank row inside the data is skipped
+            // and the rows below it are still read.
+            var totalRows = Array.FindLastIndex(worksheet.Rows, x => !x.IsBlank) + 1;
             var startRecordRow = 2;
             var tmp = new List<DocumentDataReadFromExcelResponseModel>();
 

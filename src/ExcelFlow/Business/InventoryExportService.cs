@@ -45,10 +45,14 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             string filePathVitural = "";
             // lấy all records tìm kiếm
             queryModel.CurrentPage = 1;
-            // The query is forced to page 1 with 999 rows so one call returns every match;
-            // receipts beyond the first 999 results are not exported.
+            // The query starts at page 1 with 999 rows a page, and the pages after the first are
+            // read too, so receipts beyond the first 999 results are exported as well.
             queryModel.PageSize = 999;
             var data = await _stockMoveService.GetFilterAsync(applicationId, queryModel);
+            for (queryModel.CurrentPage = 2; queryModel.CurrentPage <= data.TotalPages; queryModel.CurrentPage++)
+            {
+                data.Content = data.Content.Concat((await _stockMoveService.GetFilterAsync(applicationId, queryModel)).Content).ToList();
+            }
             // Only moves whose ReferenceType is "stock-import" are kept, ordered by Date and then
             // Reference; moves with no Date sort ahead of dated ones.
             var stockImport = data.Content.Where(s => s.ReferenceType == "stock-import")
@@ -56,7 +60,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 .ThenBy(s=>s.Reference)
                 .ToList();
             filePathTemplate = Path.Combine(_folderPath, "TemplateStockImport.xlsx");
-            filePathVitural = Path.Combine(_folderPath, "Virtual_TemplateStockImport.xlsx");
+            filePathVitural = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateStockImport.xlsx");
             // data is dereferenced on the line above before this null check, so a null result from
             // GetFilterAsync throws there rather than reaching the template fallback; only an
             // empty filtered list takes this branch.
@@ -89,7 +93,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             {
                 handler?.Dispose();
                 // The working copy is deleted in every outcome, so a failed export does not leave
-                // a file behind that would make the next File.Copy fail.
+                // a file behind.
                 File.Delete(filePathVitural);
             }
         }
@@ -106,7 +110,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             string filePathVitural = "";
             var data = await _stockInventoryServiceV2.FindAsync(applicationId, id);
             filePathTemplate = Path.Combine(_folderPath, "TemplateStockExportDetail.xlsx");
-            filePathVitural = Path.Combine(_folderPath, "Virtual_TemplateStockExportDetail.xlsx");
+            filePathVitural = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateStockExportDetail.xlsx");
             if (data == null)
             {
                 // xuất file không có dữ liệu (chỉ có templace)
@@ -153,7 +157,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             string categoryCode = "book-export-minutes";
             var data = await _nodeService.FindAsync(applicationId, categoryCode, id, actor);
             filePathTemplate = Path.Combine(_folderPath, "TemplateBookExportMinutesDetail.xlsx");
-            filePathVitural = Path.Combine(_folderPath, "Virtual_TemplateBookExportMinutesDetail.xlsx");
+            filePathVitural = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBookExportMinutesDetail.xlsx");
             if (data == null)
             {
                 // xuất file không có dữ liệu (chỉ có templace)

@@ -176,10 +176,10 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
                 CurrentPage = 1
             });
             
-            // Counts only non-blank rows, so blank rows in the middle shorten the range checked:
-            // with 2 header rows and 10 data rows but one blank between them, rows up to 12 are
-            // scanned, not 13.
-            var totalRow = worksheet.Rows.Where(x => !x.IsBlank).Count();
+            // Runs to the last non-blank row, so blank rows in the middle do not shorten the range
+            // checked: with 2 header rows and 10 data rows and one blank between them, rows up to
+            // 13 are scanned.
+            var totalRow = Array.FindLastIndex(worksheet.Rows, x => !x.IsBlank) + 1;
             var nodesCreated = new List<NodeEntity>();
             var codes = new List<string>();
             // Data starts at sheet row 3 (rows 1–2 are title and header), so rowIndex 0 maps to
@@ -268,7 +268,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
             // Narrows the list to the duplicated codes so only those cells get a comment.
             codes = duplicates.Select(x => x.Key).ToList();
             
-            var totalRow = worksheet.Rows.Where(x => !x.IsBlank).Count();
+            var totalRow = Array.FindLastIndex(worksheet.Rows, x => !x.IsBlank) + 1;
             for (int rowIndex = 0; rowIndex < totalRow - 2; rowIndex++)
             {
 
@@ -301,7 +301,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
                 CurrentPage = 1
             });
             
-            var totalRow = worksheet.Rows.Where(x => !x.IsBlank).Count();
+            var totalRow = Array.FindLastIndex(worksheet.Rows, x => !x.IsBlank) + 1;
             var nodes = new List<NodeEntity>();
             var codes = new List<string>();
             // Uses the same row-counting rule as validation, so both passes look at the same rows.
@@ -487,13 +487,13 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
         public async Task<MemoryStream> GetFileExcelIndividual(Guid applicationId, FileSearchQueryModel queryModel)
         {
             var templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateCatalogingIndividual.xlsx");
-            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateCatalogingIndividual.xlsx");
+            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateCatalogingIndividual.xlsx");
             var nodes = await GetSearchDocument(applicationId, queryModel);
             ExcelFileHandler? handler = null;
             try
             {
-                // Each export copies the template to a fixed "virtual" file, so two exports of the
-                // same kind running at once share that path.
+                // Each export copies the template to a "virtual" file named with a new Guid, so two
+                // exports of the same kind running at once each have their own.
                 File.Copy(templateFile, virtualFile, true);
                 handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
@@ -517,7 +517,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
                     "TemplateIndividual.docx");
             var virtualFile =
                 Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"),
-                    "virtual_TemplateIndividual.docx");
+                    $"virtual_{Guid.NewGuid()}_TemplateIndividual.docx");
             var nodes = await GetSearchDocument(applicationId, queryModel);
             WordFileHandler? handler = null;
             try
@@ -772,10 +772,10 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
                 }
 
                 var metadataProperty952D = content[i].MetadataObj.FirstOrDefault(x => x.FieldName == "952d");
-                // Parse throws when 952d is missing or unreadable, and that failure aborts the
-                // whole export.
-                DateTime date952d = DateTime.Parse(metadataProperty952D?.FieldValues);
-                var date = date952d.ToString("dd/MM/yyyy");
+                // A record without 952d gets an empty date cell; a 952d that does not parse
+                // throws, and that failure aborts the whole export.
+                DateTime? date952d = string.IsNullOrEmpty(metadataProperty952D?.FieldValues) ? null : DateTime.Parse(metadataProperty952D.FieldValues);
+                var date = date952d?.ToString("dd/MM/yyyy") ?? string.Empty;
                 worksheet.Range[currentRow, 1].Text = date;
                 worksheet.Range[currentRow, 1].CellStyle = style;
                 var code = content[i].Code;
@@ -821,10 +821,10 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
                 var publicationPlace = content[i].MetadataContentObj
                     .FirstOrDefault(x => x.FieldName == "260a")?.FieldValues;
 
-                if (string.IsNullOrEmpty(publicationPlace))
+                if (string.IsNullOrEmpty(publicationPlace) && content[i].ParentId.HasValue)
                 {
-                    // Falls back to the parent's 260a when this record has none; ParentId is
-                    // assumed set and the parent is loaded per row.
+                    // Falls back to the parent's 260a when this record has none and has a parent;
+                    // the parent is loaded per row.
                     var parentNode = await _nodeService.FindAsync(applicationId, content[i].ParentId.Value);
                     publicationPlace = parentNode.MetadataContentObj
                         .FirstOrDefault(x => x.FieldName == "260a")?.FieldValues;
@@ -918,7 +918,7 @@ private string TruncateText(string text, int columnWidth)
             var templateFile =
                 Path.Combine(ExcelFlowConstants.FolderPath, "TemplateCatalogingExcel.xlsx");
             var virtualFile =
-                Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateCatalogingExcel.xlsx");
+                Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateCatalogingExcel.xlsx");
             var fileTypes = await _categoryService.ListAllAsync(applicationId, "filenet-archive-type");
             var responseNode = await _nodeService.ListAllAsync(applicationId, new NodeQueryModel
             {
@@ -967,8 +967,8 @@ private string TruncateText(string text, int columnWidth)
             // (62,500 records); anything past that is silently left out of the export.
             for (int i = 1; i <= queryModel.PageSize; i++)
             {
-                // A page that throws is swallowed without advancing CurrentPage, so the same page
-                // is retried on the next iteration until the bound runs out.
+                // A page that throws stops the export: the error reaches the caller rather than
+                // an export built from part of the data.
                 try
                 {
                     var pagination = await _librarySearchService.FilterAsync(applicationId, queryModel, false);
@@ -988,7 +988,7 @@ private string TruncateText(string text, int columnWidth)
                 }
                 catch
                 {
-                    
+                    throw;
                 }
             }
 
@@ -1092,7 +1092,7 @@ private string TruncateText(string text, int columnWidth)
             var templateFile =
                 Path.Combine(ExcelFlowConstants.FolderPath, "TemplateCatalogingWord.docx");
             var virtualFile =
-                Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateCatalogingWord.docx");
+                Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateCatalogingWord.docx");
 
             var searchDocuments = await GetSearchDocument(applicationId, queryModel);  
             WordFileHandler? handler = null;
@@ -1152,10 +1152,10 @@ private string TruncateText(string text, int columnWidth)
         { 
             var templateFile =
                 Path.Combine(ExcelFlowConstants.FolderPath, "TemplateCatalogingWord.docx");
-            // Uses the same template and virtual path as the full Word cataloging export, so the
-            // two running at once share one file.
+            // Uses the same template as the full Word cataloging export, copied to a virtual path
+            // of this call's own.
             var virtualFile =
-                Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateCatalogingWord.docx");
+                Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateCatalogingWord.docx");
            
 
             var searchDocuments = await GetSearchDocument(applicationId, queryModel); 

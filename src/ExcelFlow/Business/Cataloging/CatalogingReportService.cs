@@ -33,7 +33,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
         public async Task<MemoryStream> GetFileExcel(Guid applicationId, string rootPath, string fileName, SearchService.Business.SearchDocumentQueryModel queryModel)
         {
             var templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateCatalogingReport.xlsx");
-            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, "Virtual_TemplateCatalogingReport.xlsx");
+            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateCatalogingReport.xlsx");
 
             var fileTypes = await _baseCategoryRepository.ListAllAsync(applicationId, "filenet-archive-type");
             // Collections are read as a single page of up to 9999 nodes.
@@ -44,8 +44,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
 
             try
             {
-                // The template is copied and only the copy is edited, so the template stays
-                // untouched. Overwriting replaces any leftover copy from an earlier run.
+                // The template is copied and only the copy, named with a new Guid for this call, is
+                // edited, so the template stays untouched and concurrent runs do not meet.
                 File.Copy(templateFile, virtualFile, true);
 
                 handler = new(virtualFile, FileMode.Open);
@@ -81,7 +81,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
             var searchDocuments = new List<SearchDocumentResponseModel>();
             var totalPages = 1;
 
-            // A page whose fetch throws adds no records, and the loop moves on to the next page.
+            // A page whose fetch throws stops the report: the error reaches the caller rather than
+            // a report built from part of the data.
             for (int i = 1; i <= totalPages; i++)
             {
                 try
@@ -103,6 +104,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
                 }
                 catch
                 {
+                    throw;
                 }
             }
 

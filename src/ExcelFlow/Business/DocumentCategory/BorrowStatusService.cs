@@ -27,14 +27,14 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         }
 
         /// <summary>
-        /// The template is copied to a fixed scratch file so the template on disk is never written
-        /// to; two calls at once share that one path.
+        /// The template is copied to a scratch file of this call's own so the template on disk is
+        /// never written to; two calls at once each work on their own copy.
         /// </summary>
         public async Task<MemoryStream> GetFileExcel(Guid applicationId, OrderLineItemQueryModel queryModel)
         {
             //Get data trả về pagination
             string templateFile = Path.Combine(_folderPath, "TemplateBorrowStatus.xlsx");
-            string vituralFile = Path.Combine(_folderPath, "Virtual_TemplateBorrowStatus.xlsx");
+            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowStatus.xlsx");
             Pagination<GALREVAN.OrderService.Entities.Interfaces.ILineItem> lineItemSlipResponse = await _orderLineItemService.GetAllAsync(applicationId, queryModel);
             // A null response or an empty page both fall back to the unfilled template rather than
             // failing.
@@ -46,8 +46,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             ExcelFileHandler excelFileHandler = null;
             try
             {
-                // File.Copy throws if the scratch file already exists, so a leftover copy makes
-                // every later export fail with an ArgumentException.
+                // The scratch file name carries a new Guid, so no leftover or concurrent copy
+                // stands in the way of File.Copy.
                 File.Copy(templateFile, vituralFile);
                 excelFileHandler = new ExcelFileHandler(vituralFile, FileMode.Open);
                 excelFileHandler.DefaultConfigureExcel();

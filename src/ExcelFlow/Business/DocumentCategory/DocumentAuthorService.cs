@@ -31,11 +31,11 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         {
             //Get data trả về pagination
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentAuthor.xlsx");
-            string vituralFile = Path.Combine(_folderPath, "Virtual_TemplateDocumentAuthor.xlsx");
+            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentAuthor.xlsx");
 
             ISearchService _searchService = this._searchService;
-            // Only the first page of up to 999 records is fetched, so any documents beyond that
-            // are left out of the file.
+            // Records are fetched 999 a page; the pages after the first are read below, so every
+            // document goes into the file.
             SearchDocumentQueryModel obj = new SearchDocumentQueryModel
             {
                 ApplicationId = applicationId,
@@ -49,12 +49,16 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             {
                 return await GetFileTemplate();
             }
+            for (obj.CurrentPage = 2; obj.CurrentPage <= documentSlipResponse.TotalPages; obj.CurrentPage++)
+            {
+                documentSlipResponse.Content = documentSlipResponse.Content.Concat((await _searchService.FilterAsync(obj)).Content).ToList();
+            }
 
             ExcelFileHandler excelFileHandler = null;
             try
             {
-                // The fixed scratch path means File.Copy throws if a previous copy was left behind
-                // or another export is running.
+                // The scratch path carries a new Guid, so a copy left behind or another running
+                // export does not make File.Copy throw.
                 File.Copy(templateFile, vituralFile);
                 excelFileHandler = new ExcelFileHandler(vituralFile, FileMode.Open);
                 excelFileHandler.DefaultConfigureExcel();

@@ -32,7 +32,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         {
             //Get data trả về pagination
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentCategory.xlsx");
-            string vituralFile = Path.Combine(_folderPath, "Virtual_TemplateDocumentCategory.xlsx");
+            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentCategory.xlsx");
 
 
             // The category list is loaded once per export and looked up per row, rather than
@@ -52,8 +52,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             ExcelFileHandler excelFileHandler = null;
             try
             {
-                // File.Copy fails when the scratch file already exists, so concurrent or
-                // interrupted exports collide on this path.
+                // Each export copies to a scratch file named with a new Guid, so concurrent or
+                // interrupted exports do not collide on one path.
                 File.Copy(templateFile, vituralFile);
                 excelFileHandler = new ExcelFileHandler(vituralFile, FileMode.Open);
                 excelFileHandler.DefaultConfigureExcel();

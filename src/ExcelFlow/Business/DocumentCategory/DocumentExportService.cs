@@ -42,7 +42,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcel(Guid applicationId, StockInventoryLineQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentExport.xlsx");
-            string vituralFile = Path.Combine(_folderPath, "Virtual_TemplateDocumentExport.xlsx");
+            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentExport.xlsx");
         
 
             // Always fetches the first page of at most 999 lines, whatever paging the caller sent.
@@ -61,8 +61,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             ExcelFileHandler? handler = null;
             try
             {
-                // Edits go to a copy so the stored template is never changed. File.Copy without
-                // overwrite throws if the copy path already exists.
+                // Edits go to a copy so the stored template is never changed. The copy path carries
+                // a new Guid, so each call has its own.
                 File.Copy(templateFile, vituralFile);
                 handler = new ExcelFileHandler(vituralFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
@@ -140,7 +140,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcelDeliveredExport(Guid applicationId, ThongKeSoGiaoNhanHoSoTaiLieuQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentDelivered.xlsx");
-            string vituralFile = Path.Combine(_folderPath, "Virtual_TemplateDocumentDelivered.xlsx");
+            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentDelivered.xlsx");
 
             var documents = await _libraryStatisticService.GetListThongKeSoGiaoNhanHoSoTaiLieu(applicationId, queryModel);
 
@@ -204,7 +204,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcelReaderBorrow(Guid applicationId, ThongKeTongSoDKCBDangChoMuonQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentReaderBorrow.xlsx");
-            string vituralFile = Path.Combine(_folderPath, "Virtual_TemplateDocumentReaderBorrow.xlsx");
+            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentReaderBorrow.xlsx");
 
             var documents = await _libraryStatisticService.GetListThongKeTongSoDKCBDangChoMuon(applicationId, queryModel);
 
@@ -258,7 +258,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcelReaderTypedocs(Guid applicationId, DKCBDanhMucSoQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentReaderTypedocs.xlsx");
-            string vituralFile = Path.Combine(_folderPath, "Virtual_TemplateDocumentReaderTypedocs.xlsx");
+            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentReaderTypedocs.xlsx");
         
             var documents = await _libraryStatisticService.GetListThongKeDBCKDanhMucSo(applicationId, queryModel);
 
@@ -310,7 +310,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcelReaderWarehouse(Guid applicationId, DKCBTheoKhoQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentReaderWarehouse.xlsx");
-            string vituralFile = Path.Combine(_folderPath, "Virtual_TemplateDocumentReaderWarehouse.xlsx");
+            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentReaderWarehouse.xlsx");
 
             var documents = await _libraryStatisticService.GetListThongKeDBCKTheoKho(applicationId, queryModel);
 
@@ -363,7 +363,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcelMostCirculated(Guid applicationId)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentMostCirculated.xlsx");
-            string vituralFile = Path.Combine(_folderPath, "Virtual_TemplateDocumentMostCirculated.xlsx");
+            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentMostCirculated.xlsx");
 
             var documents = await _libraryStatisticService.GetListBaoCaoDanhSachTaiLieuLuuThongNhieuNhat(applicationId);
 
@@ -425,7 +425,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcelNotCirculated(Guid applicationId, ThongKeTaiLieuKhongLuuThongQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentNotCirculated.xlsx");
-            string vituralFile = Path.Combine(_folderPath, "Virtual_TemplateDocumentNotCirculated.xlsx");
+            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentNotCirculated.xlsx");
 
             var documents = await _libraryStatisticService.GetListThongKeTaiLieuKhongLuuThong(applicationId, queryModel);
 

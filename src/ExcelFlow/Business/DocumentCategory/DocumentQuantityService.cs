@@ -32,7 +32,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcel(Guid applicationId, ThongKeTaiLieuQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateReportDocumentQuantity.xlsx");
-            string vituralFile = Path.Combine(_folderPath, "Virtual_TemplateReportDocumentQuantity.xlsx");
+            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateReportDocumentQuantity.xlsx");
 
             var documents = await _libraryStatisticService.GetListThongKeTaiLieu(applicationId, queryModel);
 

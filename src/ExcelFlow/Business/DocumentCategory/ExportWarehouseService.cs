@@ -37,18 +37,18 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             if (queryModel.VoucherType.Equals("stock-import"))
             {
                 templateFile = Path.Combine(_folderPath, "TemplateImportStock.xlsx");
-                vituralFile = Path.Combine(_folderPath, "Virtual_TemplateBorrowStatus.xlsx");
+                vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowStatus.xlsx");
             }
 
             if (queryModel.VoucherType.Equals("stock-export"))
             {
                 templateFile = Path.Combine(_folderPath, "TemplateExportStock.xlsx");
-                vituralFile = Path.Combine(_folderPath, "Virtual_TemplateBorrowStatus.xlsx");
+                vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowStatus.xlsx");
             }
 
 
-            // Only the first 999 vouchers of the type are fetched, so the date filters below apply
-            // to that page alone.
+            // Vouchers of the type are fetched 999 a page, and every page is read, so the date
+            // filters below apply to all of them.
             var responses = await _stockInventoryService.GetFilterAsync(applicationId, new StockInventoryQueryModel
             {
                 CurrentPage = 1,
@@ -57,6 +57,15 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             });
             var list = new List<StockInventory>();
             list = responses.Content.ToList();
+            for (int page = 2; page <= responses.TotalPages; page++)
+            {
+                list.AddRange((await _stockInventoryService.GetFilterAsync(applicationId, new StockInventoryQueryModel
+                {
+                    CurrentPage = page,
+                    PageSize = 999,
+                    VoucherType = queryModel.VoucherType
+                })).Content);
+            }
             if(queryModel.VoucherDateFrom.HasValue == true)
             {
                 // The start date is moved to midnight so vouchers from any time on that day are
@@ -83,8 +92,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
 
             try
             {
-                // The template is copied so it is never written to; File.Copy throws if the copy
-                // already exists, so two exports running at once collide on the same name.
+                // The template is copied so it is never written to; the copy's name carries a new
+                // Guid, so two exports running at once each have their own.
                 File.Copy(templateFile, vituralFile);
                 handler = new ExcelFileHandler(vituralFile, FileMode.Open);
                 handler.DefaultConfigureExcel();

@@ -28,7 +28,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcel(Guid applicationId, OrderLineItemQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateMostBorrowedService.xlsx");
-            string vituralFile = Path.Combine(_folderPath, "Virtual_TemplateMostBorrowedService.xlsx");
+            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateMostBorrowedService.xlsx");
 
             var lineItems = await _orderLineItemService.GetAllAsync(applicationId, queryModel);
 
@@ -42,8 +42,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
 
             try
             {
-                // The working copy has a fixed name, so a leftover or concurrent copy makes
-                // File.Copy throw.
+                // The working copy's name carries a new Guid, so a leftover or concurrent copy does
+                // not make File.Copy throw.
                 File.Copy(templateFile, vituralFile);
                 handler = new ExcelFileHandler(vituralFile, FileMode.Open);
                 handler.DefaultConfigureExcel();

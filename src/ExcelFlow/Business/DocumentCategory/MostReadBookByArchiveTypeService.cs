@@ -28,7 +28,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcel(Guid applicationId, ThongKeSachMuonVaDocNhieuNhatQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateMostReadBookByArchiveType.xlsx");
-            string vituralFile = Path.Combine(_folderPath, "Virtual_TemplateMostReadBookByArchiveType.xlsx");
+            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateMostReadBookByArchiveType.xlsx");
 
             // Unlike the other exports there is no empty-result fallback; an empty list yields the
             // copied template with only its headers.
@@ -38,8 +38,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
 
             try
             {
-                // The template is copied to a fixed working name; File.Copy throws if that copy
-                // already exists.
+                // The template is copied to a working name of this call's own, made with a new
+                // Guid.
                 File.Copy(templateFile, vituralFile);
                 handler = new ExcelFileHandler(vituralFile, FileMode.Open);
                 handler.DefaultConfigureExcel();

@@ -130,9 +130,18 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Hepler
                         output.Append(text);
                     }
                 }
-                if (news.Contains(node.Name))
+                if (news.Contains(node.Name) && !node.HasChildNodes)
                 {
                     output.Append("\n");
+                }
+                // A block with content gets its newline after its last leaf, found by walking up
+                // while each node is its parent's last child.
+                for (var last = node; !node.HasChildNodes && last.ParentNode != null && last.ParentNode.LastChild == last; last = last.ParentNode)
+                {
+                    if (news.Contains(last.ParentNode.Name))
+                    {
+                        output.Append("\n");
+                    }
                 }
             }
             return output.ToString();

@@ -33,9 +33,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Stock
         public async Task<MemoryStream> GetFileExcel(Guid applicationId, StockQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateImportExportStock.xlsx");
-            string vituralFile = Path.Combine(_folderPath, "Virtual_TemplateImportExportStock.xlsx");
-            // Only the first 999 vouchers of the type are fetched; date filtering happens
-            // afterwards in memory, so vouchers past that count are never considered.
+            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateImportExportStock.xlsx");
+            // Vouchers of the type are fetched 999 a page and every page is read; date filtering
+            // happens afterwards in memory, over all of them.
             var data = await _stockInventoryService.GetFilterAsync(applicationId, new StockInventoryQueryModel()
             {
                 CurrentPage = 1,
@@ -44,6 +44,15 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Stock
             });
             List<StockInventory> stockInventories = new List<StockInventory>();
             stockInventories = data.Content.ToList();
+            for (int page = 2; page <= data.TotalPages; page++)
+            {
+                stockInventories.AddRange((await _stockInventoryService.GetFilterAsync(applicationId, new StockInventoryQueryModel()
+                {
+                    CurrentPage = page,
+                    PageSize = 999,
+                    VoucherType = queryModel.VoucherType,
+                })).Content);
+            }
             if (queryModel.VoucherDateFrom.HasValue)
             {
                 // Lower bound is moved to midnight so the whole start day is included.
@@ -67,8 +76,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Stock
             ExcelFileHandler handler = null;
             try
             {
-                // File.Copy throws if the virtual file already exists, so two exports running at
-                // once on the same folder fail; finally removes the copy afterwards.
+                // The virtual file's name carries a new Guid, so two exports running at once on
+                // the same folder each copy their own; finally removes the copy afterwards.
                 File.Copy(templateFile, vituralFile);
                 handler = new ExcelFileHandler(vituralFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
