@@ -49,22 +49,18 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
 
             // Vouchers of the type are fetched 999 a page, and every page is read, so the date
             // filters below apply to all of them.
-            var responses = await _stockInventoryService.GetFilterAsync(applicationId, new StockInventoryQueryModel
+            var stockQuery = new StockInventoryQueryModel
             {
                 CurrentPage = 1,
                 PageSize = 999,
                 VoucherType = queryModel.VoucherType
-            });
+            };
+            var responses = await _stockInventoryService.GetFilterAsync(applicationId, stockQuery);
             var list = new List<StockInventory>();
             list = responses.Content.ToList();
-            for (int page = 2; page <= responses.TotalPages; page++)
+            for (stockQuery.CurrentPage = 2; stockQuery.CurrentPage <= responses.TotalPages; stockQuery.CurrentPage++)
             {
-                list.AddRange((await _stockInventoryService.GetFilterAsync(applicationId, new StockInventoryQueryModel
-                {
-                    CurrentPage = page,
-                    PageSize = 999,
-                    VoucherType = queryModel.VoucherType
-                })).Content);
+                list.AddRange((await _stockInventoryService.GetFilterAsync(applicationId, stockQuery)).Content);
             }
             if(queryModel.VoucherDateFrom.HasValue == true)
             {

@@ -36,22 +36,18 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Stock
             string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateImportExportStock.xlsx");
             // Vouchers of the type are fetched 999 a page and every page is read; date filtering
             // happens afterwards in memory, over all of them.
-            var data = await _stockInventoryService.GetFilterAsync(applicationId, new StockInventoryQueryModel()
+            var stockQuery = new StockInventoryQueryModel()
             {
                 CurrentPage = 1,
                 PageSize = 999,
                 VoucherType = queryModel.VoucherType,
-            });
+            };
+            var data = await _stockInventoryService.GetFilterAsync(applicationId, stockQuery);
             List<StockInventory> stockInventories = new List<StockInventory>();
             stockInventories = data.Content.ToList();
-            for (int page = 2; page <= data.TotalPages; page++)
+            for (stockQuery.CurrentPage = 2; stockQuery.CurrentPage <= data.TotalPages; stockQuery.CurrentPage++)
             {
-                stockInventories.AddRange((await _stockInventoryService.GetFilterAsync(applicationId, new StockInventoryQueryModel()
-                {
-                    CurrentPage = page,
-                    PageSize = 999,
-                    VoucherType = queryModel.VoucherType,
-                })).Content);
+                stockInventories.AddRange((await _stockInventoryService.GetFilterAsync(applicationId, stockQuery)).Content);
             }
             if (queryModel.VoucherDateFrom.HasValue)
             {
