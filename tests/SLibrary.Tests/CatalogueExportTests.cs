@@ -163,8 +163,8 @@ public class CatalogueExportTests : IClassFixture<SLibraryFactory>
         Assert.True(sheet.Row(5).IsEmpty());
         Assert.Contains("\nLập trình C#|||05/03/2024|-\nKinh tế học|||01/04/2024|-\n", word);
         // Two exports at once each work on a copy of their own.
-        var sheets = await Task.WhenAll(Download("ExportDocumentNodeSearchService/GetFileExcelDocumentFile", query), Download("ExportDocumentNodeSearchService/GetFileExcelDocumentFile", query));
-        var words = await Task.WhenAll(Download("ExportDocumentNodeSearchService/GetFileWordDocumentFile", query), Download("ExportDocumentNodeSearchService/GetFileWordDocumentFile", query));
+        var sheets = await Twice("ExportDocumentNodeSearchService/GetFileExcelDocumentFile", query);
+        var words = await Twice("ExportDocumentNodeSearchService/GetFileWordDocumentFile", query);
         Assert.All(sheets, x => Assert.Equal(sheet.Rows(3, 5).Select(r => r.Cells(1, 5).Select(c => c.GetString())), Sheet(x).Rows(3, 5).Select(r => r.Cells(1, 5).Select(c => c.GetString()))));
         Assert.All(words, x => Assert.Equal(word, WordText(x)));
     }
@@ -181,7 +181,7 @@ public class CatalogueExportTests : IClassFixture<SLibraryFactory>
         Assert.True(sheet.Row(3).IsEmpty());
         Assert.Contains(string.Join("|", row), word);
         // Two exports at once each fill a working copy of their own.
-        var twice = await Task.WhenAll(Enumerable.Range(0, 2).Select(_ => Download("LibraryReportService/ExportFileWordFileNetRecored", query)));
+        var twice = await Twice("LibraryReportService/ExportFileWordFileNetRecored", query);
         Assert.All(twice, x => Assert.Equal(word, WordText(x)));
     }
 
@@ -198,8 +198,8 @@ public class CatalogueExportTests : IClassFixture<SLibraryFactory>
         Assert.EndsWith("Số tiền hợp đồng: 2000000", sheet.Cell("C3").GetString());
         Assert.Contains("HD-01|Hình thức: Bảo lãnh ngân hàng\nNgân hàng bảo lãnh: VCB\n", word);
         // Two exports at once each work on a copy of their own.
-        var sheets = await Task.WhenAll(Download("LibraryContract/GetFileExcelContract", query), Download("LibraryContract/GetFileExcelContract", query));
-        var words = await Task.WhenAll(Download("LibraryContract/GetFileWordContract", query), Download("LibraryContract/GetFileWordContract", query));
+        var sheets = await Twice("LibraryContract/GetFileExcelContract", query);
+        var words = await Twice("LibraryContract/GetFileWordContract", query);
         Assert.All(sheets, x => Assert.Equal(sheet.Cell("B3").GetString(), Sheet(x).Cell("B3").GetString()));
         Assert.All(words, x => Assert.Equal(word, WordText(x)));
     }
@@ -227,7 +227,7 @@ public class CatalogueExportTests : IClassFixture<SLibraryFactory>
         Assert.True(sheet.Row(5).IsEmpty());
         Assert.Equal("THỐNG KÊ LƯỢT MƯỢN TÀI LIỆU", blank.Cell("A1").GetString());
         // Two exports at once each fill a working copy of their own.
-        var twice = await Task.WhenAll(Enumerable.Range(0, 2).Select(_ => Download("LibraryReportService/GetFileExcelNumberOfDocumentLoans", """{"MetaDataQueries":[{}]}""")));
+        var twice = await Twice("LibraryReportService/GetFileExcelNumberOfDocumentLoans", """{"MetaDataQueries":[{}]}""");
         Assert.All(twice, x => Assert.Equal(string.Join("|", sheet.Range("A1:E5").Cells().Select(c => c.GetString())), string.Join("|", Sheet(x).Range("A1:E5").Cells().Select(c => c.GetString()))));
     }
 
