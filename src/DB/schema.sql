@@ -238,8 +238,8 @@ CREATE OR REPLACE VIEW `VirtualFolders` AS SELECT * FROM `Nodes`
 ;;
 
 -- ===================================================================================
--- STORED PROCEDURES (gaps.md section 10b) go below this line, each followed by a line
--- holding only ";;". Write them as CREATE OR REPLACE PROCEDURE ... BEGIN ... END
+-- STORED PROCEDURES, with the function and view they share: each a CREATE OR REPLACE ...
+-- statement (procedures as ... BEGIN ... END), followed by a line holding only ";;".
 -- ===================================================================================
 
 -- How the statistics read the data (so that the stored procedures agree with one another):
