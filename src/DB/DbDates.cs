@@ -13,7 +13,7 @@ namespace GALREVAN.SLibrary.DB
         /// </summary>
         public static DateTime? UpperBound(DateTime? to)
         {
-            return to.HasValue && to.Value.TimeOfDay == TimeSpan.Zero ? to.Value.AddDays(1).AddTicks(-10) : to;
+            return to.HasValue && to.Value.TimeOfDay == TimeSpan.Zero ? to.Value.AddDays(1).AddTicks(-TimeSpan.TicksPerMicrosecond) : to;
         }
     }
 }
