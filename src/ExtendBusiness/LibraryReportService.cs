@@ -202,8 +202,8 @@ namespace GALREVAN.SLibrary.ExtendBusiness
             if (!queryModel.PageSize.HasValue) queryModel.PageSize = 20;
 
             var searchRequest = BuildSoTheoDoiBaoTapChiSearchRequest(queryModel);
-            var results = await _extendNodeService.GetESQueryResult(applicationId, searchRequest);
-            var result = JsonConvert.DeserializeObject<SoTheoDoiBaoTapChiESResponseModel>(results);
+            var responseJson = await _extendNodeService.GetESQueryResult(applicationId, searchRequest);
+            var result = JsonConvert.DeserializeObject<SoTheoDoiBaoTapChiESResponseModel>(responseJson);
             var models = new List<SoTheoDoiBaoTapChiResponseModel>();
             try
             {
@@ -226,8 +226,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness
 
                     if (searchRequest.SearchAfter == null)
                     {
-                        var searchAfter = new List<object>();
-                        searchRequest.SearchAfter = searchAfter;
+                        searchRequest.SearchAfter = new List<object>();
                     }
                     else
                     {
@@ -241,8 +240,8 @@ namespace GALREVAN.SLibrary.ExtendBusiness
                     var searchAfterValue = result.hits.hits.Last().sort.FirstOrDefault();
                     searchRequest.SearchAfter.Add(searchAfterValue.ToString());
 
-                    results = await _extendNodeService.GetESQueryResult(applicationId, searchRequest);
-                    result = JsonConvert.DeserializeObject<SoTheoDoiBaoTapChiESResponseModel>(results);
+                    responseJson = await _extendNodeService.GetESQueryResult(applicationId, searchRequest);
+                    result = JsonConvert.DeserializeObject<SoTheoDoiBaoTapChiESResponseModel>(responseJson);
                 }
             }
             catch (Exception)
@@ -263,12 +262,12 @@ namespace GALREVAN.SLibrary.ExtendBusiness
             QueryContainer query = null;
             var mustList = new List<QueryContainer>();
             // Only documents whose objectType keyword equals FilenetRecordType are matched.
-            mustList.Add(new TermQuery { Field = $"{"objectType"}.keyword", Value = FilenetRecordType });
+            mustList.Add(new TermQuery { Field = "objectType.keyword", Value = FilenetRecordType });
 
             // Document types are matched as exact keywords against ArchiveTypeCodes.
             mustList.Add(new TermsQuery()
             {
-                Field = $"{"additionProperties.loaitailieu"}.keyword",
+                Field = "additionProperties.loaitailieu.keyword",
                 Terms = queryModel.ArchiveTypeCodes
             });
 
@@ -325,7 +324,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness
             var dataTable = await _libraryStatisticService.GetListThongKeLuotMuonTaiLieu(applicationId, queryModel);
 
             var template = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateNumberOfDocumentLoans.xlsx");
-            var vituralFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateNumberOfDocumentLoans.xlsx");
+            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateNumberOfDocumentLoans.xlsx");
             // When there is no data, an unfilled copy of the loans template is returned.
             if (dataTable.Content.ToList() == null || !dataTable.Content.ToList().Any())
             {
@@ -337,8 +336,8 @@ namespace GALREVAN.SLibrary.ExtendBusiness
             {
                 // The template is copied to a working file of this call's own, so that it is never
                 // written to. The finally block deletes the working file on both success and failure.
-                System.IO.File.Copy(template, vituralFile);
-                excelFileHandler = new ExcelFileHandler(vituralFile, System.IO.FileMode.Open);
+                System.IO.File.Copy(template, virtualFile);
+                excelFileHandler = new ExcelFileHandler(virtualFile, System.IO.FileMode.Open);
                 excelFileHandler.DefaultConfigureExcel();
 
                 var worksheet = excelFileHandler.GetWorksheet(0);
@@ -356,7 +355,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness
             finally
             {
                 excelFileHandler?.Dispose();
-                System.IO.File.Delete(vituralFile);
+                System.IO.File.Delete(virtualFile);
             }
         }
 
@@ -444,14 +443,14 @@ namespace GALREVAN.SLibrary.ExtendBusiness
             // The template's first section is removed and a fresh section is added, so the table
             // is built on an empty section.
             document.Sections.RemoveAt(0);
-            WSection section = document.AddSection() as WSection;
+            IWSection section = document.AddSection();
 
-            WParagraphStyle rightStyle = document.AddParagraphStyle("Default") as WParagraphStyle;
-            rightStyle.CharacterFormat.FontName = "TimesNewRoman";
-            rightStyle.CharacterFormat.FontSize = 14;
-            rightStyle.ParagraphFormat.BeforeSpacing = 0;
-            rightStyle.ParagraphFormat.AfterSpacing = 8;
-            rightStyle.ParagraphFormat.LineSpacing = 13.8f;
+            IWParagraphStyle defaultStyle = document.AddParagraphStyle("Default");
+            defaultStyle.CharacterFormat.FontName = "TimesNewRoman";
+            defaultStyle.CharacterFormat.FontSize = 14;
+            defaultStyle.ParagraphFormat.BeforeSpacing = 0;
+            defaultStyle.ParagraphFormat.AfterSpacing = 8;
+            defaultStyle.ParagraphFormat.LineSpacing = 13.8f;
 
             //Add a table to the Word document section
             IWTable table = section.AddTable();
@@ -487,16 +486,16 @@ namespace GALREVAN.SLibrary.ExtendBusiness
                 table[i, 0].AddParagraph().AppendText(item.Name ?? string.Empty);
                 table[i, 1].AddParagraph().AppendText(ExcelHelper.GetFieldValue(item.MetadataObj, "ArchiveTypeName"));
                 table[i, 2].AddParagraph().AppendText(ExcelHelper.GetFieldValue(item.MetadataObj, "FondName"));
-                var paragraph43 = table[i, 3].AddParagraph();
+                var fileCountParagraph = table[i, 3].AddParagraph();
                 // The file count column is always written as "0".
-                paragraph43.AppendText("0");
-                paragraph43.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Right;
+                fileCountParagraph.AppendText("0");
+                fileCountParagraph.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Right;
                 table[i, 4].AddParagraph().AppendText(ExcelHelper.GetFieldValue(item.MetadataObj, "RecordCollectionNumber"));
-                var paragraph27 = table[i, 5].AddParagraph();
+                var createdOnParagraph = table[i, 5].AddParagraph();
                 // Dates use the day/month/year pattern, for example 05/03/2024, and a missing date
                 // becomes an empty string.
-                paragraph27.AppendText(item.CreatedOnDate?.ToString("dd/MM/yyyy") ?? "");
-                paragraph27.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Right;
+                createdOnParagraph.AppendText(item.CreatedOnDate?.ToString("dd/MM/yyyy") ?? "");
+                createdOnParagraph.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Right;
                 table[i, 6].AddParagraph().AppendText(GetStatusDescription(item.StatusObj));
                 i++;
             }
