@@ -259,7 +259,7 @@ public class LibraryStatisticService : ILibraryStatisticService
     public async Task<IEnumerable<ThongKeTaiLieuResponseModel>> GetListThongKeTaiLieu(Guid applicationId,
         ThongKeTaiLieuQueryModel queryModel)
     {
-    var query = BuildTaiLieuSearchRequest(queryModel);
+        var query = BuildTaiLieuSearchRequest(queryModel);
         // The extend node service runs the built request against the index and returns the raw
         // JSON, which is deserialized into the aggregation response shape.
         var result = await _extendNodeService.GetESQueryResult(applicationId, query);
@@ -399,10 +399,10 @@ public class LibraryStatisticService : ILibraryStatisticService
             terms.Add(dateRangeQuery);
         }
 
-        var aggregationArchiveTypes = new Dictionary<string, IAggregationContainer>();
+        var aggregationBaseOrganizations = new Dictionary<string, IAggregationContainer>();
         // Buckets are taken from metadata 852b and the optional filter uses metadata 952b. Each
         // bucket holds the number of matching variant documents that share one 852b value.
-        var archiveTypeAggregation = new TermsAggregation("baseOrganization_count")
+        var baseOrganizationAggregation = new TermsAggregation("baseOrganization_count")
         {
             Field = "metadata.852b.keyword",
             Size = 1000
@@ -410,12 +410,12 @@ public class LibraryStatisticService : ILibraryStatisticService
 
         searchQuery &= new BoolQuery { Must = terms };
 
-        aggregationArchiveTypes.Add("baseOrganization_count", new AggregationContainer { Terms = archiveTypeAggregation });
+        aggregationBaseOrganizations.Add("baseOrganization_count", new AggregationContainer { Terms = baseOrganizationAggregation });
 
         return new SearchRequest<SearchDocumentResponseModel>()
         {
             Query = searchQuery,
-            Aggregations = aggregationArchiveTypes,
+            Aggregations = aggregationBaseOrganizations,
             From = 0,
             Size = 0
         };
@@ -567,14 +567,14 @@ public class LibraryStatisticService : ILibraryStatisticService
             // The first line item of the group supplies the title and classification. If the
             // CustomerName or metadata values differ between line items of the same item, only the
             // first one is shown.
-            var t = item.FirstOrDefault();
+            var firstLineItem = item.FirstOrDefault();
             try
             {
                 var response = new ThongKeLuotMuonTaiLieuResponseModel
                 {
-                    Dkcb = t.ItemId,
-                    Title = t.ItemName + " - " + t.CustomerName,
-                    Classify = t.MetadataContentObjs.GetMetadataValue("082a") + " / " + t.MetadataContentObjs.GetMetadataValue("082b"),
+                    Dkcb = firstLineItem.ItemId,
+                    Title = firstLineItem.ItemName + " - " + firstLineItem.CustomerName,
+                    Classify = firstLineItem.MetadataContentObjs.GetMetadataValue("082a") + " / " + firstLineItem.MetadataContentObjs.GetMetadataValue("082b"),
                     BorrowNumber = item.Count(),
                 };
                 responses.Add(response);
