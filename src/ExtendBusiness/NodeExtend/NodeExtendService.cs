@@ -31,20 +31,17 @@ namespace GALREVAN.SLibrary.ExtendBusiness.NodeExtend
         public async Task<string> GetAllNodesES(Guid applicationId, string body)
         {
             var url = BuildUrl(applicationId);
-            string httpContent = body;
-            var content = new StringContent(httpContent, System.Text.Encoding.UTF8, "application/json");
+            var content = new StringContent(body, System.Text.Encoding.UTF8, "application/json");
             using var client = new HttpClient(_httpHandler, disposeHandler: false);
 
             // Basic credentials come from the user-info part of the configured URL; with none, the
             // header carries an empty value.
             var uri = new Uri(_searchSettingResolver.GetSetting(applicationId.ToString()).ElasticSearchUrl);
-            var compactUserInfo = uri.UserInfo;
-            var userInfo = System.Text.Encoding.ASCII.GetBytes(compactUserInfo);
+            var userInfo = System.Text.Encoding.ASCII.GetBytes(uri.UserInfo);
 
             client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Convert.ToBase64String(userInfo));
-            using var test = await client.PostAsync(url, content);
-            string s = await test.Content.ReadAsStringAsync();
-            return s;
+            using var response = await client.PostAsync(url, content);
+            return await response.Content.ReadAsStringAsync();
         }
 
         public async Task<string> GetESQueryResult(Guid applicationId, SearchRequest searchRequest)
@@ -57,10 +54,10 @@ namespace GALREVAN.SLibrary.ExtendBusiness.NodeExtend
 
             // Serialized with the client's own serializer so the body matches what NEST would
             // send; no line breaks are added.
-            var serilizeString = ElasticUtils.BuildClient(setting).RequestResponseSerializer.SerializeToString(searchRequest,
+            var serializedRequest = ElasticUtils.BuildClient(setting).RequestResponseSerializer.SerializeToString(searchRequest,
                 SerializationFormatting.None);
 
-            return await GetAllNodesES(applicationId, serilizeString);
+            return await GetAllNodesES(applicationId, serializedRequest);
         }   
 
         protected virtual string BuildUrl(Guid applicationId)
