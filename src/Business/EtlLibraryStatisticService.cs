@@ -258,8 +258,6 @@ namespace GALREVAN.SLibrary.Business
             var nhanDes = resultRegister.Content;
             // totalRegisters is computed but not stored in the result.
             var totalRegisters = nhanDes.Count();
-            // danh sách sách mở rộng đã xử lý: có nhan đề
-            var registerIndividual = variant;
 
             // danh sách tổng số lượng sách theo phân loại tài liệu
             var booksCountObjs = resultRegister.Content
@@ -275,17 +273,15 @@ namespace GALREVAN.SLibrary.Business
                     Value = z.Count(),
                 })
                 .ToList();
-            var booksCountObjsTemp = new List<LibraryCount>();
-            booksCountObjsTemp.AddRange(booksCountObjs);
 
             var result = new Entities.EtlLibraryStatistic
             {
                 BorrowedForDay = borrowedForDay.Count,
-                RegisterIndividual = registerIndividual.Content.Count(),
+                RegisterIndividual = variant.Content.Count(),
                 RegisterPendingBorrow = registerPendingBorrow.Count(),
                 BooksDueWithin7Days = booksDueWithin7Days.Count(),
                 ReaderCountObjs = readerCountObj,
-                BooksCountObjs = booksCountObjsTemp,
+                BooksCountObjs = booksCountObjs,
                 BorrowedBooksCountObjs = borrowedBooksCountObj,
                 Month = month,
                 Year = year,
@@ -312,12 +308,9 @@ namespace GALREVAN.SLibrary.Business
 
             foreach (var include in data)
             {
-                var borrowedBooksCountObj1 = include.BorrowedBooksCountObjs;
-                borrowedBooksCountObj.AddRange(borrowedBooksCountObj1);
-                var readerCountObj1 = include.ReaderCountObjs;
-                readerCountObj.AddRange(readerCountObj1);
-                var booksCountObjs1 = include.BooksCountObjs;
-                booksCountObjs.AddRange(booksCountObjs1);
+                borrowedBooksCountObj.AddRange(include.BorrowedBooksCountObjs);
+                readerCountObj.AddRange(include.ReaderCountObjs);
+                booksCountObjs.AddRange(include.BooksCountObjs);
             }
 
             //Gop theo LibraryCount
@@ -363,10 +356,10 @@ namespace GALREVAN.SLibrary.Business
             // instead of a sum; the other totals are summed across rows.
             var result = new Entities.EtlLibraryStatistic
             {
-                BorrowedForDay = (data.FirstOrDefault()).BorrowedForDay,
+                BorrowedForDay = data.FirstOrDefault().BorrowedForDay,
                 RegisterIndividual = data.Sum(x => x.RegisterIndividual),
                 RegisterPendingBorrow = data.Sum(x => x.RegisterPendingBorrow),
-                BooksDueWithin7Days = (data.FirstOrDefault()).BooksDueWithin7Days,
+                BooksDueWithin7Days = data.FirstOrDefault().BooksDueWithin7Days,
                 BooksCountObjs = booksTotals,
                 ReaderCountObjs = readerTotals,
                 BorrowedBooksCountObjs = borrowedBooksTotals
@@ -393,7 +386,6 @@ namespace GALREVAN.SLibrary.Business
                 Month = date.Month,
                 Year = date.Year
             }));
-            return;
         }
     }
 }
