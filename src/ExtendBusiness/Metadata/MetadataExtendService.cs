@@ -52,9 +52,9 @@ namespace GALREVAN.SLibrary.ExtendBusiness.Metadata
             {
                 foreach (var metadataBeforeSave in metadataList)
                 {
-                    foreach (var m in MetadataBeforeSavedInterceptors.OrderBy(x => x.Order))
+                    foreach (var interceptor in MetadataBeforeSavedInterceptors.OrderBy(x => x.Order))
                     {
-                        await m.Intercept(applicationId, metadataBeforeSave, actor);
+                        await interceptor.Intercept(applicationId, metadataBeforeSave, actor);
                     }
                 }
             }
@@ -96,9 +96,9 @@ namespace GALREVAN.SLibrary.ExtendBusiness.Metadata
                 {
                     // Interceptors run in ascending Order for each entity, and one entity's chain
                     // ends before the next entity starts.
-                    foreach (var m in MetadataBeforeSavedInterceptors.OrderBy(x => x.Order))
+                    foreach (var interceptor in MetadataBeforeSavedInterceptors.OrderBy(x => x.Order))
                     {
-                        await m.Intercept(applicationId, metadataBeforeSave, actor);
+                        await interceptor.Intercept(applicationId, metadataBeforeSave, actor);
                     }
                 }
             }

@@ -83,7 +83,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.NodeExtend
             Console.WriteLine($"[PERF-NODE-EXTEND] ListByIdsWithoutCacheAsync START with {nodeIds?.Count()} ids");
             using IDbConnection conn = GetConnection(applicationIds.FirstOrDefault());
             var querySw = System.Diagnostics.Stopwatch.StartNew();
-            SqlMapper.GridReader? g = await conn.QueryMultipleAsync(sql, new
+            SqlMapper.GridReader? grid = await conn.QueryMultipleAsync(sql, new
             {
                 nodeIds = nodeIds,
                 applicationIds = applicationIds
@@ -91,7 +91,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.NodeExtend
             querySw.Stop();
             Console.WriteLine($"[PERF-NODE-EXTEND] QueryMultipleAsync executed in {querySw.ElapsedMilliseconds}ms");
             var buildSw = System.Diagnostics.Stopwatch.StartNew();
-            var res = await BuildNodeEntities(applicationIds, g);
+            var res = await BuildNodeEntities(applicationIds, grid);
             buildSw.Stop();
             totalSw.Stop();
             Console.WriteLine($"[PERF-NODE-EXTEND] BuildNodeEntities executed in {buildSw.ElapsedMilliseconds}ms | Total={totalSw.ElapsedMilliseconds}ms");
@@ -101,11 +101,11 @@ namespace GALREVAN.SLibrary.ExtendBusiness.NodeExtend
         /// The grid reader must be consumed sequentially, one ReadAsync per result set in query
         /// order. Each set is buffered to a list before grouping.
         /// </summary>
-        private async Task<IEnumerable<NodeEntity>> BuildNodeEntities(IEnumerable<Guid> applicationIds, SqlMapper.GridReader res)
+        private async Task<IEnumerable<NodeEntity>> BuildNodeEntities(IEnumerable<Guid> applicationIds, SqlMapper.GridReader grid)
         {
-            var nodeEntities = (await res.ReadAsync<NodeEntity>()).ToList();
-            var metaDataEntities = (await res.ReadAsync<MetadataEntity>()).ToList();
-            var aclItemEntites = (await res.ReadAsync<ACLItemEntity>()).ToList();
+            var nodeEntities = (await grid.ReadAsync<NodeEntity>()).ToList();
+            var metaDataEntities = (await grid.ReadAsync<MetadataEntity>()).ToList();
+            var aclItemEntites = (await grid.ReadAsync<ACLItemEntity>()).ToList();
 
             // The key includes IsMetadataContent, so each node has up to two metadata groups. The
             // true group feeds MetadataContentObj and the false group feeds MetadataObj.
@@ -157,22 +157,20 @@ namespace GALREVAN.SLibrary.ExtendBusiness.NodeExtend
         /// Only the access fields of each item are copied. The ACL object is identified by the node
         /// id as a string.
         /// </summary>
-        private ACLObject ConvertToACLObject(GALREVAN.Framework.Entities.Interfaces.IIdEntity id, IEnumerable<ACLItemEntity> aclItemEntities)
+        private ACLObject ConvertToACLObject(GALREVAN.Framework.Entities.Interfaces.IIdEntity node, IEnumerable<ACLItemEntity> aclItemEntities)
         {
+            return new ACLObject
             {
-                return new ACLObject
+                ObjectId = node.Id.ToString(),
+                ACLItems = aclItemEntities.Select(acl => new ACLItem
                 {
-                    ObjectId = id.Id.ToString(),
-                    ACLItems = aclItemEntities.Select(acl => new ACLItem
-                    {
-                        AccessType = acl.AccessType,
-                        ObjectCode = acl.ObjectCode,
-                        ObjectId = acl.ObjectId,
-                        ObjectName = acl.ObjectName,
-                        ObjectType = acl.ObjectType,
-                    }).ToList()
-                };
-            }
+                    AccessType = acl.AccessType,
+                    ObjectCode = acl.ObjectCode,
+                    ObjectId = acl.ObjectId,
+                    ObjectName = acl.ObjectName,
+                    ObjectType = acl.ObjectType,
+                }).ToList()
+            };
         }
 
         public override async Task<NodeEntity> FindAsync(Guid nodeId)
@@ -228,8 +226,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.NodeExtend
                         continue;
                     }
                 }
-                var metadataEntites = MetadataFactory.Create(applicationId, node.Id, node.MetadataObj, false);
-                metadataEntities.AddRange(metadataEntites);
+                metadataEntities.AddRange(MetadataFactory.Create(applicationId, node.Id, node.MetadataObj, false));
                 nodeIds.Add(node.Id);
             }
             // Nothing is saved when no entities were produced, for example for an empty node list.

@@ -54,9 +54,8 @@ namespace GALREVAN.SLibrary.ExtendBusiness.LibraryReports.Cataloging.WarehouseIn
             // Keyed by parent Id so every copy of the same title folds into one row; Quantity
             // counts the copies seen, e.g. three matching copies give Quantity 3.
             var records = new Dictionary<Guid, WarehouseIntakeRow>();
-            await foreach (var variant in _reportDataService.ReadAsync(applicationId, filters))
+            await foreach (var (_, parent) in _reportDataService.ReadAsync(applicationId, filters))
             {
-                var parent = variant.Item2;
                 if (!records.TryGetValue(parent.Id, out var row))
                 {
                     records[parent.Id] = row = new WarehouseIntakeRow(parent);
