@@ -93,12 +93,12 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExportNews
 
                 // With no nodes nothing is written to exportPath, yet ExportAsync still returns
                 // its download URL.
-                if (nodes == null || nodes == null) return;
+                if (nodes == null) return;
 
                 this.MapDataToSheet(excelFileHandler, nodes);
                 var stream = excelFileHandler.SaveMemoryStream();
-                using var right = new FileStream(exportPath, FileMode.Create);
-                stream.CopyTo(right);
+                using var fileStream = new FileStream(exportPath, FileMode.Create);
+                stream.CopyTo(fileStream);
             }
             catch (Exception exc)
             {
@@ -125,15 +125,15 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExportNews
             queryModel.CurrentPage = 1;
             queryModel.PageSize = 50;
             // This first call's result is overwritten when the loop fetches page 1 again.
-            var node = await _librarySearchService.FilterAsync(applicationId, queryModel, false);
+            var page = await _librarySearchService.FilterAsync(applicationId, queryModel, false);
 
             List<NodeFullResponseModel> nodes = new List<NodeFullResponseModel>();
             for (int currentPage = 1; currentPage <= 200; currentPage++)
             {
                 queryModel.CurrentPage = currentPage;
-                node = await _librarySearchService.FilterAsync(applicationId, queryModel, false);
-                if (node?.Content == null || !node.Content.Any()) break;
-                nodes.AddRange(node.Content);
+                page = await _librarySearchService.FilterAsync(applicationId, queryModel, false);
+                if (page?.Content == null || !page.Content.Any()) break;
+                nodes.AddRange(page.Content);
 
             }
 
@@ -196,15 +196,15 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExportNews
                 soQD = ConcatMetaFieldToString(soPhu, soQD);
                 sheet.Range[$"G{rowIndex + 3}"].Text = soQD;
 
-                var kho = sheet.Range[$"H{rowIndex + 3}"];
+                var loaiHinhTaiLieu = sheet.Range[$"H{rowIndex + 3}"];
                 var loaiTaiLieu = metadataObj?.GetMetaFieldValueTexts("ArchiveTypeId");
-                kho.Text = loaiTaiLieu;
+                loaiHinhTaiLieu.Text = loaiTaiLieu;
 
                 // Contains also matches any field name that includes "653a", and it joins every
                 // non-empty value with ", ".
-                var mucLuc = metaFields?.Where(x => x.FieldName.Contains("653a") && !string.IsNullOrEmpty(x.FieldValues)).Select(x => x.FieldValues);
-                string mucLucStr = mucLuc != null ? String.Join(", ", mucLuc) : string.Empty;
-                sheet.Range[$"J{rowIndex + 3}"].Text = mucLucStr;
+                var tuKhoa = metaFields?.Where(x => x.FieldName.Contains("653a") && !string.IsNullOrEmpty(x.FieldValues)).Select(x => x.FieldValues);
+                string tuKhoaStr = tuKhoa != null ? String.Join(", ", tuKhoa) : string.Empty;
+                sheet.Range[$"J{rowIndex + 3}"].Text = tuKhoaStr;
 
                 var tomTat = sheet.Range[$"I{rowIndex + 3}"];
                 tomTat.Text = ExcelHelper.GetFieldValue(metaFields, "520a");
@@ -313,10 +313,6 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExportNews
                     offset += ImportBatchSize;
                 }
             }
-            catch
-            {
-                throw;
-            }
             finally
             {
                 System.IO.File.Delete(importModel.ImportPath);
@@ -362,11 +358,11 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExportNews
                                 cateLoaiTaiLieu.Id.ToString(), cateLoaiTaiLieu.Name, MetafieldTypeEnum.SingleSelectBox,
                                 new List<MetaKeyValue> { new MetaKeyValue { Code = cateLoaiTaiLieu.Code, Key = cateLoaiTaiLieu.Name, Value = cateLoaiTaiLieu.Id.ToString() } }, 20);
                 }
-                var mucLuc = worksheet.Range[$"J{rowIndex + 3}"].Text;
-                metadataContentObjs.SetMetaFieldValue("653a", mucLuc);
+                var tuKhoa = worksheet.Range[$"J{rowIndex + 3}"].Text;
+                metadataContentObjs.SetMetaFieldValue("653a", tuKhoa);
 
-                var tienChu = worksheet.Range[$"I{rowIndex + 3}"].Text;
-                metadataContentObjs.SetMetaFieldValue("520a", tienChu);
+                var tomTat = worksheet.Range[$"I{rowIndex + 3}"].Text;
+                metadataContentObjs.SetMetaFieldValue("520a", tomTat);
 
                 var daSoHoa = worksheet.Range[$"K{rowIndex + 3}"].Text;
                 var state = string.Empty;
