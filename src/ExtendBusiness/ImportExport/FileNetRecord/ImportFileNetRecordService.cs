@@ -82,11 +82,11 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.FileNetRecord
                     // Both the archive type and the fond text go through the same alias map;
                     // unmapped text gives an empty alias.
                     var archiveType = await _baseCategoryService.FindByAliasAsync(applicationId, "filenet-archive-type", getAliasFileNetRecord(worksheet[row, 2].Text));
-                    var c = await _baseCategoryService.FindByAliasAsync(applicationId, "filenet-archival-fond", getAliasFileNetRecord(worksheet[row, 3].Text));
+                    var fond = await _baseCategoryService.FindByAliasAsync(applicationId, "filenet-archival-fond", getAliasFileNetRecord(worksheet[row, 3].Text));
 
                     // Rows are only collected here; the store is written once after every row has
                     // passed the checks.
-                    var fileNetRecordCollection = BuildFileNetRecordColection(applicationId, worksheet.Range, row, archiveType, c);
+                    var fileNetRecordCollection = BuildFileNetRecordColection(applicationId, worksheet.Range, row, archiveType, fond);
                     fileNetRecordColections.Add(fileNetRecordCollection);
                 }
                 await _nodeService.SaveAsync(applicationId, fileNetRecordColections, actor);
@@ -352,8 +352,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.FileNetRecord
         public string BuildDescription(NodeFullResponseModel node, string[] fieldNames)
         {
             string description = "";
-            // Despite the name, this is true once the first value has been written.
-            bool isFirstField = false;
+            bool hasDescription = false;
             foreach (var fieldName in fieldNames)
             {
                 var metaField = node.MetadataContentObj.FirstOrDefault(x => x.FieldName == fieldName);
@@ -364,10 +363,10 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.FileNetRecord
                     var prefix = metaField.PrefixValue;
                     if (!string.IsNullOrEmpty(fieldValue))
                     {
-                        if (!isFirstField)
+                        if (!hasDescription)
                         {
                             description += fieldValue + " " + suffix;
-                            isFirstField = true;
+                            hasDescription = true;
                         }
                         else
                         {
