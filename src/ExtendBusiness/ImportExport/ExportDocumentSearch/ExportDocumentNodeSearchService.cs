@@ -28,7 +28,6 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.ExportDocumentSearch
         private readonly IFileSearchService _searchService;
         private readonly INodeBaseService _nodeBaseService;
         private readonly FileSettings _fileSettings;
-        private string stringFolder = string.Empty;
         public ExportDocumentNodeSearchService(IFileSearchService fileSearchService, INodeBaseService nodeBaseService, FileSettings fileSettings)
         {
             this._searchService = fileSearchService;
@@ -186,16 +185,16 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.ExportDocumentSearch
 
         public async Task<MemoryStream> GetFolderDocument(Guid applicationId, ExportFolderQueryModel exportFolderQuery, RequestUser actor)
         {
-            var getFolder = await _nodeBaseService.FindAsync(applicationId, exportFolderQuery.Id, actor);
+            var folder = await _nodeBaseService.FindAsync(applicationId, exportFolderQuery.Id, actor);
             // Mỗi lần xuất dùng một thư mục làm việc riêng, xoá sau khi nén
             string workFolder = Guid.NewGuid().ToString();
-            string folderPath = Path.Combine(workFolder, getFolder.Code ?? "");
+            string folderPath = Path.Combine(workFolder, folder.Code ?? "");
             Directory.CreateDirectory(folderPath);
 
             var queryModel = new NodeQueryModel
             {
                 ApplicationId = applicationId,
-                ParentId = getFolder.Id,
+                ParentId = folder.Id,
                 IncludeFile = true,
                 CurrentPage = 1,
                 PageSize = 999
@@ -307,20 +306,18 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.ExportDocumentSearch
             // Sử dụng ZipArchive để tạo file ZIP
             using (var archive = new ZipArchive(memoryStream, ZipArchiveMode.Create, true))
             {
-                var rootFolderPath = folderPath;
-
                 // Lấy danh sách tất cả tệp và thư mục từ thư mục gốc
                 var filePaths = Directory.GetFiles(folderPath, "*.*", SearchOption.AllDirectories);
                 var folderPaths = Directory.GetDirectories(folderPath, "*", SearchOption.AllDirectories);
 
                 // Bắt đầu thêm thư mục gốc vào file zip
-                string rootFolderNameInZip = Path.GetFileName(rootFolderPath) + "/"; // Thêm "/" để chỉ định thư mục
+                string rootFolderNameInZip = Path.GetFileName(folderPath) + "/"; // Thêm "/" để chỉ định thư mục
                 archive.CreateEntry(rootFolderNameInZip);
 
                 foreach (var dirPath in folderPaths)
                 {
                     // Điều chỉnh đường dẫn của thư mục
-                    string relativeDirPath = Path.Combine(Path.GetFileName(rootFolderPath), Path.GetRelativePath(folderPath, dirPath)) + "/";
+                    string relativeDirPath = Path.Combine(Path.GetFileName(folderPath), Path.GetRelativePath(folderPath, dirPath)) + "/";
                     archive.CreateEntry(relativeDirPath); // Tạo thư mục trong zip
                 }
 
@@ -328,7 +325,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.ExportDocumentSearch
                 foreach (var filePath in filePaths)
                 {
                     // Lấy đường dẫn tương đối và thêm vào zip
-                    string relativePath = Path.Combine(Path.GetFileName(rootFolderPath), Path.GetRelativePath(folderPath, filePath));
+                    string relativePath = Path.Combine(Path.GetFileName(folderPath), Path.GetRelativePath(folderPath, filePath));
                     archive.CreateEntryFromFile(filePath, relativePath);
                 }
             }
