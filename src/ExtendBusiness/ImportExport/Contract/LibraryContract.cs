@@ -105,17 +105,17 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Contract
                 };
 
                 // Each cell gets one string, with its six lines separated by newline characters.
-                List<string> A = [string.Join("\n", guarantee)];
-                List<string> C = [string.Join("\n", composition)];
+                List<string> guaranteeCell = [string.Join("\n", guarantee)];
+                List<string> contractCell = [string.Join("\n", composition)];
 
                 // gán giá trị ghi file
                 workSheet.Range[$"A{startRow}"].Text = $"{item.Code}";
                 workSheet.Range[$"A{startRow}"].CellStyle = styleCell;
                 // Column B holds the guarantee details and column C the contract details, left
                 // aligned; column A holds the code, centred.
-                workSheet.Range[$"B{startRow}"].Text = ExcelHelper.AppendString(A);
+                workSheet.Range[$"B{startRow}"].Text = ExcelHelper.AppendString(guaranteeCell);
                 workSheet.Range[$"B{startRow}"].CellStyle = styleCellLeft;
-                workSheet.Range[$"C{startRow}"].Text = ExcelHelper.AppendString(C);
+                workSheet.Range[$"C{startRow}"].Text = ExcelHelper.AppendString(contractCell);
                 workSheet.Range[$"C{startRow}"].CellStyle = styleCellLeft;
 
                 startRow++;
@@ -197,23 +197,23 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Contract
             table.ApplyHorizontalMerge(0, 0, 2);
 
             //Adding the text to the Table cell.
-            WTextBody cellTitle = table[0, 0] as WTextBody;
+            WTextBody cellTitle = table[0, 0];
 
             IWTextRange paragraph = cellTitle.AddParagraph().AppendText("Danh sách hợp đồng trong một kế hoạch");
             paragraph.CharacterFormat.FontSize = 14f;
 
             // title
             table[0, 0].CellFormat.VerticalAlignment = VerticalAlignment.Middle;
-            (table[0, 0] as WTextBody).Paragraphs[0].ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
+            table[0, 0].Paragraphs[0].ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
 
             // header
-            WTextBody headerC1 = table[1, 0] as WTextBody;
+            WTextBody headerC1 = table[1, 0];
             IWTextRange paragraphH1 = headerC1.AddParagraph().AppendText("Mã hợp đồng");
             paragraphH1.CharacterFormat.FontSize = 14f;
-            WTextBody headerC2 = table[1, 1] as WTextBody;
+            WTextBody headerC2 = table[1, 1];
             IWTextRange paragraphH2 = headerC2.AddParagraph().AppendText("Bảo lãnh hợp đồng");
             paragraphH2.CharacterFormat.FontSize = 14f;
-            WTextBody headerC3 = table[1, 2] as WTextBody;
+            WTextBody headerC3 = table[1, 2];
             // The third header reads as a warranty guarantee, but its column is filled from the
             // contract fields.
             IWTextRange paragraphH3 = headerC3.AddParagraph().AppendText("Bảo lãnh bảo hành");
@@ -223,7 +223,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Contract
             {
                 table[1, i].CellFormat.BackColor = Syncfusion.Drawing.Color.DarkBlue;
                 table[1, i].CellFormat.VerticalAlignment = VerticalAlignment.Middle;
-                (table[1, i] as WTextBody).Paragraphs[0].ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
+                table[1, i].Paragraphs[0].ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
             }
 
             // Data rows start at index 2, after the title and header rows.
@@ -236,13 +236,13 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Contract
 
                 // tạo cột thông tin hợp đồng
                 string composition = GetContractDetails(item);
-                WTextBody workSheetC1 = table[startRow, 0] as WTextBody;
+                WTextBody workSheetC1 = table[startRow, 0];
                 workSheetC1.AddParagraph().AppendText(item.Code);
-                WTextBody workSheetC2 = table[startRow, 1] as WTextBody;
+                WTextBody workSheetC2 = table[startRow, 1];
                 // The newlines from the joined details string go into a single text range in the
                 // cell.
                 workSheetC2.AddParagraph().AppendText($"{guarantee}");
-                WTextBody workSheetC3 = table[startRow, 2] as WTextBody;
+                WTextBody workSheetC3 = table[startRow, 2];
                 workSheetC3.AddParagraph().AppendText($"{composition}");
 
                 startRow++;
