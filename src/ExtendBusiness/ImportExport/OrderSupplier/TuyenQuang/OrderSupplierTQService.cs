@@ -47,9 +47,9 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.OrderSupplier.TuyenQuang
         {
             // Each request works on a copy of the template so the original file is never written
             // to.
-            var filePath = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateBorrowVoteTQ.xlsx");
+            var templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateBorrowVoteTQ.xlsx");
             // The copy has a name of its own per request, so overlapping requests do not collide.
-            var filePath2 = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowVoteTQ.xlsx");
+            var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowVoteTQ.xlsx");
             var order = await _orderService.FindAsync(applicationId, orderId);
             // A missing order returns the unfilled template instead of failing.
             if (order == null)
@@ -59,8 +59,8 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.OrderSupplier.TuyenQuang
             ExcelFileHandler handler = null;
             try
             {
-                File.Copy(filePath, filePath2);
-                handler = new ExcelFileHandler(filePath2, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 var workSheet = handler.GetWorksheet(0);
                 //Case chứng từ cho mượn
@@ -79,7 +79,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.OrderSupplier.TuyenQuang
                 // The handler is disposed before the copy is deleted, because the file may still
                 // be open until then.
                 handler?.Dispose();
-                File.Delete(filePath2);
+                File.Delete(virtualFile);
             }
         }
 
@@ -218,11 +218,11 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.OrderSupplier.TuyenQuang
 
             // Index of the last item row. With more than 11 items it passes row 17, and the page
             // is broken before row 18.
-            var rowBreak = rowIndex - 1;
-            var rowCurrentHCenter = 17;
-            if (rowBreak > rowCurrentHCenter)
+            var lastRow = rowIndex - 1;
+            var rowToPageBreak = 17;
+            if (lastRow > rowToPageBreak)
             {
-                workSheet.HPageBreaks.Add(workSheet.Range[$"A{rowCurrentHCenter + 1}"]);
+                workSheet.HPageBreaks.Add(workSheet.Range[$"A{rowToPageBreak + 1}"]);
             }
             workSheet.PageSetup.FitToPagesWide = 1;            // Quan trọng: căn theo chiều ngang
             // This overrides the vertical centring set earlier, so the sheet is printed
