@@ -103,8 +103,8 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.CategoryManagement
         {
             var data = model.Content.ToList();
             var sheet = handler.GetWorksheet(0);
-            var stylerow1 = handler.CreateStyleTableRowCenter();
-            var stylerow2 = handler.CreateStyleTableRowLeft();
+            var styleCenter = handler.CreateStyleTableRowCenter();
+            var styleLeft = handler.CreateStyleTableRowLeft();
 
             for (var i = 0; i < data.Count; i++)
             {
@@ -114,16 +114,16 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.CategoryManagement
                 var info = data[i];
 
                 sheet.Range[currentRow, 1].Text = info?.Code ?? string.Empty;
-                sheet.Range[currentRow, 1].CellStyle = stylerow1;
+                sheet.Range[currentRow, 1].CellStyle = styleCenter;
 
                 sheet.Range[currentRow, 2].Text = info?.Name ?? string.Empty;
-                sheet.Range[currentRow, 2].CellStyle = stylerow2;
+                sheet.Range[currentRow, 2].CellStyle = styleLeft;
 
                 sheet.Range[currentRow, 3].Text = info?.DisplayName ?? string.Empty;
-                sheet.Range[currentRow, 3].CellStyle = stylerow2;
+                sheet.Range[currentRow, 3].CellStyle = styleLeft;
 
                 sheet.Range[currentRow, 4].Text = info?.Order?.ToString() ?? string.Empty;
-                sheet.Range[currentRow, 4].CellStyle = stylerow1;
+                sheet.Range[currentRow, 4].CellStyle = styleCenter;
 
                 // Only Active and InActive get a label. Any other status leaves the cell empty,
                 // and importing this file back would reject that row.
@@ -139,7 +139,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.CategoryManagement
                 {
                     sheet.Range[currentRow, 5].Text = string.Empty;
                 }
-                sheet.Range[currentRow, 5].CellStyle = stylerow1;
+                sheet.Range[currentRow, 5].CellStyle = styleCenter;
             }
         }
 
