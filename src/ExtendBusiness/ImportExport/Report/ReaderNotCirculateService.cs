@@ -53,7 +53,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Report
             // header row is never restyled and only A2 is cleared.
             if (thongKeDocGiaList == null || thongKeDocGiaList.Count == 0)
             {
-                worksheet.Range[$"A{2}"].Text = "";
+                worksheet.Range["A2"].Text = "";
                 return;
             }
             for (int i = 0; i < thongKeDocGiaList.Count; i++)
