@@ -82,8 +82,6 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.CategoryManagement
                 handler = new ExcelFileHandler(virtualFile, FileMode.Open);
 
                 handler.DefaultConfigureExcel();
-                var sheet = handler.GetWorksheet(0);
-
                 MapDataToSheet(handler, model);
 
                 return await Task.FromResult(handler.SaveMemoryStream());

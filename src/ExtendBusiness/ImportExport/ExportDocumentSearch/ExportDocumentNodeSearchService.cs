@@ -50,7 +50,6 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.ExportDocumentSearch
                 File.Copy(templateFile, virtualFile, true);
                 handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
-                handler.GetWorksheet(0);
                 MapDataToSheetExcelDocumentFile(handler, resultSearch.Content.ToList());
                 return await Task.FromResult(handler.SaveMemoryStream());
             }

@@ -242,7 +242,6 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.FileNetRecord
                 // name of its own and is deleted in the finally block.
                 handler = new(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
-                var worksheet = handler.GetWorksheet(0);
                 MapDataFilePhichOfFileNetRecord(handler, nodes);
                 return await Task.FromResult(handler.SaveMemoryStream());
             }

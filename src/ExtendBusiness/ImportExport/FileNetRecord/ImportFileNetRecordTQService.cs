@@ -82,7 +82,6 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.FileNetRecord
 
                 handler = new(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
-                var worksheet = handler.GetWorksheet(0);
                 MapDataFilePhichOfFileNetRecord(handler, nodes);
                 return await Task.FromResult(handler.SaveMemoryStream());
             }
