@@ -75,7 +75,7 @@ public class OrderSupplierTQService : GALREVAN.SLibrary.ExcelFlow.Business.Order
         {
             // Every failure, including a missing template, surfaces as ArgumentException with the
             // original as inner exception.
-            throw new ArgumentException($"{ex.Message}", ex);
+            throw new ArgumentException(ex.Message, ex);
         }
         finally
         {
@@ -114,7 +114,6 @@ public class OrderSupplierTQService : GALREVAN.SLibrary.ExcelFlow.Business.Order
         numberFont.Bold = true;
         numberFont.Size = 14;
         numberFont.FontName = "Times New Roman";
-        int sttValueStartIndex = "Số thẻ: ".Length;
         // Sorting false before true puts items whose status is not AC04 first, so when an ItemId
         // repeats, First keeps a non-AC04 line where one exists.
         var items = order.OrderForms?.SelectMany(x => x.LineItems)?.OrderBy(x =>
