@@ -39,7 +39,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Contract
             // goes on and produces the template with no data rows.
             if (result.Content == null)
             {
-                return await ExcelHepler.GetFileTemplate(GALREVAN.SLibrary.ExcelFlow.Business.Constants.ExcelFlowConstants.FolderPath, "TemplateContract.xlsx");
+                return await ExcelHepler.GetFileTemplate(ExcelFlowConstants.FolderPath, "TemplateContract.xlsx");
             }
 
             ExcelFileHandler? handler = null;
@@ -143,7 +143,7 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Contract
             // table with only the title and header rows.
             if (result.Content == null)
             {
-                return await ExcelHepler.GetFileTemplate(GALREVAN.SLibrary.ExcelFlow.Business.Constants.ExcelFlowConstants.FolderPath, "TemplateContract.docx");
+                return await ExcelHepler.GetFileTemplate(ExcelFlowConstants.FolderPath, "TemplateContract.docx");
             }
 
             WordFileHandler? handler = null;
@@ -236,14 +236,14 @@ namespace GALREVAN.SLibrary.ExtendBusiness.ImportExport.Contract
 
                 // tạo cột thông tin hợp đồng
                 string composition = GetContractDetails(item);
-                WTextBody workSheetC1 = table[startRow, 0];
-                workSheetC1.AddParagraph().AppendText(item.Code);
-                WTextBody workSheetC2 = table[startRow, 1];
+                WTextBody cellC1 = table[startRow, 0];
+                cellC1.AddParagraph().AppendText(item.Code);
+                WTextBody cellC2 = table[startRow, 1];
                 // The newlines from the joined details string go into a single text range in the
                 // cell.
-                workSheetC2.AddParagraph().AppendText($"{guarantee}");
-                WTextBody workSheetC3 = table[startRow, 2];
-                workSheetC3.AddParagraph().AppendText($"{composition}");
+                cellC2.AddParagraph().AppendText($"{guarantee}");
+                WTextBody cellC3 = table[startRow, 2];
+                cellC3.AddParagraph().AppendText($"{composition}");
 
                 startRow++;
             }
