@@ -427,62 +427,58 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
                 // can be reached.
                 worksheet.Pictures.AddPictureAsLink(6, 4, 12, 5, node.ImageUrl);
             }
-            
-            
 
-
+            IRange range = worksheet.Range["A2:D2"];
+            range.Text = node?.Code ?? "";
             
-            IRange range2 = worksheet.Range["A2:D2"];
-            range2.Text = node?.Code ?? "";
+            range = worksheet.Range["C4"];
+            range.Text = node.Name;
             
-            range2 = worksheet.Range["C4"];
-            range2.Text = node.Name;
+            range = worksheet.Range["C5"];
+            range.Text = author.AppendString();
             
-            range2 = worksheet.Range["C5"];
-            range2.Text = author.AppendString();
+            range = worksheet.Range["C6"];
+            range.Text = node.MetadataObj.GetMetaFieldValueTexts("ArchiveTypeId");
             
-            range2 = worksheet.Range["C6"];
-            range2.Text = node.MetadataObj.GetMetaFieldValueTexts("ArchiveTypeId");
+            range = worksheet.Range["C7"];
+            range.Text = node.MetadataObj.GetMetaFieldValueTexts("RecordCollectionId");
             
-            range2 = worksheet.Range["C7"];
-            range2.Text = node.MetadataObj.GetMetaFieldValueTexts("RecordCollectionId");
+            range = worksheet.Range["C8"];
+            range.Text = node.MetadataContentObj.GetMetaFieldValueTexts("monhoc");
             
-            range2 = worksheet.Range["C8"];
-            range2.Text = node.MetadataContentObj.GetMetaFieldValueTexts("monhoc");
+            range = worksheet.Range["C9"];
+            range.Text = node.MetadataContentObj.GetMetaFieldValueTexts("Lop");
             
-            range2 = worksheet.Range["C9"];
-            range2.Text = node.MetadataContentObj.GetMetaFieldValueTexts("Lop");
+            range = worksheet.Range["C10"];
+            range.Text = keyword.AppendString();
             
-            range2 = worksheet.Range["C10"];
-            range2.Text = keyword.AppendString();
+            range = worksheet.Range["C11"];
+            range.Text = node.MetadataContentObj.GetMetaFieldValue("041a");
             
-            range2 = worksheet.Range["C11"];
-            range2.Text = node.MetadataContentObj.GetMetaFieldValue("041a");
+            range = worksheet.Range["C12:D12"];
+            range.Text = node.MetadataContentObj.GetMetaFieldValue("082a");
             
-            range2 = worksheet.Range["C12:D12"];
-            range2.Text = node.MetadataContentObj.GetMetaFieldValue("082a");
+            range = worksheet.Range["C13:D13"];
+            range.Text = publication.AppendString();
             
-            range2 = worksheet.Range["C13:D13"];
-            range2.Text = publication.AppendString();
+            range = worksheet.Range["C14:D14"];
+            range.Text = node.MetadataContentObj.GetMetaFieldValue("250a");
             
-            range2 = worksheet.Range["C14:D14"];
-            range2.Text = node.MetadataContentObj.GetMetaFieldValue("250a");
-            
-            range2 = worksheet.Range["C15:D15"];
+            range = worksheet.Range["C15:D15"];
             // Builds text like "Có 12 tài liệu" from the RecordNumber field; an absent value
             // leaves the number blank.
-            range2.Text = "Có " + node.MetadataObj.GetMetaFieldValue("RecordNumber") + " tài liệu";
+            range.Text = "Có " + node.MetadataObj.GetMetaFieldValue("RecordNumber") + " tài liệu";
             
-            range2 = worksheet.Range["C16:D16"];
-            range2.Text = node.MetadataObj.GetMetaFieldValue("ShortDescription");
+            range = worksheet.Range["C16:D16"];
+            range.Text = node.MetadataObj.GetMetaFieldValue("ShortDescription");
             
-            range2 = worksheet.Range["C17:D17"];
-            range2.Text = (node.Description ?? "").ConvertHtmlToPlainText();
+            range = worksheet.Range["C17:D17"];
+            range.Text = (node.Description ?? "").ConvertHtmlToPlainText();
             
             // The style is applied last over the whole block so it covers every cell written
             // above.
-            range2 = worksheet.Range["A2:D18"];
-            range2.CellStyle = style;
+            range = worksheet.Range["A2:D18"];
+            range.CellStyle = style;
         }
         public async Task<MemoryStream> GetFileExcelIndividual(Guid applicationId, FileSearchQueryModel queryModel)
         {
@@ -596,13 +592,13 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
                 var metadata260C = ExcelHelper.GetFieldValue(item.MetadataContentObj, "260c");
                 var metadata260B = ExcelHelper.GetFieldValue(item.MetadataContentObj, "260b");
                 // Joined as "082a/082b"; when both are missing the cell shows only "/".
-                var metadataC = ExcelHelper.GetFieldValue(item.MetadataContentObj, "082a") + "/" + ExcelHelper.GetFieldValue(item.MetadataContentObj, "082b");
+                var classification = ExcelHelper.GetFieldValue(item.MetadataContentObj, "082a") + "/" + ExcelHelper.GetFieldValue(item.MetadataContentObj, "082b");
                 
                 (table[i, 0]).AddParagraph().AppendText(item.Code);
                 (table[i, 1]).AddParagraph().AppendText(item.Name);
                 (table[i, 2]).AddParagraph().AppendText(metadata260C);
                 (table[i, 3]).AddParagraph().AppendText(metadata260B);
-                (table[i, 4]).AddParagraph().AppendText(metadataC);
+                (table[i, 4]).AddParagraph().AppendText(classification);
                 (table[i, 5]).AddParagraph().AppendText(ExcelHelper.GetFieldValue(item.MetadataContentObj, "9520") == "true" ? "Tài liệu sẵn sàng cho mượn" : "Tài liệu không sẵn sàng cho mượn");
                 i++;
             }
@@ -691,26 +687,26 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
                     range4.CellStyle.Color = customColor;
                     range4.CellStyle.Font.Bold = true;
 
-                    var range46 = worksheet.Range[headerRow + 2, 4];
-                    range46.Text = "20..";
-                    range46.CellStyle = style;
-                    range46.CellStyle.Font.Color = ExcelKnownColors.White;
-                    range46.CellStyle.Color = customColor;
-                    range46.CellStyle.Font.Bold = true;
+                    var range4a = worksheet.Range[headerRow + 2, 4];
+                    range4a.Text = "20..";
+                    range4a.CellStyle = style;
+                    range4a.CellStyle.Font.Color = ExcelKnownColors.White;
+                    range4a.CellStyle.Color = customColor;
+                    range4a.CellStyle.Font.Bold = true;
 
-                    var range44 = worksheet.Range[headerRow + 2, 5];
-                    range44.Text = "20..";
-                    range44.CellStyle = style;
-                    range44.CellStyle.Font.Color = ExcelKnownColors.White;
-                    range44.CellStyle.Color = customColor;
-                    range44.CellStyle.Font.Bold = true;
+                    var range4b = worksheet.Range[headerRow + 2, 5];
+                    range4b.Text = "20..";
+                    range4b.CellStyle = style;
+                    range4b.CellStyle.Font.Color = ExcelKnownColors.White;
+                    range4b.CellStyle.Color = customColor;
+                    range4b.CellStyle.Font.Bold = true;
 
-                    var range43 = worksheet.Range[headerRow + 2, 6];
-                    range43.Text = "20..";
-                    range43.CellStyle = style;
-                    range43.CellStyle.Font.Color = ExcelKnownColors.White;
-                    range43.CellStyle.Color = customColor;
-                    range43.CellStyle.Font.Bold = true;
+                    var range4c = worksheet.Range[headerRow + 2, 6];
+                    range4c.Text = "20..";
+                    range4c.CellStyle = style;
+                    range4c.CellStyle.Font.Color = ExcelKnownColors.White;
+                    range4c.CellStyle.Color = customColor;
+                    range4c.CellStyle.Font.Bold = true;
 
                     var range5 = worksheet.Range[headerRow + 1, 7, headerRow + 1, 8];
                     range5.Merge();
@@ -804,16 +800,16 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
 
                 // The uppercased 100a author comes first, followed by title parts: "NGUYEN A.
                 // Title Sub 2", or only the title parts when 100a is empty.
-                var author1 = author.FirstOrDefault();
+                var authorName = author.FirstOrDefault();
 
-                var author2 = author.Skip(1).Where(s => !string.IsNullOrEmpty(s));
-                var author3 = string.Join(" ", author2);
+                var titleParts = author.Skip(1).Where(s => !string.IsNullOrEmpty(s));
+                var title = string.Join(" ", titleParts);
 
-                var author4 = string.IsNullOrEmpty(author1) ? author3 : author1 + ". " + author3;
+                var entry = string.IsNullOrEmpty(authorName) ? title : authorName + ". " + title;
 
                 // The column width argument is not used by TruncateText; every entry is cut at the
                 // same fixed length.
-                worksheet.Range[currentRow, 3].Text = TruncateText(author4, (int)worksheet.Range[currentRow, 3].ColumnWidth);
+                worksheet.Range[currentRow, 3].Text = TruncateText(entry, (int)worksheet.Range[currentRow, 3].ColumnWidth);
                 worksheet.Range[currentRow, 3].CellStyle = leftStyle;
                 worksheet.Range[currentRow, 4].CellStyle = style;
                 worksheet.Range[currentRow, 5].CellStyle = style;
@@ -899,18 +895,18 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
         }
 
         // Hàm để rút gọn văn bản
-private string TruncateText(string text, int columnWidth)
-{
-    int maxWidth = 500; // Chiều rộng tối đa
-    int charWidth = 7; // Chiều rộng trung bình của mỗi ký tự
-    // 500 / 7 gives 71 characters; longer text is cut to 66 characters plus "...", 69 in all.
-    int maxChars = maxWidth / charWidth;
+        private string TruncateText(string text, int columnWidth)
+        {
+            int maxWidth = 500; // Chiều rộng tối đa
+            int charWidth = 7; // Chiều rộng trung bình của mỗi ký tự
+            // 500 / 7 gives 71 characters; longer text is cut to 66 characters plus "...", 69 in all.
+            int maxChars = maxWidth / charWidth;
 
-    if (string.IsNullOrEmpty(text) || text.Length <= maxChars)
-        return text;
+            if (string.IsNullOrEmpty(text) || text.Length <= maxChars)
+                return text;
 
-    return text.Substring(0, maxChars - 5) + "..."; // Thêm "..." để chỉ ra rằng văn bản bị rút gọn
-}
+            return text.Substring(0, maxChars - 5) + "..."; // Thêm "..." để chỉ ra rằng văn bản bị rút gọn
+        }
 
         public async Task<MemoryStream> GetFileExcelCataloging(Guid applicationId, string rootPath, string fileName,
             FileSearchQueryModel queryModel)
@@ -1022,11 +1018,11 @@ private string TruncateText(string text, int columnWidth)
                 };
                 
                 // Null parts are joined as empty strings, so missing fields leave extra spaces.
-                var keyword3 = string.Join(" ", keyword);
+                var keywordText = string.Join(" ", keyword);
 
                 var keywordList = new List<string>()
                 {
-                   keyword3
+                   keywordText
                 };
                 
                 
@@ -1053,10 +1049,10 @@ private string TruncateText(string text, int columnWidth)
                     content[i].MetadataContentObj.FirstOrDefault(x => x.FieldName == "260c")?.FieldValues
                 };
                 
-                var publication3 = string.Join(" ", publication);
+                var publicationText = string.Join(" ", publication);
                 var publicationList = new List<string>()
                 {
-                  publication3
+                  publicationText
                 };
                 
                 worksheet.Range[i + 2, 4].Text = publicationList.AppendString();
@@ -1064,12 +1060,10 @@ private string TruncateText(string text, int columnWidth)
 
                 // Opens a new database connection per row to count the folder's children; the same
                 // count fills both figures in the cell.
-                using (SqlConnection _connection =
+                using (SqlConnection connection =
                        new SqlConnection(_configuration["FileMngDBSettings:ConnectionString"] ?? ""))
                 {
-                    
-                    var countInFolder = 0;
-                    countInFolder = _connection.QueryFirst<int>(
+                    var countInFolder = connection.QueryFirst<int>(
                         "SELECT  COUNT (*)  FROM [VirtualFolders] WHERE ParentId=@ParentId",
                         new { ParentId = content[i].Id });
 
