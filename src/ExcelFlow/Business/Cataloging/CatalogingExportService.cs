@@ -191,7 +191,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
                 // that workbook with every bad cell annotated.
                 if (string.IsNullOrEmpty(worksheet.Range[$"B{rowIndex + 3}"].Text))
                 {
-                    worksheet.Range[$"B{rowIndex + 3}"].AddCommentIfNotNull().Text = "Không để trống !!";
+                    worksheet.Range[$"B{rowIndex + 3}"].AddCommentIfNotNull().Text = ValidateInfo.NotEmpty;
                 }
                 else
                 {
@@ -201,13 +201,13 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
                     if (node is not null)
                     {
                         worksheet.Range[$"B{rowIndex + 3}"].AddCommentIfNotNull().Text =
-                            "Mã biểu ghi đã tồn tại !!";
+                            ValidateInfo.DuplicateNodeCode;
                     }
                 }
 
                 if (string.IsNullOrEmpty(worksheet.Range[$"C{rowIndex + 3}"].Text))
                 {
-                    worksheet.Range[$"C{rowIndex + 3}"].AddCommentIfNotNull().Text = "Không để trống !!";
+                    worksheet.Range[$"C{rowIndex + 3}"].AddCommentIfNotNull().Text = ValidateInfo.NotEmpty;
                 }
 
                 ValidateBaseCategory(worksheet.Range[$"D{rowIndex + 3}"], categoryFilenetArchives);
@@ -226,7 +226,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
         {
             if (string.IsNullOrEmpty(range.Text))
             {
-                range.AddCommentIfNotNull().Text = "Không để trống !!";
+                range.AddCommentIfNotNull().Text = ValidateInfo.NotEmpty;
                 return;
             }
 
@@ -241,7 +241,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
         {
             if (string.IsNullOrEmpty(range.Text))
             {
-                range.AddCommentIfNotNull().Text = "Không để trống !!";
+                range.AddCommentIfNotNull().Text = ValidateInfo.NotEmpty;
                 return;
             }
 
@@ -278,7 +278,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
                     if (codes.Contains(worksheet.Range[$"B{rowIndex + 3}"].Text))
                     {
                         worksheet.Range[$"B{rowIndex + 3}"].AddCommentIfNotNull().Text =
-                            "Mã biểu ghi đã tồn tại !!";
+                            ValidateInfo.DuplicateNodeCode;
                     }
                 }
             }
@@ -509,10 +509,10 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
         public async Task<MemoryStream> GetFileWordIndividual(Guid applicationId, FileSearchQueryModel queryModel)
         {
             var templateFile =
-                Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"),
+                Path.Combine(ExcelFlowConstants.FolderPath,
                     "TemplateIndividual.docx");
             var virtualFile =
-                Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"),
+                Path.Combine(ExcelFlowConstants.FolderPath,
                     $"virtual_{Guid.NewGuid()}_TemplateIndividual.docx");
             var nodes = await GetSearchDocument(applicationId, queryModel);
             WordFileHandler? handler = null;
