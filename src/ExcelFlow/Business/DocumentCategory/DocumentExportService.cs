@@ -103,10 +103,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             // the header.
             for (int i = 0;i< stockInventory.Count;i++)
             {
-                // In "{i + 2,1}" the ",1" is a minimum field width of 1, so the address is the
-                // same as "A{i + 2}". For example, i = 3 gives "A5".
-                workSheet.Range[$"A{i + 2,1}"].Text = ExcelHepler.GetFieldValue(stockInventory[i].MetadataContentObjs,"VoucherDate");
-                workSheet.Range[$"A{i + 2,1}"].CellStyle = style;
+                workSheet.Range[$"A{i + 2}"].Text = ExcelHepler.GetFieldValue(stockInventory[i].MetadataContentObjs,"VoucherDate");
+                workSheet.Range[$"A{i + 2}"].CellStyle = style;
                 
                 workSheet.Range[$"B{i + 2}"].Text = stockInventory[i].ObjectCode;
                 workSheet.Range[$"B{i + 2}"].CellStyle = style;
@@ -172,8 +170,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         /// </summary>
         private void BuildWorkSheetDeliveredExport(ExcelFileHandler handler, IWorksheet workSheet, List<ThongKeSoGiaoNhanHoSoTaiLieuResponseModel> response)
         {
-            var style1 = handler.CreateStyleTableRowLeft();
-            var style2 = handler.CreateStyleTableRowCenter();
+            var leftStyle = handler.CreateStyleTableRowLeft();
+            var centerStyle = handler.CreateStyleTableRowCenter();
             for (int i = 0; i < response.Count; i++)
             {
                 // BorrowDate is parsed from its string form. A value that does not parse,
@@ -181,7 +179,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
                 if (DateTime.TryParse(response[i].BorrowDate.ToString(), out DateTime date))
                 {
                     workSheet.Range[$"A{i + 2}"].Text = date.ToString("dd/MM/yyyy");
-                    workSheet.Range[$"A{i + 2,1}"].CellStyle = style1;
+                    workSheet.Range[$"A{i + 2}"].CellStyle = leftStyle;
                 } else
                 {
                     workSheet.Range[$"A{i + 2}"].Text = "";
@@ -189,10 +187,10 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
                 
                 // Set on every row, after the branch above, so column A ends with the centered
                 // style whether or not a date was written.
-                workSheet.Range[$"A{i + 2,1}"].CellStyle = style2;
+                workSheet.Range[$"A{i + 2}"].CellStyle = centerStyle;
 
                 workSheet.Range[$"B{i + 2}"].Text = response[i].Quantity.ToString();
-                workSheet.Range[$"B{i + 2}"].CellStyle = style2;
+                workSheet.Range[$"B{i + 2}"].CellStyle = centerStyle;
             }
             workSheet.UsedRange.AutofitRows();
         }
@@ -237,17 +235,17 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         /// </summary>
         private void BuildWorkSheetReaderBorrow(ExcelFileHandler handler, IWorksheet workSheet, List<ThongKeTongSoDKCBDangChoMuonResponseModel> response)
         {
-            var style1 = handler.CreateStyleTableRowLeft();
-            var style2 = handler.CreateStyleTableRowCenter();
+            var leftStyle = handler.CreateStyleTableRowLeft();
+            var centerStyle = handler.CreateStyleTableRowCenter();
             for (int i = 0; i < response.Count; i++)
             {
                 // ItemName.ToString() is called without a null check, so a null name throws and
                 // fails the whole export.
                 workSheet.Range[$"A{i + 2}"].Text = response[i].ItemName.ToString();
-                workSheet.Range[$"A{i + 2,1}"].CellStyle = style1;
+                workSheet.Range[$"A{i + 2}"].CellStyle = leftStyle;
                 
                 workSheet.Range[$"B{i + 2}"].Text = response[i].Quantity.ToString();
-                workSheet.Range[$"B{i + 2}"].CellStyle = style2;
+                workSheet.Range[$"B{i + 2}"].CellStyle = centerStyle;
             }
             workSheet.UsedRange.AutofitRows();
         }
@@ -291,15 +289,15 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         /// </summary>
         private void BuildWorkSheetReaderTypedocs(ExcelFileHandler handler, IWorksheet workSheet, List<DKCBDanhMucSoResponseModel> response)
         {
-            var style1 = handler.CreateStyleTableRowLeft();
-            var style2 = handler.CreateStyleTableRowCenter();
+            var leftStyle = handler.CreateStyleTableRowLeft();
+            var centerStyle = handler.CreateStyleTableRowCenter();
             for (int i = 0; i < response.Count; i++)
             {
                 workSheet.Range[$"A{i + 2}"].Text = response[i].LoaiTaiLieu != null ? response[i].LoaiTaiLieu.ToString().ToUpper() : string.Empty;
-                workSheet.Range[$"A{i + 2,1}"].CellStyle = style1;
+                workSheet.Range[$"A{i + 2}"].CellStyle = leftStyle;
                 
                 workSheet.Range[$"B{i + 2}"].Text = response[i].SoLuongTaiLieu != null ? response[i].SoLuongTaiLieu.ToString().ToUpper() : string.Empty;
-                workSheet.Range[$"B{i + 2}"].CellStyle = style2;
+                workSheet.Range[$"B{i + 2}"].CellStyle = centerStyle;
             }
             workSheet.UsedRange.AutofitRows();
         }
@@ -343,15 +341,15 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         /// </summary>
         private void BuildWorkSheetReaderWarehouse(ExcelFileHandler handler, IWorksheet workSheet, List<DKCBTheoKhoResponseModel> response)
         {
-            var style1 = handler.CreateStyleTableRowLeft();
-            var style2 = handler.CreateStyleTableRowCenter();
+            var leftStyle = handler.CreateStyleTableRowLeft();
+            var centerStyle = handler.CreateStyleTableRowCenter();
             for (int i = 0; i < response.Count; i++)
             {
                 workSheet.Range[$"A{i + 2}"].Text = response[i].KhoTaiLieu.ToString();
-                workSheet.Range[$"A{i + 2,1}"].CellStyle = style1;
+                workSheet.Range[$"A{i + 2}"].CellStyle = leftStyle;
                 
                 workSheet.Range[$"B{i + 2}"].Text = response[i].SoLuongTaiLieu.ToString();
-                workSheet.Range[$"B{i + 2}"].CellStyle = style2;
+                workSheet.Range[$"B{i + 2}"].CellStyle = centerStyle;
             }
             workSheet.UsedRange.AutofitRows();
         }
@@ -396,24 +394,24 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         /// </summary>
         private void BuildWorkSheetMostCirculated(ExcelFileHandler handler, IWorksheet workSheet, List<BaoCaoDanhSachTaiLieuLuuThongNhieuNhatResponseModel> response)
         {
-            var style1 = handler.CreateStyleTableRowLeft();
-            var style2 = handler.CreateStyleTableRowCenter();
+            var leftStyle = handler.CreateStyleTableRowLeft();
+            var centerStyle = handler.CreateStyleTableRowCenter();
             for (int i = 0; i < response.Count; i++)
             {
                 workSheet.Range[$"A{i + 2}"].Text = response[i].ItemId != null ? response[i].ItemId.ToString() : string.Empty;
-                workSheet.Range[$"A{i + 2,1}"].CellStyle = style2;
+                workSheet.Range[$"A{i + 2}"].CellStyle = centerStyle;
 
                 workSheet.Range[$"B{i + 2}"].Text = response[i].ItemName != null ? response[i].ItemName.ToString() : string.Empty;
-                workSheet.Range[$"B{i + 2}"].CellStyle = style1;
+                workSheet.Range[$"B{i + 2}"].CellStyle = leftStyle;
 
                 workSheet.Range[$"C{i + 2}"].Text = response[i].ArchiveTypeName != null ? response[i].ArchiveTypeName.ToString() : string.Empty;
-                workSheet.Range[$"C{i + 2}"].CellStyle = style2;
+                workSheet.Range[$"C{i + 2}"].CellStyle = centerStyle;
 
                 workSheet.Range[$"D{i + 2}"].Text = response[i].AuthorName != null ? response[i].AuthorName.ToString() : string.Empty;
-                workSheet.Range[$"D{i + 2}"].CellStyle = style1;
+                workSheet.Range[$"D{i + 2}"].CellStyle = leftStyle;
 
                 workSheet.Range[$"E{i + 2}"].Text = response[i].Quantity != null ? response[i].Quantity.ToString() : string.Empty;
-                workSheet.Range[$"E{i + 2}"].CellStyle = style2;
+                workSheet.Range[$"E{i + 2}"].CellStyle = centerStyle;
             }
             workSheet.UsedRange.AutofitRows();
         }
@@ -458,18 +456,18 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         /// </summary>
         private void BuildWorkSheetNotCirculated(ExcelFileHandler handler, IWorksheet workSheet, List<ThongKeTaiLieuKhongLuuThongResponseModel> response)
         {
-            var style1 = handler.CreateStyleTableRowLeft();
-            var style2 = handler.CreateStyleTableRowCenter();
+            var leftStyle = handler.CreateStyleTableRowLeft();
+            var centerStyle = handler.CreateStyleTableRowCenter();
             for (int i = 0; i < response.Count; i++)
             {
                 workSheet.Range[$"A{i + 2}"].Text = response[i].MaTaiLieu != null ? response[i].MaTaiLieu.ToString() : string.Empty;
-                workSheet.Range[$"A{i + 2}"].CellStyle = style2;
+                workSheet.Range[$"A{i + 2}"].CellStyle = centerStyle;
                 
                 workSheet.Range[$"B{i + 2}"].Text = response[i].LoaiTaiLieu != null ? response[i].LoaiTaiLieu.ToString() : string.Empty;
-                workSheet.Range[$"B{i + 2}"].CellStyle = style2;
+                workSheet.Range[$"B{i + 2}"].CellStyle = centerStyle;
 
                 workSheet.Range[$"C{i + 2}"].Text = response[i].TenTaiLieu != null ? response[i].TenTaiLieu.ToString() : string.Empty;
-                workSheet.Range[$"C{i + 2}"].CellStyle = style1;
+                workSheet.Range[$"C{i + 2}"].CellStyle = leftStyle;
             }
             workSheet.UsedRange.AutofitRows();
         }

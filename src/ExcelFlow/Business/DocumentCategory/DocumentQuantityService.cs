@@ -64,21 +64,20 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         }
 
         /// <summary>
-        /// Here style1 is the centered style and style2 the left one. Format names go left-aligned
-        /// and upper-cased in A, counts centered in B.
+        /// Format names go left-aligned and upper-cased in A, counts centered in B.
         /// </summary>
         private void BuildWorkSheet(ExcelFileHandler handler, IWorksheet workSheet, List<ThongKeTaiLieuResponseModel> response)
         {
-            var style1 = handler.CreateStyleTableRowCenter();
-            var style2 = handler.CreateStyleTableRowLeft();
+            var centerStyle = handler.CreateStyleTableRowCenter();
+            var leftStyle = handler.CreateStyleTableRowLeft();
             for (int i = 0; i < response.Count; i++)
             {
                 // A null format or count leaves the cell empty instead of throwing.
                 workSheet.Range[$"A{i + 2}"].Text = response[i].LoaiHinhTaiLieu != null ? response[i].LoaiHinhTaiLieu.ToString().ToUpper() : string.Empty;
-                workSheet.Range[$"A{i + 2,1}"].CellStyle = style2;
+                workSheet.Range[$"A{i + 2}"].CellStyle = leftStyle;
                 
                 workSheet.Range[$"B{i + 2}"].Text = response[i].SoLuongTaiLieu != null ? response[i].SoLuongTaiLieu.ToString().ToUpper() : string.Empty;
-                workSheet.Range[$"B{i + 2}"].CellStyle = style1;
+                workSheet.Range[$"B{i + 2}"].CellStyle = centerStyle;
             }
             workSheet.UsedRange.AutofitRows();
         }
