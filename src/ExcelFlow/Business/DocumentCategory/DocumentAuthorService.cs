@@ -33,25 +33,24 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentAuthor.xlsx");
             string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentAuthor.xlsx");
 
-            ISearchService _searchService = this._searchService;
             // Records are fetched 999 a page; the pages after the first are read below, so every
             // document goes into the file.
-            SearchDocumentQueryModel obj = new SearchDocumentQueryModel
+            SearchDocumentQueryModel query = new SearchDocumentQueryModel
             {
                 ApplicationId = applicationId,
                 CurrentPage = 1,
                 PageSize = 999,
                 ObjectType = "filenet-record"
             };
-            ExtraPaginationResponse<SearchDocumentResponseModel> documentSlipResponse = await _searchService.FilterAsync(obj);
+            ExtraPaginationResponse<SearchDocumentResponseModel> documentSlipResponse = await _searchService.FilterAsync(query);
             // A null response or no matching documents returns the unfilled template.
             if (documentSlipResponse == null || !documentSlipResponse.Content.Any())
             {
                 return await GetFileTemplate();
             }
-            for (obj.CurrentPage = 2; obj.CurrentPage <= documentSlipResponse.TotalPages; obj.CurrentPage++)
+            for (query.CurrentPage = 2; query.CurrentPage <= documentSlipResponse.TotalPages; query.CurrentPage++)
             {
-                documentSlipResponse.Content = documentSlipResponse.Content.Concat((await _searchService.FilterAsync(obj)).Content).ToList();
+                documentSlipResponse.Content = documentSlipResponse.Content.Concat((await _searchService.FilterAsync(query)).Content).ToList();
             }
 
             ExcelFileHandler excelFileHandler = null;
