@@ -37,9 +37,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
 
             // The category list is loaded once per export and looked up per row, rather than
             // queried for every document.
-            var baseRecordCollectionTask = _baseCategoryRepo.ListAllAsync(applicationId, "filenet-archive-type");
+            var archiveTypesTask = _baseCategoryRepo.ListAllAsync(applicationId, "filenet-archive-type");
             // .Result blocks the current thread until the list is loaded, before the search runs.
-            List<BaseCategoryEntity> recordCollections = baseRecordCollectionTask.Result.ToList();
+            List<BaseCategoryEntity> archiveTypes = archiveTypesTask.Result.ToList();
 
             // Unlike the author export, the caller's query model is passed through unchanged, so
             // paging is the caller's choice.
@@ -59,7 +59,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
                 excelFileHandler.DefaultConfigureExcel();
 
                 var workSheet = excelFileHandler.GetWorksheet(0);
-                BuildWorkSheet(excelFileHandler, workSheet, documentSlipResponse.Content.ToList(), recordCollections);
+                BuildWorkSheet(excelFileHandler, workSheet, documentSlipResponse.Content.ToList(), archiveTypes);
 
                 return await Task.FromResult(excelFileHandler.SaveMemoryStream());
             }
@@ -99,7 +99,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         /// <summary>
         /// Row 1 holds the headers; document i is written to row i + 2 across columns A to D.
         /// </summary>
-        private void BuildWorkSheet(ExcelFileHandler handler, IWorksheet workSheet, List<SearchDocumentResponseModel> resDocument, List<BaseCategoryEntity> recordCollection)
+        private void BuildWorkSheet(ExcelFileHandler handler, IWorksheet workSheet, List<SearchDocumentResponseModel> resDocument, List<BaseCategoryEntity> archiveTypes)
         {
             IStyle cellStyle = handler.CreateStyleTableRowCenter();
             for (int i = 0; i < resDocument.Count; i++)
@@ -116,13 +116,13 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
                 // Tác giả
                 workSheet.Range[$"C{(i + 2)}"].Text = ExcelHepler.TryGetValue(resDocument[i].AdditionProperties, "TacGia");
                 //Loại hồ sơ
-                string collectionId = ExcelHepler.TryGetValue(resDocument[i].Metadata, "ArchiveTypeId");
+                string archiveTypeId = ExcelHepler.TryGetValue(resDocument[i].Metadata, "ArchiveTypeId");
                 // A non-empty ArchiveTypeId must be a valid Guid; Guid.Parse throws otherwise and
                 // the whole export fails as an ArgumentException.
-                if (!string.IsNullOrEmpty(collectionId))
+                if (!string.IsNullOrEmpty(archiveTypeId))
                 {
                     // An id with no matching category gives a null name.
-                    workSheet.Range[$"D{(i + 2)}"].Text = GetNameRecordCollection(Guid.Parse(collectionId), recordCollection);
+                    workSheet.Range[$"D{(i + 2)}"].Text = GetArchiveTypeName(Guid.Parse(archiveTypeId), archiveTypes);
                 }
                 else
                 {
@@ -135,9 +135,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         /// <summary>
         /// Returns the name of the first category with the given id, or null when none matches.
         /// </summary>
-        private string GetNameRecordCollection(Guid id, List<BaseCategoryEntity> recordCollections)
+        private string GetArchiveTypeName(Guid id, List<BaseCategoryEntity> archiveTypes)
         {
-            string name = recordCollections.Where(x => x.Id == id)?.FirstOrDefault()?.Name;
+            string name = archiveTypes.Where(x => x.Id == id)?.FirstOrDefault()?.Name;
             return name;
         }
     }
