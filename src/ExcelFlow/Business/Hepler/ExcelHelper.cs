@@ -117,7 +117,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Hepler
             doc.LoadHtml(html);
 
             StringBuilder output = new StringBuilder();
-            List<string> news = new() { "p", "wbr", "br", "div" };
+            List<string> lineBreakTags = new() { "p", "wbr", "br", "div" };
             foreach (var node in doc.DocumentNode.DescendantsAndSelf())
             {
                 if (!node.HasChildNodes)
@@ -130,7 +130,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Hepler
                         output.Append(text);
                     }
                 }
-                if (news.Contains(node.Name) && !node.HasChildNodes)
+                if (lineBreakTags.Contains(node.Name) && !node.HasChildNodes)
                 {
                     output.Append("\n");
                 }
@@ -138,7 +138,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Hepler
                 // while each node is its parent's last child.
                 for (var last = node; !node.HasChildNodes && last.ParentNode != null && last.ParentNode.LastChild == last; last = last.ParentNode)
                 {
-                    if (news.Contains(last.ParentNode.Name))
+                    if (lineBreakTags.Contains(last.ParentNode.Name))
                     {
                         output.Append("\n");
                     }
@@ -448,7 +448,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Hepler
         /// </summary>
         public static string AppendString(List<string> values)
         {
-            string value1 = string.Empty;
+            string result = string.Empty;
             var count = 0;
             for (var i = 0; i < values.Count; i++)
             {
@@ -456,16 +456,16 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Hepler
                 {
                     if (count == 0)
                     {
-                        value1 = value1 + values[i];
+                        result = result + values[i];
                     }
                     else if (count > 0)
                     {
-                        value1 = value1 + " | " + values[i];
+                        result = result + " | " + values[i];
                     }
                     count++;
                 }
             }
-            return value1;
+            return result;
         }
 
         /// <summary>
