@@ -68,7 +68,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             // and the rows below it are still read.
             var totalRows = Array.FindLastIndex(worksheet.Rows, x => !x.IsBlank) + 1;
             var startRecordRow = 2;
-            var tmp = new List<DocumentDataReadFromExcelResponseModel>();
+            var rows = new List<DocumentDataReadFromExcelResponseModel>();
 
             for (int i = 0; i < totalRows - 1; i++)
             {
@@ -77,7 +77,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 {
                     // For a repeated code only its first row is kept, and later quantities are not
                     // added to it.
-                    if (!tmp.Select(t => t.Code).Contains(code))
+                    if (!rows.Select(t => t.Code).Contains(code))
                     {
                         var dataItem = new DocumentDataReadFromExcelResponseModel
                         {
@@ -87,7 +87,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                             Discount = !double.IsNaN(worksheet.Range[$"D{i + startRecordRow}"].Number) ? Convert.ToInt32(worksheet.Range[$"D{i + startRecordRow}"].Number) : 0
                         };
 
-                        tmp.Add(dataItem);
+                        rows.Add(dataItem);
                     }
                 }
 
@@ -96,7 +96,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             var listNodeQuery = new NodeQueryModel{
                     PageSize = 999,
                     Type = "filenet-record",
-                    Codes = tmp.Select(t => t.Code).ToList()
+                    Codes = rows.Select(t => t.Code).ToList()
             };
 
             var nodes = await _nodeService.GetAllAsync(applicationId, listNodeQuery);
@@ -106,8 +106,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             // without notice.
             foreach (var node in nodes.Content)
             {
-                // Never null here, because the query only asks for codes taken from tmp.
-                var dataNode = tmp.Where(t => t.Code == node.Code).FirstOrDefault();
+                // Never null here, because the query only asks for codes taken from rows.
+                var dataNode = rows.Where(t => t.Code == node.Code).FirstOrDefault();
                 var authors = new List<string>
                 {
                     node.MetadataContentObj.GetMetaFieldValue("100a"),
