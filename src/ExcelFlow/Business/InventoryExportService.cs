@@ -81,7 +81,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 // Xây dựng worksheet
                 BuildWorkSheetStockImport(handler, workSheet, stockImport);
                 // Trả về file đã được tạo
-                return await Task.FromResult(handler.SaveMemoryStream()); ;
+                return await Task.FromResult(handler.SaveMemoryStream());
             }
             catch (Exception ex)
             {
@@ -128,7 +128,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 // Xây dựng worksheet
                 BuildWorkSheetStockExportDetail(handler, workSheet, data);
                 // Trả về file đã được tạo
-                return await Task.FromResult(handler.SaveMemoryStream()); ;
+                return await Task.FromResult(handler.SaveMemoryStream());
             }
             catch (Exception ex)
             {
@@ -175,7 +175,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 // Xây dựng worksheet
                 BuildWorkSheetBookExportMinutesDetail(handler, workSheet, data);
                 // Trả về file đã được tạo
-                return await Task.FromResult(handler.SaveMemoryStream()); ;
+                return await Task.FromResult(handler.SaveMemoryStream());
             }
             catch (Exception ex)
             {
