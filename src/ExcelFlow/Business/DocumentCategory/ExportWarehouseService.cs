@@ -56,8 +56,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
                 VoucherType = queryModel.VoucherType
             };
             var responses = await _stockInventoryService.GetFilterAsync(applicationId, stockQuery);
-            var list = new List<StockInventory>();
-            list = responses.Content.ToList();
+            var list = responses.Content.ToList();
             for (stockQuery.CurrentPage = 2; stockQuery.CurrentPage <= responses.TotalPages; stockQuery.CurrentPage++)
             {
                 list.AddRange((await _stockInventoryService.GetFilterAsync(applicationId, stockQuery)).Content);

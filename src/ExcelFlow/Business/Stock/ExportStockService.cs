@@ -22,8 +22,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Stock
     {
         private readonly IStockInventoryService _stockInventoryService;
         /// <summary>
-        /// Templates are read from an ExportFile folder under the application base directory, not
-        /// the shared ExcelFlow folder.
+        /// Templates are read from, and working copies written to, the ExportFile folder under the
+        /// application base directory.
         /// </summary>
         private string _folderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile");
         public ExportStockService(IStockInventoryService stockInventoryService)
@@ -43,8 +43,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Stock
                 VoucherType = queryModel.VoucherType,
             };
             var data = await _stockInventoryService.GetFilterAsync(applicationId, stockQuery);
-            List<StockInventory> stockInventories = new List<StockInventory>();
-            stockInventories = data.Content.ToList();
+            List<StockInventory> stockInventories = data.Content.ToList();
             for (stockQuery.CurrentPage = 2; stockQuery.CurrentPage <= data.TotalPages; stockQuery.CurrentPage++)
             {
                 stockInventories.AddRange((await _stockInventoryService.GetFilterAsync(applicationId, stockQuery)).Content);
