@@ -110,5 +110,4 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             workSheet.UsedRange.AutofitRows();
         }
     }
-
-    }
+}
