@@ -180,7 +180,6 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
             // checked: with 2 header rows and 10 data rows and one blank between them, rows up to
             // 13 are scanned.
             var totalRow = Array.FindLastIndex(worksheet.Rows, x => !x.IsBlank) + 1;
-            var nodesCreated = new List<NodeEntity>();
             var codes = new List<string>();
             // Data starts at sheet row 3 (rows 1–2 are title and header), so rowIndex 0 maps to
             // "B3" and the loop runs totalRow - 2 times.
@@ -222,7 +221,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
             VerifyCodeOfNodes(worksheet, codes);
         }
 
-        private static void ValidateBaseCategory(IRange range, IEnumerable<BaseCategoryEntity> categoryFilenetArchives)
+        private static void ValidateBaseCategory(IRange range, IEnumerable<BaseCategoryEntity> categories)
         {
             if (string.IsNullOrEmpty(range.Text))
             {
@@ -230,7 +229,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
                 return;
             }
 
-            var category = categoryFilenetArchives.FirstOrDefault(x => x.Name == range.Text);
+            var category = categories.FirstOrDefault(x => x.Name == range.Text);
             if (category is null)
             {
                 range.AddCommentIfNotNull().Text = "Không tìm thấy: " + range.Text;
