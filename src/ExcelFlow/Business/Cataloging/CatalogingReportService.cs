@@ -127,14 +127,14 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
 
                 worksheet.Range[i + 2, 1].Text = ExcelHepler.TryGetValue(content[i].AdditionProperties, "Code").ToUpper();
                 worksheet.Range[i + 2, 2].Text = content[i].Title;
-                var contents = new List<string>
+                var authors = new List<string>
                 {
                     ExcelHepler.TryGetValue(content[i].Metadata, "100a"),
                     ExcelHepler.TryGetValue(content[i].Metadata, "110a"),
                     ExcelHepler.TryGetValue(content[i].Metadata, "110b")
                 };
                 // The three author fields 100a, 110a and 110b are joined into one cell.
-                worksheet.Range[i + 2, 3].Text = ExcelHelper.AppendString(contents);
+                worksheet.Range[i + 2, 3].Text = ExcelHelper.AppendString(authors);
 
                 // Archive type and collection ids are turned into display names from the lists
                 // fetched earlier.
