@@ -68,19 +68,19 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         {
             // Text columns A and B use the left-aligned style; the count in column C uses the
             // centred style.
-            var styleBorderColumnA = handler.CreateStyleTableRowLeft();
-            var styleBorder = handler.CreateStyleTableRowCenter();
+            var leftStyle = handler.CreateStyleTableRowLeft();
+            var centerStyle = handler.CreateStyleTableRowCenter();
 
             for (int i = 0; i < response.Count; i++)
             {
                 // ToString on ItemName and ArchiveTypeName throws if either is null, which aborts
                 // the export.
                 workSheet.Range[$"A{i + 2}"].Text = response[i].ItemName.ToString();
-                workSheet.Range[$"A{i + 2}"].CellStyle = styleBorderColumnA;
+                workSheet.Range[$"A{i + 2}"].CellStyle = leftStyle;
                 workSheet.Range[$"B{i + 2}"].Text = response[i].ArchiveTypeName.ToString();
-                workSheet.Range[$"B{i + 2}"].CellStyle = styleBorderColumnA;
+                workSheet.Range[$"B{i + 2}"].CellStyle = leftStyle;
                 workSheet.Range[$"C{i + 2}"].Text = response[i].NumberOfBorrowings.ToString();
-                workSheet.Range[$"C{i + 2}"].CellStyle = styleBorder;
+                workSheet.Range[$"C{i + 2}"].CellStyle = centerStyle;
             }
             workSheet.UsedRange.AutofitRows();
         }
