@@ -562,11 +562,11 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Cataloging
             //Merge all cells of the first row.
             table.ApplyHorizontalMerge(0, 0, 5);
 
-            IWParagraph widgetParagraph = (table[0, 0]).AddParagraph();
-            widgetParagraph.AppendText("Danh sách tài liệu mất và hư hỏng")
+            IWParagraph titleParagraph = (table[0, 0]).AddParagraph();
+            titleParagraph.AppendText("Danh sách tài liệu mất và hư hỏng")
                 .CharacterFormat.FontSize = 14f; // set font to 14pt
             table[0, 0].CellFormat.VerticalAlignment = VerticalAlignment.Middle;
-            widgetParagraph.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
+            titleParagraph.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
 
 
             (table[1, 0]).AddParagraph().AppendText("Số ĐKCB").CharacterFormat.FontSize = 14f; // set font to 14pt
