@@ -230,7 +230,6 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 System.IO.File.Copy(templateFile, vituralFile, true);
                 handler = new ExcelFileHandler(vituralFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
-                IWorksheet sheet = handler.GetWorksheet(0);
                 BuildWorkSheet(handler, resPartners);
                 return await Task.FromResult(handler.SaveMemoryStream());
             }
@@ -1628,7 +1627,6 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 System.IO.File.Copy(templateFile, vituralFile, true);
                 handler = new ExcelFileHandler(vituralFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
-                IWorksheet sheet = handler.GetWorksheet(0);
                 BuildUserCardInfo(handler, resPartner);
                 return await Task.FromResult(handler.SaveMemoryStream());
             }
