@@ -648,15 +648,14 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             int textX = 0;
             int textY = 0;
 
-            // These bytes come from the header colour and fill the 26-point side strip. The values
-            // prefixed Bold come from the body colour.
-            byte bodyColorR = Convert.ToByte(headerColor.Value.Substring(1, 2), 16);
-            byte bodyColorG = Convert.ToByte(headerColor.Value.Substring(3, 2), 16);
-            byte bodyColorB = Convert.ToByte(headerColor.Value.Substring(5, 2), 16);
+            // The header colour fills the 26-point side strip and the body colour the rest.
+            byte headerColorR = Convert.ToByte(headerColor.Value.Substring(1, 2), 16);
+            byte headerColorG = Convert.ToByte(headerColor.Value.Substring(3, 2), 16);
+            byte headerColorB = Convert.ToByte(headerColor.Value.Substring(5, 2), 16);
 
-            byte bodyColorRBold = Convert.ToByte(bodyColor.Value.Substring(1, 2), 16);
-            byte bodyColorGBold = Convert.ToByte(bodyColor.Value.Substring(3, 2), 16);
-            byte bodyColorBBold = Convert.ToByte(bodyColor.Value.Substring(5, 2), 16);
+            byte bodyColorR = Convert.ToByte(bodyColor.Value.Substring(1, 2), 16);
+            byte bodyColorG = Convert.ToByte(bodyColor.Value.Substring(3, 2), 16);
+            byte bodyColorB = Convert.ToByte(bodyColor.Value.Substring(5, 2), 16);
 
             PdfDocument document = new PdfDocument();
             // A single card is drawn on its own page sized exactly to the card, 153 × 244 points,
@@ -667,8 +666,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             PdfGraphics graphics = page.Graphics;
             var stringFormat = new PdfStringFormat();
 
-            PdfBrush redBrush = new PdfSolidBrush(new PdfColor(bodyColorR, bodyColorG, bodyColorB));
-            PdfBrush backgroundBrush = new PdfSolidBrush(new PdfColor(bodyColorRBold, bodyColorGBold, bodyColorBBold));
+            PdfBrush headerBrush = new PdfSolidBrush(new PdfColor(headerColorR, headerColorG, headerColorB));
+            PdfBrush backgroundBrush = new PdfSolidBrush(new PdfColor(bodyColorR, bodyColorG, bodyColorB));
 
             var fontPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Font", "Unicode", "times-new-roman-bold.ttf");
             var fontPathItalic = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Font", "Unicode", "times-new-roman-italic.ttf");
@@ -679,7 +678,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             // The body fills the first 127 points of the width, and the header strip fills the
             // remaining 26 (127 + 26 = 153).
             graphics.DrawRectangle(backgroundBrush, new RectangleF(textX, textY, 127f, 244f));
-            graphics.DrawRectangle(redBrush, new RectangleF(textX + 127, textY, 26f, 244f));
+            graphics.DrawRectangle(headerBrush, new RectangleF(textX + 127, textY, 26f, 244f));
 
             // Text below is drawn in rotated space, so the second coordinate is the negated
             // horizontal position. No Save/Restore is needed because the page holds only this
@@ -927,7 +926,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
 
             // The 26-point side strip uses the header colour. The 127-point body uses the body
             // colour.
-            PdfBrush redBrush = new PdfSolidBrush(new PdfColor(headerColorR, headerColorG, headerColorB));
+            PdfBrush headerBrush = new PdfSolidBrush(new PdfColor(headerColorR, headerColorG, headerColorB));
             PdfBrush backgroundBrush = new PdfSolidBrush(new PdfColor(bodyColorR, bodyColorG, bodyColorB));
             PdfPen pen = new PdfPen(PdfBrushes.LightGray, 1);
 
@@ -982,7 +981,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
 
 
                 graphics.DrawRectangle(backgroundBrush, new RectangleF(x + textX, y + textY, 127f, 244f));
-                graphics.DrawRectangle(redBrush, new RectangleF(x + 127 + textX, y + textY, 26f, 244f));
+                graphics.DrawRectangle(headerBrush, new RectangleF(x + 127 + textX, y + textY, 26f, 244f));
                 graphics.DrawRectangle(pen, new RectangleF(x + textX, y + textY, 153f, 244f));
 
                 // The graphics state is saved before the 90° rotation and restored after the card.
