@@ -178,12 +178,12 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
 
                     // Column 5 is searched by full text in "user-group". The first match, if any,
                     // becomes the group type.
-                    var user = await _baseCategoryService.GetAllAsync(applicationId, "user-group", new BaseCategoryQueryModel()
+                    var groupTypes = await _baseCategoryService.GetAllAsync(applicationId, "user-group", new BaseCategoryQueryModel()
                     {
                         FullTextSearch = worksheet.Range[row + 4, 5].Text
                     });
 
-                    if (user == null)
+                    if (groupTypes == null)
                     {
                         return -1;
                     }
@@ -194,9 +194,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
 
                     // The department group comes from the request's Type and is the same for every
                     // row.
-                    var userGroup = await _baseCategoryService.FindByAliasAsync(applicationId, "department-group", model.Type);
+                    var departmentGroup = await _baseCategoryService.FindByAliasAsync(applicationId, "department-group", model.Type);
 
-                    ResPartnerEntity resPartnerBuild = BuildResPartner(applicationId, worksheet.Range, row + 4, status, userGroup, birthday, user.Content.FirstOrDefault(), code.Value);
+                    ResPartnerEntity resPartnerBuild = BuildResPartner(applicationId, worksheet.Range, row + 4, status, departmentGroup, birthday, groupTypes.Content.FirstOrDefault(), code.Value);
                     resPartners.Add(resPartnerBuild);
                 }
                 // This import saves in the request, unlike the partner import, which enqueues the
@@ -483,19 +483,19 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
         /// Builds an unsaved reader. Birthday and created date are stored as yyyy-MM-dd in
         /// metadata. The code comes from the sequence, not from the sheet.
         /// </summary>
-        private ResPartnerEntity BuildResPartner(Guid applicationId, IRange range, int row, string status, BaseCategoryEntity? baseCategory, DateTime birthday, BaseCategoryEntity? user, string code)
+        private ResPartnerEntity BuildResPartner(Guid applicationId, IRange range, int row, string status, BaseCategoryEntity? departmentGroup, DateTime birthday, BaseCategoryEntity? groupType, string code)
         {
             List<MetaField> metaFields = new List<MetaField>()
             {
                 Hepler.ExcelHelper.BuildMetadataStatus(status),
                 Hepler.ExcelHelper.BuildMetadataCreatedOnDate(DateTime.Now.ToString("yyyy-MM-dd")),
-                Hepler.ExcelHelper.BuildMetadataDepartmentGroup(baseCategory),
+                Hepler.ExcelHelper.BuildMetadataDepartmentGroup(departmentGroup),
                 new MetaField()
                 {
                     FieldName = "Birthday",
                     FieldValues = birthday.ToString("yyyy-MM-dd"),
                 },
-                Hepler.ExcelHelper.BuildMetadataGroupType(user)
+                Hepler.ExcelHelper.BuildMetadataGroupType(groupType)
             };
 
             //handle name and phone
