@@ -278,12 +278,12 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                         if (imageStream != null)
                         {
                             PdfPage page = doc.Pages.Add();
-                            var f = new PdfStandardFont(PdfFontFamily.Helvetica, 20);
-                            page.Graphics.DrawString(resPartners[i].Code, f, PdfBrushes.Black, new PointF(20, 20));
-                            PdfBitmap imageM = new PdfBitmap(imageStream);
+                            var font = new PdfStandardFont(PdfFontFamily.Helvetica, 20);
+                            page.Graphics.DrawString(resPartners[i].Code, font, PdfBrushes.Black, new PointF(20, 20));
+                            PdfBitmap image = new PdfBitmap(imageStream);
                             float quadrantX = 50;
                             float quadrantY = 100;
-                            page.Graphics.DrawImage(imageM, quadrantX, quadrantY, 500, 500);
+                            page.Graphics.DrawImage(image, quadrantX, quadrantY, 500, 500);
                         }
                     }
                 }
