@@ -1693,15 +1693,14 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             SetCellContent(worksheet.Range["C6:E6"], "Giới tính:", Hepler.ExcelHelper.GetFieldValue(resPartners.MetadataContentObjs, "Gender"), 12);
             SetCellContent(worksheet.Range["C7:E7"], "Trình độ văn hóa:", Hepler.ExcelHelper.GetFieldValue(resPartners.MetadataContentObjs, "EducationLevel"), 12);
             int startFillCell = 8;
-            // The first count is for Street2, which is shown as the school, and the second is for
-            // Street, the current address.
-            int streetValue = GetLineCount(resPartners.Street2);
-            int street2Value = GetLineCount(resPartners.Street);
+            // Street2 is shown as the school and Street as the current address.
+            int street2ExtraRows = GetLineCount(resPartners.Street2);
+            int streetExtraRows = GetLineCount(resPartners.Street);
             // If either address needs extra rows, every following row is shifted by those counts.
             // Otherwise the fixed rows 8 to 13 are used.
-            if (streetValue >= 1 || street2Value >= 1)
+            if (street2ExtraRows >= 1 || streetExtraRows >= 1)
             {
-                int street2 = startFillCell + streetValue;
+                int street2 = startFillCell + street2ExtraRows;
                 SetCellContent(worksheet.Range["C8:E8"], "Trường:", resPartners.Street2, 12);
                 worksheet.Range[$"C8:C{street2}"].Merge();
                 worksheet.Range[$"E8:E{street2}"].Merge();
@@ -1709,12 +1708,12 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 int newStartFillCellStreet = street2 + 1;
                 SetCellContent(worksheet.Range[$"C{newStartFillCellStreet}:E{newStartFillCellStreet}"], "Chỗ ở hiện tại:", resPartners.Street, 12);
                 worksheet.Range[$"C{newStartFillCellStreet}:C{newStartFillCellStreet}"].Merge();
-                worksheet.Range[$"E{newStartFillCellStreet}:E{newStartFillCellStreet + street2Value}"].Merge();
+                worksheet.Range[$"E{newStartFillCellStreet}:E{newStartFillCellStreet + streetExtraRows}"].Merge();
 
                 // The date row follows the address block. For example, with two extra rows for the
                 // school and one for the address, the school takes rows 8 to 10, the address 11 to
                 // 12, and the date row 13.
-                int date = newStartFillCellStreet + street2Value + 1;
+                int date = newStartFillCellStreet + streetExtraRows + 1;
                 SetCellContent(worksheet.Range[$"C{date}:E{date}"], "Là độc giả thư viện từ ngày:", dateText, 12);
 
                 int phone = date + 1;
@@ -1772,18 +1771,18 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             // SetFont end indices are inclusive, hence Length − 1.
             void SetCellContent(IRange range, string label, string content, int fontSize = 12)
             {
-                IFont boldFont = workbook.CreateFont();
-                boldFont.Size = fontSize;
-                boldFont.FontName = "Times New Roman";
+                IFont regularFont = workbook.CreateFont();
+                regularFont.Size = fontSize;
+                regularFont.FontName = "Times New Roman";
                 range.Merge();
                 range.Text = $"{label} {content}";
                 IRichTextString richText = range.RichText;
-                richText.SetFont(0, range.Text.Length - 1, boldFont);
-                IFont boldFont2 = workbook.CreateFont();
-                boldFont2.Size = fontSize;
-                boldFont2.Bold = true;
-                boldFont2.FontName = "Times New Roman";
-                richText.SetFont(0, label.Length - 1, boldFont2);
+                richText.SetFont(0, range.Text.Length - 1, regularFont);
+                IFont boldFont = workbook.CreateFont();
+                boldFont.Size = fontSize;
+                boldFont.Bold = true;
+                boldFont.FontName = "Times New Roman";
+                richText.SetFont(0, label.Length - 1, boldFont);
 
                 range.CellStyle = left;
             }
