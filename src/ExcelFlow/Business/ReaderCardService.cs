@@ -1284,11 +1284,11 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             for (int j = 0; j < 9; j++)
             {
                 var para = table[0, j].AddParagraph();
-                var textRange2 = para.AppendText(GetHeaderText(j));
-                textRange2.CharacterFormat.FontName = "TimesNewRoman";
-                textRange2.CharacterFormat.FontSize = 12;
-                textRange2.CharacterFormat.Bold = true;
-                textRange2.CharacterFormat.TextColor = Syncfusion.Drawing.Color.White;
+                var headerTextRange = para.AppendText(GetHeaderText(j));
+                headerTextRange.CharacterFormat.FontName = "TimesNewRoman";
+                headerTextRange.CharacterFormat.FontSize = 12;
+                headerTextRange.CharacterFormat.Bold = true;
+                headerTextRange.CharacterFormat.TextColor = Syncfusion.Drawing.Color.White;
                 para.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
 
                 // The header uses white bold text on a blue fill.
@@ -1334,12 +1334,12 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 AddDataCell(table, i + 1, 8, Hepler.ExcelHelper.GetStatus(resPartner.MetadataContentObjs!.GetMetaFieldValue("CardStatus")), HorizontalAlignment.Center);
             }
 
-            IWParagraph lastthis = section.AddParagraph();
-            IWTextRange textRange1 = lastthis.AppendText("Tổng số thẻ bạn đọc : " + resPartners.Count);
-            textRange1.CharacterFormat.FontName = "TimesNewRoman";
-            textRange1.CharacterFormat.FontSize = 14;
-            lastthis.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
-            lastthis.ParagraphFormat.BeforeSpacing = 10;
+            IWParagraph totalParagraph = section.AddParagraph();
+            IWTextRange totalTextRange = totalParagraph.AppendText("Tổng số thẻ bạn đọc : " + resPartners.Count);
+            totalTextRange.CharacterFormat.FontName = "TimesNewRoman";
+            totalTextRange.CharacterFormat.FontSize = 14;
+            totalParagraph.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
+            totalParagraph.ParagraphFormat.BeforeSpacing = 10;
         }
 
 
