@@ -452,8 +452,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
             }
             // Thêm dòng thứ tự
             int stt = 1;
-            int count1 = 0;
-            int count2 = 0;
+            int totalSlips = 0;
+            int writtenRows = 0;
             // One output row per key, starting at row 2. Keys are split back on '*', so a location
             // value containing '*' would shift the date part.
             foreach (var entry in ngayMuonSachDict)
@@ -462,7 +462,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
                 var khoTaiLieu = keyParts[0];
                 var formattedDate = keyParts[1];
                 var soLuotMuon = entry.Value.Count; // Đếm số lượng mã phiếu duy nhất
-                count1 += soLuotMuon;
+                totalSlips += soLuotMuon;
                 workSheet.Range[$"A{stt + 1}"].Text = $"{stt}".ToUpper();
                 workSheet.Range[$"A{stt + 1}"].CellStyle = normalCenterStyle;
                 workSheet.Range[$"B{stt + 1}"].Text = khoTaiLieu ?? "";
@@ -470,41 +470,40 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
                 workSheet.Range[$"C{stt + 1}"].Text = formattedDate ?? "";
                 workSheet.Range[$"D{stt + 1}"].Text = $"{soLuotMuon}";
 
-                if (count2 % 5 == 0)
+                if (writtenRows % 5 == 0)
                 {
                     workSheet.Range[stt, 1, stt, 6].CellStyle.Font.Bold = true;
                 }
 
-                count2++;
+                writtenRows++;
 
                 stt++;
             }
 
-            int sorted_stt = 1;
-            int count3 = 0;
+            int itemsStt = 1;
+            int totalItems = 0;
             // This loop writes column E by position only. It stays aligned with column D because
             // both dictionaries receive their keys in the same iterations and in the same order,
             // and neither ever has a key removed.
             foreach (var entry in tongSoLuotMuonDict)
             {
                 var soLuotMuon = entry.Value;
-                count3 += soLuotMuon;
-                workSheet.Range[$"E{sorted_stt + 1}"].Text = $"{soLuotMuon}";
-                sorted_stt++;
+                totalItems += soLuotMuon;
+                workSheet.Range[$"E{itemsStt + 1}"].Text = $"{soLuotMuon}";
+                itemsStt++;
             }
 
             // The totals row sits at stt + 2, which leaves one blank row under the last data row.
-            // count1 is the sum of distinct slips and count3 is the sum of items.
             workSheet.Range[$"C{stt + 2}"].Text = "Tổng: ";
             workSheet.Range[$"C{stt + 2}"].CellStyle.Font.Color = Syncfusion.XlsIO.ExcelKnownColors.Blue;
             workSheet.Range[$"C{stt + 2}"].CellStyle.Font.Bold = true;
 
-            workSheet.Range[$"D{stt + 2}"].Text = $"{count1}";
+            workSheet.Range[$"D{stt + 2}"].Text = $"{totalSlips}";
             workSheet.Range[$"D{stt + 2}"].CellStyle.Font.Color = Syncfusion.XlsIO.ExcelKnownColors.Blue;
             workSheet.Range[$"D{stt + 2}"].CellStyle.Font.Bold = true;
 
 
-            workSheet.Range[$"E{stt + 2}"].Text = $"{count3}";
+            workSheet.Range[$"E{stt + 2}"].Text = $"{totalItems}";
             workSheet.Range[$"E{stt + 2}"].CellStyle.Font.Color = Syncfusion.XlsIO.ExcelKnownColors.Blue;
             workSheet.Range[$"E{stt + 2}"].CellStyle.Font.Bold = true;
 
@@ -557,7 +556,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
             string[] units = { "", "một", "hai", "ba", "bốn", "năm", "sáu", "bảy", "tám", "chín" };
             // The tens words are indexed by the tens digit. Index 1 ("mười") covers 10 to 19, and
             // index 0 is never used.
-            string[] teens = { "", "mười", "hai mươi", "ba mươi", "bốn mươi", "năm mươi", "sáu mươi", "bảy mươi", "tám mươi", "chín mươi" };
+            string[] tens = { "", "mười", "hai mươi", "ba mươi", "bốn mươi", "năm mươi", "sáu mươi", "bảy mươi", "tám mươi", "chín mươi" };
 
             string result = "";
 
@@ -594,13 +593,13 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
                 {
                     if (hundreds >= 20)
                     {
-                        result += teens[hundreds / 10] + " ";
+                        result += tens[hundreds / 10] + " ";
                         hundreds = hundreds % 10;
                     }
                     else
                     {
                         // For 10 to 19, "mười" is written and 10 is subtracted.
-                        result += teens[1] + " ";
+                        result += tens[1] + " ";
                         hundreds -= 10;
                     }
                 }
