@@ -39,10 +39,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
         {
             var templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateBorrowExcel.xlsx");
             var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowExcel.xlsx");
-            var result = new GALREVAN.Framework.Common.Pagination<BaseOrderLineItemEntity>();
             // The requested page size is overwritten, so only this page of results is exported.
             queryModel.PageSize = 500;
-            result = await this._orderLineItemRepository.GetAllAsync(applicationId, new OrderLineItemQueryModel()
+            var result = await this._orderLineItemRepository.GetAllAsync(applicationId, new OrderLineItemQueryModel()
             {
                 CurrentPage = queryModel.CurrentPage,
                 PageSize = queryModel.PageSize,
@@ -98,9 +97,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
         {
             var templateFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), "TemplateBorrowWord.docx");
             var virtualFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), $"virtual_{Guid.NewGuid()}_TemplateBorrowWord.docx");
-            var result = new GALREVAN.Framework.Common.Pagination<BaseOrderLineItemEntity>();
             queryModel.PageSize = 999;
-            result = await this._orderLineItemRepository.GetAllAsync(applicationId, new OrderLineItemQueryModel()
+            var result = await this._orderLineItemRepository.GetAllAsync(applicationId, new OrderLineItemQueryModel()
             {
                 CurrentPage = queryModel.CurrentPage,
                 PageSize = queryModel.PageSize,
@@ -115,7 +113,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
 
             if (result.Content == null)
             {
-                return await ExcelHepler.GetFileTemplate(Path.Combine(new string[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile") }), "TemplateBorrowWord.docx");
+                return await ExcelHepler.GetFileTemplate(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), "TemplateBorrowWord.docx");
             }
             WordFileHandler handler = null;
             try
@@ -203,8 +201,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
         {
             var templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateBorrowExcel2.xlsx");
             var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowExcel2.xlsx");
-            var result = new GALREVAN.Framework.Common.Pagination<BaseOrderLineItemEntity>();
-            result = await this._orderLineItemRepository.GetAllAsync(applicationId, new OrderLineItemQueryModel()
+            var result = await this._orderLineItemRepository.GetAllAsync(applicationId, new OrderLineItemQueryModel()
             {
                 CurrentPage = 1,
                 PageSize = 9999,
