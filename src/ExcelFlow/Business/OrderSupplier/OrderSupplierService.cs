@@ -118,9 +118,6 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
 
         private async Task<MemoryStream> GetFileExcelBorrow(Guid applicationId, ThongKeTiLeDatMuonQueryModel queryModel)
         {
-            string templateFile = "";
-            string vituralFile = "";
-
             DynamicParameters parameters = new DynamicParameters();
             // These names must match the parameters of the BctkTiLeDatMuon stored procedure.
             parameters.Add("FromDate", queryModel.FromDate);
@@ -135,8 +132,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
             IEnumerable<ThongKeTiLeDatMuonResponseModel> data =
                await connection.QueryAsync<ThongKeTiLeDatMuonResponseModel>
                ("BctkTiLeDatMuon", parameters, null, null, CommandType.StoredProcedure);
-            templateFile = Path.Combine(_folderPath, "TemplateBorrowingRate.xlsx");
-            vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowingRate.xlsx");
+            string templateFile = Path.Combine(_folderPath, "TemplateBorrowingRate.xlsx");
+            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowingRate.xlsx");
             // An empty result returns the plain template instead of an empty filled sheet.
             if (data == null || !data.Any())
             {
