@@ -352,17 +352,17 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
             workSheet.Range[$"D{rowSum + 7}:F{rowSum + 7}"].Text = $"        Lạng Sơn, ngày       tháng      năm 2023";
             workSheet.Range[$"D{rowSum + 7}:F{rowSum + 7}"].CellStyle.Font.Italic = true;
             // Bên nhận 
-            var cfm = workSheet.Range[$"B{rowSum + 8}:C{rowSum + 8}"];
-            cfm.Merge();
-            cfm.Text = $"Bên nhận";
-            cfm.CellStyle.Font.Bold = true;
-            cfm.CellStyle.Font.Italic = true;
+            var receiverRange = workSheet.Range[$"B{rowSum + 8}:C{rowSum + 8}"];
+            receiverRange.Merge();
+            receiverRange.Text = $"Bên nhận";
+            receiverRange.CellStyle.Font.Bold = true;
+            receiverRange.CellStyle.Font.Italic = true;
             // Bên giao 
-            var cfo = workSheet.Range[$"D{rowSum + 8}:F{rowSum + 8}"];
-            cfo.Merge();
-            cfo.Text = $"Bên giao";
-            cfo.CellStyle.Font.Bold = true;
-            cfo.CellStyle.Font.Italic = true;
+            var giverRange = workSheet.Range[$"D{rowSum + 8}:F{rowSum + 8}"];
+            giverRange.Merge();
+            giverRange.Text = $"Bên giao";
+            giverRange.CellStyle.Font.Bold = true;
+            giverRange.CellStyle.Font.Italic = true;
 
             // Autofit
             workSheet.UsedRange.AutofitRows();
