@@ -287,12 +287,12 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.TrackingLog
 
             // Only the last reader's item count extends the styled range, because index already
             // points at that reader's first row.
-            int maxEndRow = (trackingLogReaderTypes.LastOrDefault()?.LineItems?.Count()) ?? 0;
-            if (maxEndRow > 0)
+            int lastReaderItemCount = (trackingLogReaderTypes.LastOrDefault()?.LineItems?.Count()) ?? 0;
+            if (lastReaderItemCount > 0)
             {
                 // With 1 reader and 3 items, index is 2 and the range is A2:J5.
-                workSheet.Range[$"A2:J{index + maxEndRow}"].CellStyle = styleOfRow;
-                workSheet.Range[$"A2:J{index + maxEndRow}"].AutofitRows();
+                workSheet.Range[$"A2:J{index + lastReaderItemCount}"].CellStyle = styleOfRow;
+                workSheet.Range[$"A2:J{index + lastReaderItemCount}"].AutofitRows();
             }
         }
 
