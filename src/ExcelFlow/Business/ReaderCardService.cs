@@ -1724,16 +1724,16 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 worksheet.Range[$"C{phone + 1}:E{phone + 1}"].CellStyle.Font.Size = 12;
                 worksheet.Range[$"C{phone + 1}:E{phone + 1}"].CellStyle.Font.Italic = false;
                 worksheet.Range[$"C{phone + 1}:E{phone + 1}"].HorizontalAlignment = ExcelHAlign.HAlignCenter;
-                int cellValue = phone + 2;
-                worksheet.Range[$"C{cellValue}:E{cellValue}"].Merge();
+                int signature = phone + 2;
+                worksheet.Range[$"C{signature}:E{signature}"].Merge();
                 // The signature text is padded with non-breaking spaces so right alignment leaves
                 // it inset from the edge.
-                worksheet.Range[$"C{cellValue}:E{cellValue}"].Text = "(Ký tên)" + new string('\u00A0', 15); 
-                worksheet.Range[$"C{cellValue}:E{cellValue}"].CellStyle.Font.FontName = "Times New Roman";
-                worksheet.Range[$"C{cellValue}:E{cellValue}"].CellStyle.Font.Size = 12;
-                worksheet.Range[$"C{cellValue}:E{cellValue}"].CellStyle.Font.Italic = true;
-                worksheet.Range[$"C{cellValue}:E{cellValue}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignRight;
-                currentRow = cellValue;
+                worksheet.Range[$"C{signature}:E{signature}"].Text = "(Ký tên)" + new string('\u00A0', 15); 
+                worksheet.Range[$"C{signature}:E{signature}"].CellStyle.Font.FontName = "Times New Roman";
+                worksheet.Range[$"C{signature}:E{signature}"].CellStyle.Font.Size = 12;
+                worksheet.Range[$"C{signature}:E{signature}"].CellStyle.Font.Italic = true;
+                worksheet.Range[$"C{signature}:E{signature}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignRight;
+                currentRow = signature;
 
             }
             else
@@ -1824,9 +1824,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
 
             // Codes are zero-padded to six digits. For example, start 5 and end 7 give "000005",
             // "000006", "000007". Numbers of seven or more digits are kept as they are.
-            var numberRanger = Enumerable.Range(StartCode, EndCode - StartCode + 1)
+            var codes = Enumerable.Range(StartCode, EndCode - StartCode + 1)
                              .Select(num => num.ToString().PadLeft(6, '0')).ToList();
-            return await Task.FromResult(numberRanger);
+            return await Task.FromResult(codes);
         }
     }
 }
