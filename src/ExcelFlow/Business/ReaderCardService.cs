@@ -1318,14 +1318,14 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                     }
                 }
 
-                var innerCell1Items = new List<(string Text, bool IsBold)>
+                var readerInfoItems = new List<(string Text, bool IsBold)>
                 {
                     (resPartner.Name, true), (resPartner.PhoneNumber, false), (resPartner.Street, false)
                 };
 
                 AddDataCell(table, i + 1, 0, (i + 1).ToString(), HorizontalAlignment.Center);
                 AddDataCell(table, i + 1, 1, resPartner.Code, HorizontalAlignment.Center, true);
-                AddFormattedDataCell(table, i + 1, 2, innerCell1Items, HorizontalAlignment.Left);
+                AddFormattedDataCell(table, i + 1, 2, readerInfoItems, HorizontalAlignment.Left);
                 AddDataCell(table, i + 1, 3, FormatDateString(Hepler.ExcelHelper.GetFieldValue(resPartner.MetadataContentObjs, "Birthday"), "dd-MM-yyyy"), HorizontalAlignment.Center);
                 AddDataCell(table, i + 1, 4, resPartner.MetadataContentObjs!.GetMetaFieldValueTexts("GroupType"), HorizontalAlignment.Center);
                 AddDataCell(table, i + 1, 5, FormatDateString(Hepler.ExcelHelper.GetFieldValue(resPartner.MetadataContentObjs, "CreatedOnDate"), "dd-MM-yyyy"), HorizontalAlignment.Center);
