@@ -178,12 +178,12 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
 
                     // Column 5 is searched by full text in "user-group". The first match, if any,
                     // becomes the group type.
-                    var user = await _baseCategoryService.GetAllAsync(applicationId, "user-group", new BaseCategoryQueryModel()
+                    var groupTypes = await _baseCategoryService.GetAllAsync(applicationId, "user-group", new BaseCategoryQueryModel()
                     {
                         FullTextSearch = worksheet.Range[row + 4, 5].Text
                     });
 
-                    if (user == null)
+                    if (groupTypes == null)
                     {
                         return -1;
                     }
@@ -194,9 +194,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
 
                     // The department group comes from the request's Type and is the same for every
                     // row.
-                    var userGroup = await _baseCategoryService.FindByAliasAsync(applicationId, "department-group", model.Type);
+                    var departmentGroup = await _baseCategoryService.FindByAliasAsync(applicationId, "department-group", model.Type);
 
-                    ResPartnerEntity resPartnerBuild = BuildResPartner(applicationId, worksheet.Range, row + 4, status, userGroup, birthday, user.Content.FirstOrDefault(), code.Value);
+                    ResPartnerEntity resPartnerBuild = BuildResPartner(applicationId, worksheet.Range, row + 4, status, departmentGroup, birthday, groupTypes.Content.FirstOrDefault(), code.Value);
                     resPartners.Add(resPartnerBuild);
                 }
                 // This import saves in the request, unlike the partner import, which enqueues the
@@ -230,7 +230,6 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 System.IO.File.Copy(templateFile, vituralFile, true);
                 handler = new ExcelFileHandler(vituralFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
-                IWorksheet sheet = handler.GetWorksheet(0);
                 BuildWorkSheet(handler, resPartners);
                 return await Task.FromResult(handler.SaveMemoryStream());
             }
@@ -279,12 +278,12 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                         if (imageStream != null)
                         {
                             PdfPage page = doc.Pages.Add();
-                            var f = new PdfStandardFont(PdfFontFamily.Helvetica, 20);
-                            page.Graphics.DrawString(resPartners[i].Code, f, PdfBrushes.Black, new PointF(20, 20));
-                            PdfBitmap imageM = new PdfBitmap(imageStream);
+                            var font = new PdfStandardFont(PdfFontFamily.Helvetica, 20);
+                            page.Graphics.DrawString(resPartners[i].Code, font, PdfBrushes.Black, new PointF(20, 20));
+                            PdfBitmap image = new PdfBitmap(imageStream);
                             float quadrantX = 50;
                             float quadrantY = 100;
-                            page.Graphics.DrawImage(imageM, quadrantX, quadrantY, 500, 500);
+                            page.Graphics.DrawImage(image, quadrantX, quadrantY, 500, 500);
                         }
                     }
                 }
@@ -484,19 +483,19 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
         /// Builds an unsaved reader. Birthday and created date are stored as yyyy-MM-dd in
         /// metadata. The code comes from the sequence, not from the sheet.
         /// </summary>
-        private ResPartnerEntity BuildResPartner(Guid applicationId, IRange range, int row, string status, BaseCategoryEntity? baseCategory, DateTime birthday, BaseCategoryEntity? user, string code)
+        private ResPartnerEntity BuildResPartner(Guid applicationId, IRange range, int row, string status, BaseCategoryEntity? departmentGroup, DateTime birthday, BaseCategoryEntity? groupType, string code)
         {
             List<MetaField> metaFields = new List<MetaField>()
             {
                 Hepler.ExcelHelper.BuildMetadataStatus(status),
                 Hepler.ExcelHelper.BuildMetadataCreatedOnDate(DateTime.Now.ToString("yyyy-MM-dd")),
-                Hepler.ExcelHelper.BuildMetadataDepartmentGroup(baseCategory),
+                Hepler.ExcelHelper.BuildMetadataDepartmentGroup(departmentGroup),
                 new MetaField()
                 {
                     FieldName = "Birthday",
                     FieldValues = birthday.ToString("yyyy-MM-dd"),
                 },
-                Hepler.ExcelHelper.BuildMetadataGroupType(user)
+                Hepler.ExcelHelper.BuildMetadataGroupType(groupType)
             };
 
             //handle name and phone
@@ -649,15 +648,14 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             int textX = 0;
             int textY = 0;
 
-            // These bytes come from the header colour and fill the 26-point side strip. The values
-            // prefixed Bold come from the body colour.
-            byte bodyColorR = Convert.ToByte(headerColor.Value.Substring(1, 2), 16);
-            byte bodyColorG = Convert.ToByte(headerColor.Value.Substring(3, 2), 16);
-            byte bodyColorB = Convert.ToByte(headerColor.Value.Substring(5, 2), 16);
+            // The header colour fills the 26-point side strip and the body colour the rest.
+            byte headerColorR = Convert.ToByte(headerColor.Value.Substring(1, 2), 16);
+            byte headerColorG = Convert.ToByte(headerColor.Value.Substring(3, 2), 16);
+            byte headerColorB = Convert.ToByte(headerColor.Value.Substring(5, 2), 16);
 
-            byte bodyColorRBold = Convert.ToByte(bodyColor.Value.Substring(1, 2), 16);
-            byte bodyColorGBold = Convert.ToByte(bodyColor.Value.Substring(3, 2), 16);
-            byte bodyColorBBold = Convert.ToByte(bodyColor.Value.Substring(5, 2), 16);
+            byte bodyColorR = Convert.ToByte(bodyColor.Value.Substring(1, 2), 16);
+            byte bodyColorG = Convert.ToByte(bodyColor.Value.Substring(3, 2), 16);
+            byte bodyColorB = Convert.ToByte(bodyColor.Value.Substring(5, 2), 16);
 
             PdfDocument document = new PdfDocument();
             // A single card is drawn on its own page sized exactly to the card, 153 × 244 points,
@@ -668,8 +666,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             PdfGraphics graphics = page.Graphics;
             var stringFormat = new PdfStringFormat();
 
-            PdfBrush redBrush = new PdfSolidBrush(new PdfColor(bodyColorR, bodyColorG, bodyColorB));
-            PdfBrush backgroundBrush = new PdfSolidBrush(new PdfColor(bodyColorRBold, bodyColorGBold, bodyColorBBold));
+            PdfBrush headerBrush = new PdfSolidBrush(new PdfColor(headerColorR, headerColorG, headerColorB));
+            PdfBrush backgroundBrush = new PdfSolidBrush(new PdfColor(bodyColorR, bodyColorG, bodyColorB));
 
             var fontPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Font", "Unicode", "times-new-roman-bold.ttf");
             var fontPathItalic = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Font", "Unicode", "times-new-roman-italic.ttf");
@@ -680,7 +678,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             // The body fills the first 127 points of the width, and the header strip fills the
             // remaining 26 (127 + 26 = 153).
             graphics.DrawRectangle(backgroundBrush, new RectangleF(textX, textY, 127f, 244f));
-            graphics.DrawRectangle(redBrush, new RectangleF(textX + 127, textY, 26f, 244f));
+            graphics.DrawRectangle(headerBrush, new RectangleF(textX + 127, textY, 26f, 244f));
 
             // Text below is drawn in rotated space, so the second coordinate is the negated
             // horizontal position. No Save/Restore is needed because the page holds only this
@@ -928,7 +926,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
 
             // The 26-point side strip uses the header colour. The 127-point body uses the body
             // colour.
-            PdfBrush redBrush = new PdfSolidBrush(new PdfColor(headerColorR, headerColorG, headerColorB));
+            PdfBrush headerBrush = new PdfSolidBrush(new PdfColor(headerColorR, headerColorG, headerColorB));
             PdfBrush backgroundBrush = new PdfSolidBrush(new PdfColor(bodyColorR, bodyColorG, bodyColorB));
             PdfPen pen = new PdfPen(PdfBrushes.LightGray, 1);
 
@@ -983,7 +981,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
 
 
                 graphics.DrawRectangle(backgroundBrush, new RectangleF(x + textX, y + textY, 127f, 244f));
-                graphics.DrawRectangle(redBrush, new RectangleF(x + 127 + textX, y + textY, 26f, 244f));
+                graphics.DrawRectangle(headerBrush, new RectangleF(x + 127 + textX, y + textY, 26f, 244f));
                 graphics.DrawRectangle(pen, new RectangleF(x + textX, y + textY, 153f, 244f));
 
                 // The graphics state is saved before the 90° rotation and restored after the card.
@@ -1286,11 +1284,11 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             for (int j = 0; j < 9; j++)
             {
                 var para = table[0, j].AddParagraph();
-                var textRange2 = para.AppendText(GetHeaderText(j));
-                textRange2.CharacterFormat.FontName = "TimesNewRoman";
-                textRange2.CharacterFormat.FontSize = 12;
-                textRange2.CharacterFormat.Bold = true;
-                textRange2.CharacterFormat.TextColor = Syncfusion.Drawing.Color.White;
+                var headerTextRange = para.AppendText(GetHeaderText(j));
+                headerTextRange.CharacterFormat.FontName = "TimesNewRoman";
+                headerTextRange.CharacterFormat.FontSize = 12;
+                headerTextRange.CharacterFormat.Bold = true;
+                headerTextRange.CharacterFormat.TextColor = Syncfusion.Drawing.Color.White;
                 para.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
 
                 // The header uses white bold text on a blue fill.
@@ -1320,14 +1318,14 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                     }
                 }
 
-                var innerCell1Items = new List<(string Text, bool IsBold)>
+                var readerInfoItems = new List<(string Text, bool IsBold)>
                 {
                     (resPartner.Name, true), (resPartner.PhoneNumber, false), (resPartner.Street, false)
                 };
 
                 AddDataCell(table, i + 1, 0, (i + 1).ToString(), HorizontalAlignment.Center);
                 AddDataCell(table, i + 1, 1, resPartner.Code, HorizontalAlignment.Center, true);
-                AddFormattedDataCell(table, i + 1, 2, innerCell1Items, HorizontalAlignment.Left);
+                AddFormattedDataCell(table, i + 1, 2, readerInfoItems, HorizontalAlignment.Left);
                 AddDataCell(table, i + 1, 3, FormatDateString(Hepler.ExcelHelper.GetFieldValue(resPartner.MetadataContentObjs, "Birthday"), "dd-MM-yyyy"), HorizontalAlignment.Center);
                 AddDataCell(table, i + 1, 4, resPartner.MetadataContentObjs!.GetMetaFieldValueTexts("GroupType"), HorizontalAlignment.Center);
                 AddDataCell(table, i + 1, 5, FormatDateString(Hepler.ExcelHelper.GetFieldValue(resPartner.MetadataContentObjs, "CreatedOnDate"), "dd-MM-yyyy"), HorizontalAlignment.Center);
@@ -1336,12 +1334,12 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 AddDataCell(table, i + 1, 8, Hepler.ExcelHelper.GetStatus(resPartner.MetadataContentObjs!.GetMetaFieldValue("CardStatus")), HorizontalAlignment.Center);
             }
 
-            IWParagraph lastthis = section.AddParagraph();
-            IWTextRange textRange1 = lastthis.AppendText("Tổng số thẻ bạn đọc : " + resPartners.Count);
-            textRange1.CharacterFormat.FontName = "TimesNewRoman";
-            textRange1.CharacterFormat.FontSize = 14;
-            lastthis.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
-            lastthis.ParagraphFormat.BeforeSpacing = 10;
+            IWParagraph totalParagraph = section.AddParagraph();
+            IWTextRange totalTextRange = totalParagraph.AppendText("Tổng số thẻ bạn đọc : " + resPartners.Count);
+            totalTextRange.CharacterFormat.FontName = "TimesNewRoman";
+            totalTextRange.CharacterFormat.FontSize = 14;
+            totalParagraph.ParagraphFormat.HorizontalAlignment = HorizontalAlignment.Center;
+            totalParagraph.ParagraphFormat.BeforeSpacing = 10;
         }
 
 
@@ -1628,7 +1626,6 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 System.IO.File.Copy(templateFile, vituralFile, true);
                 handler = new ExcelFileHandler(vituralFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
-                IWorksheet sheet = handler.GetWorksheet(0);
                 BuildUserCardInfo(handler, resPartner);
                 return await Task.FromResult(handler.SaveMemoryStream());
             }
@@ -1696,15 +1693,14 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             SetCellContent(worksheet.Range["C6:E6"], "Giới tính:", Hepler.ExcelHelper.GetFieldValue(resPartners.MetadataContentObjs, "Gender"), 12);
             SetCellContent(worksheet.Range["C7:E7"], "Trình độ văn hóa:", Hepler.ExcelHelper.GetFieldValue(resPartners.MetadataContentObjs, "EducationLevel"), 12);
             int startFillCell = 8;
-            // The first count is for Street2, which is shown as the school, and the second is for
-            // Street, the current address.
-            int streetValue = GetLineCount(resPartners.Street2);
-            int street2Value = GetLineCount(resPartners.Street);
+            // Street2 is shown as the school and Street as the current address.
+            int street2ExtraRows = GetLineCount(resPartners.Street2);
+            int streetExtraRows = GetLineCount(resPartners.Street);
             // If either address needs extra rows, every following row is shifted by those counts.
             // Otherwise the fixed rows 8 to 13 are used.
-            if (streetValue >= 1 || street2Value >= 1)
+            if (street2ExtraRows >= 1 || streetExtraRows >= 1)
             {
-                int street2 = startFillCell + streetValue;
+                int street2 = startFillCell + street2ExtraRows;
                 SetCellContent(worksheet.Range["C8:E8"], "Trường:", resPartners.Street2, 12);
                 worksheet.Range[$"C8:C{street2}"].Merge();
                 worksheet.Range[$"E8:E{street2}"].Merge();
@@ -1712,12 +1708,12 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 int newStartFillCellStreet = street2 + 1;
                 SetCellContent(worksheet.Range[$"C{newStartFillCellStreet}:E{newStartFillCellStreet}"], "Chỗ ở hiện tại:", resPartners.Street, 12);
                 worksheet.Range[$"C{newStartFillCellStreet}:C{newStartFillCellStreet}"].Merge();
-                worksheet.Range[$"E{newStartFillCellStreet}:E{newStartFillCellStreet + street2Value}"].Merge();
+                worksheet.Range[$"E{newStartFillCellStreet}:E{newStartFillCellStreet + streetExtraRows}"].Merge();
 
                 // The date row follows the address block. For example, with two extra rows for the
                 // school and one for the address, the school takes rows 8 to 10, the address 11 to
                 // 12, and the date row 13.
-                int date = newStartFillCellStreet + street2Value + 1;
+                int date = newStartFillCellStreet + streetExtraRows + 1;
                 SetCellContent(worksheet.Range[$"C{date}:E{date}"], "Là độc giả thư viện từ ngày:", dateText, 12);
 
                 int phone = date + 1;
@@ -1728,16 +1724,16 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 worksheet.Range[$"C{phone + 1}:E{phone + 1}"].CellStyle.Font.Size = 12;
                 worksheet.Range[$"C{phone + 1}:E{phone + 1}"].CellStyle.Font.Italic = false;
                 worksheet.Range[$"C{phone + 1}:E{phone + 1}"].HorizontalAlignment = ExcelHAlign.HAlignCenter;
-                int cellValue = phone + 2;
-                worksheet.Range[$"C{cellValue}:E{cellValue}"].Merge();
+                int signature = phone + 2;
+                worksheet.Range[$"C{signature}:E{signature}"].Merge();
                 // The signature text is padded with non-breaking spaces so right alignment leaves
                 // it inset from the edge.
-                worksheet.Range[$"C{cellValue}:E{cellValue}"].Text = "(Ký tên)" + new string('\u00A0', 15); 
-                worksheet.Range[$"C{cellValue}:E{cellValue}"].CellStyle.Font.FontName = "Times New Roman";
-                worksheet.Range[$"C{cellValue}:E{cellValue}"].CellStyle.Font.Size = 12;
-                worksheet.Range[$"C{cellValue}:E{cellValue}"].CellStyle.Font.Italic = true;
-                worksheet.Range[$"C{cellValue}:E{cellValue}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignRight;
-                currentRow = cellValue;
+                worksheet.Range[$"C{signature}:E{signature}"].Text = "(Ký tên)" + new string('\u00A0', 15); 
+                worksheet.Range[$"C{signature}:E{signature}"].CellStyle.Font.FontName = "Times New Roman";
+                worksheet.Range[$"C{signature}:E{signature}"].CellStyle.Font.Size = 12;
+                worksheet.Range[$"C{signature}:E{signature}"].CellStyle.Font.Italic = true;
+                worksheet.Range[$"C{signature}:E{signature}"].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignRight;
+                currentRow = signature;
 
             }
             else
@@ -1775,18 +1771,18 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             // SetFont end indices are inclusive, hence Length − 1.
             void SetCellContent(IRange range, string label, string content, int fontSize = 12)
             {
-                IFont boldFont = workbook.CreateFont();
-                boldFont.Size = fontSize;
-                boldFont.FontName = "Times New Roman";
+                IFont regularFont = workbook.CreateFont();
+                regularFont.Size = fontSize;
+                regularFont.FontName = "Times New Roman";
                 range.Merge();
                 range.Text = $"{label} {content}";
                 IRichTextString richText = range.RichText;
-                richText.SetFont(0, range.Text.Length - 1, boldFont);
-                IFont boldFont2 = workbook.CreateFont();
-                boldFont2.Size = fontSize;
-                boldFont2.Bold = true;
-                boldFont2.FontName = "Times New Roman";
-                richText.SetFont(0, label.Length - 1, boldFont2);
+                richText.SetFont(0, range.Text.Length - 1, regularFont);
+                IFont boldFont = workbook.CreateFont();
+                boldFont.Size = fontSize;
+                boldFont.Bold = true;
+                boldFont.FontName = "Times New Roman";
+                richText.SetFont(0, label.Length - 1, boldFont);
 
                 range.CellStyle = left;
             }
@@ -1828,9 +1824,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
 
             // Codes are zero-padded to six digits. For example, start 5 and end 7 give "000005",
             // "000006", "000007". Numbers of seven or more digits are kept as they are.
-            var numberRanger = Enumerable.Range(StartCode, EndCode - StartCode + 1)
+            var codes = Enumerable.Range(StartCode, EndCode - StartCode + 1)
                              .Select(num => num.ToString().PadLeft(6, '0')).ToList();
-            return await Task.FromResult(numberRanger);
+            return await Task.FromResult(codes);
         }
     }
 }

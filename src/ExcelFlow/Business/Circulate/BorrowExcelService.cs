@@ -39,10 +39,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
         {
             var templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateBorrowExcel.xlsx");
             var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowExcel.xlsx");
-            var result = new GALREVAN.Framework.Common.Pagination<BaseOrderLineItemEntity>();
             // The requested page size is overwritten, so only this page of results is exported.
             queryModel.PageSize = 500;
-            result = await this._orderLineItemRepository.GetAllAsync(applicationId, new OrderLineItemQueryModel()
+            var result = await this._orderLineItemRepository.GetAllAsync(applicationId, new OrderLineItemQueryModel()
             {
                 CurrentPage = queryModel.CurrentPage,
                 PageSize = queryModel.PageSize,
@@ -98,9 +97,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
         {
             var templateFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), "TemplateBorrowWord.docx");
             var virtualFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), $"virtual_{Guid.NewGuid()}_TemplateBorrowWord.docx");
-            var result = new GALREVAN.Framework.Common.Pagination<BaseOrderLineItemEntity>();
             queryModel.PageSize = 999;
-            result = await this._orderLineItemRepository.GetAllAsync(applicationId, new OrderLineItemQueryModel()
+            var result = await this._orderLineItemRepository.GetAllAsync(applicationId, new OrderLineItemQueryModel()
             {
                 CurrentPage = queryModel.CurrentPage,
                 PageSize = queryModel.PageSize,
@@ -115,7 +113,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
 
             if (result.Content == null)
             {
-                return await ExcelHepler.GetFileTemplate(Path.Combine(new string[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile") }), "TemplateBorrowWord.docx");
+                return await ExcelHepler.GetFileTemplate(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), "TemplateBorrowWord.docx");
             }
             WordFileHandler handler = null;
             try
@@ -203,8 +201,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
         {
             var templateFile = Path.Combine(ExcelFlowConstants.FolderPath, "TemplateBorrowExcel2.xlsx");
             var virtualFile = Path.Combine(ExcelFlowConstants.FolderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowExcel2.xlsx");
-            var result = new GALREVAN.Framework.Common.Pagination<BaseOrderLineItemEntity>();
-            result = await this._orderLineItemRepository.GetAllAsync(applicationId, new OrderLineItemQueryModel()
+            var result = await this._orderLineItemRepository.GetAllAsync(applicationId, new OrderLineItemQueryModel()
             {
                 CurrentPage = 1,
                 PageSize = 9999,
@@ -355,17 +352,17 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
             workSheet.Range[$"D{rowSum + 7}:F{rowSum + 7}"].Text = $"        Lạng Sơn, ngày       tháng      năm 2023";
             workSheet.Range[$"D{rowSum + 7}:F{rowSum + 7}"].CellStyle.Font.Italic = true;
             // Bên nhận 
-            var cfm = workSheet.Range[$"B{rowSum + 8}:C{rowSum + 8}"];
-            cfm.Merge();
-            cfm.Text = $"Bên nhận";
-            cfm.CellStyle.Font.Bold = true;
-            cfm.CellStyle.Font.Italic = true;
+            var receiverRange = workSheet.Range[$"B{rowSum + 8}:C{rowSum + 8}"];
+            receiverRange.Merge();
+            receiverRange.Text = $"Bên nhận";
+            receiverRange.CellStyle.Font.Bold = true;
+            receiverRange.CellStyle.Font.Italic = true;
             // Bên giao 
-            var cfo = workSheet.Range[$"D{rowSum + 8}:F{rowSum + 8}"];
-            cfo.Merge();
-            cfo.Text = $"Bên giao";
-            cfo.CellStyle.Font.Bold = true;
-            cfo.CellStyle.Font.Italic = true;
+            var giverRange = workSheet.Range[$"D{rowSum + 8}:F{rowSum + 8}"];
+            giverRange.Merge();
+            giverRange.Text = $"Bên giao";
+            giverRange.CellStyle.Font.Bold = true;
+            giverRange.CellStyle.Font.Italic = true;
 
             // Autofit
             workSheet.UsedRange.AutofitRows();
@@ -452,8 +449,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
             }
             // Thêm dòng thứ tự
             int stt = 1;
-            int count1 = 0;
-            int count2 = 0;
+            int totalSlips = 0;
+            int writtenRows = 0;
             // One output row per key, starting at row 2. Keys are split back on '*', so a location
             // value containing '*' would shift the date part.
             foreach (var entry in ngayMuonSachDict)
@@ -462,7 +459,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
                 var khoTaiLieu = keyParts[0];
                 var formattedDate = keyParts[1];
                 var soLuotMuon = entry.Value.Count; // Đếm số lượng mã phiếu duy nhất
-                count1 += soLuotMuon;
+                totalSlips += soLuotMuon;
                 workSheet.Range[$"A{stt + 1}"].Text = $"{stt}".ToUpper();
                 workSheet.Range[$"A{stt + 1}"].CellStyle = normalCenterStyle;
                 workSheet.Range[$"B{stt + 1}"].Text = khoTaiLieu ?? "";
@@ -470,41 +467,40 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
                 workSheet.Range[$"C{stt + 1}"].Text = formattedDate ?? "";
                 workSheet.Range[$"D{stt + 1}"].Text = $"{soLuotMuon}";
 
-                if (count2 % 5 == 0)
+                if (writtenRows % 5 == 0)
                 {
                     workSheet.Range[stt, 1, stt, 6].CellStyle.Font.Bold = true;
                 }
 
-                count2++;
+                writtenRows++;
 
                 stt++;
             }
 
-            int sorted_stt = 1;
-            int count3 = 0;
+            int itemsStt = 1;
+            int totalItems = 0;
             // This loop writes column E by position only. It stays aligned with column D because
             // both dictionaries receive their keys in the same iterations and in the same order,
             // and neither ever has a key removed.
             foreach (var entry in tongSoLuotMuonDict)
             {
                 var soLuotMuon = entry.Value;
-                count3 += soLuotMuon;
-                workSheet.Range[$"E{sorted_stt + 1}"].Text = $"{soLuotMuon}";
-                sorted_stt++;
+                totalItems += soLuotMuon;
+                workSheet.Range[$"E{itemsStt + 1}"].Text = $"{soLuotMuon}";
+                itemsStt++;
             }
 
             // The totals row sits at stt + 2, which leaves one blank row under the last data row.
-            // count1 is the sum of distinct slips and count3 is the sum of items.
             workSheet.Range[$"C{stt + 2}"].Text = "Tổng: ";
             workSheet.Range[$"C{stt + 2}"].CellStyle.Font.Color = Syncfusion.XlsIO.ExcelKnownColors.Blue;
             workSheet.Range[$"C{stt + 2}"].CellStyle.Font.Bold = true;
 
-            workSheet.Range[$"D{stt + 2}"].Text = $"{count1}";
+            workSheet.Range[$"D{stt + 2}"].Text = $"{totalSlips}";
             workSheet.Range[$"D{stt + 2}"].CellStyle.Font.Color = Syncfusion.XlsIO.ExcelKnownColors.Blue;
             workSheet.Range[$"D{stt + 2}"].CellStyle.Font.Bold = true;
 
 
-            workSheet.Range[$"E{stt + 2}"].Text = $"{count3}";
+            workSheet.Range[$"E{stt + 2}"].Text = $"{totalItems}";
             workSheet.Range[$"E{stt + 2}"].CellStyle.Font.Color = Syncfusion.XlsIO.ExcelKnownColors.Blue;
             workSheet.Range[$"E{stt + 2}"].CellStyle.Font.Bold = true;
 
@@ -557,7 +553,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
             string[] units = { "", "một", "hai", "ba", "bốn", "năm", "sáu", "bảy", "tám", "chín" };
             // The tens words are indexed by the tens digit. Index 1 ("mười") covers 10 to 19, and
             // index 0 is never used.
-            string[] teens = { "", "mười", "hai mươi", "ba mươi", "bốn mươi", "năm mươi", "sáu mươi", "bảy mươi", "tám mươi", "chín mươi" };
+            string[] tens = { "", "mười", "hai mươi", "ba mươi", "bốn mươi", "năm mươi", "sáu mươi", "bảy mươi", "tám mươi", "chín mươi" };
 
             string result = "";
 
@@ -594,13 +590,13 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
                 {
                     if (hundreds >= 20)
                     {
-                        result += teens[hundreds / 10] + " ";
+                        result += tens[hundreds / 10] + " ";
                         hundreds = hundreds % 10;
                     }
                     else
                     {
                         // For 10 to 19, "mười" is written and 10 is subtracted.
-                        result += teens[1] + " ";
+                        result += tens[1] + " ";
                         hundreds -= 10;
                     }
                 }
