@@ -42,7 +42,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
         public async Task<MemoryStream?> GetFileExcelStockImport(Guid applicationId, StockMoveQueryModel queryModel)
         {
             string filePathTemplate = "";
-            string filePathVitural = "";
+            string filePathVirtual = "";
             // lấy all records tìm kiếm
             queryModel.CurrentPage = 1;
             // The query starts at page 1 with 999 rows a page, and the pages after the first are
@@ -60,7 +60,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 .ThenBy(s=>s.Reference)
                 .ToList();
             filePathTemplate = Path.Combine(_folderPath, "TemplateStockImport.xlsx");
-            filePathVitural = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateStockImport.xlsx");
+            filePathVirtual = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateStockImport.xlsx");
             // data is dereferenced on the line above before this null check, so a null result from
             // GetFilterAsync throws there rather than reaching the template fallback; only an
             // empty filtered list takes this branch.
@@ -73,9 +73,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             try
             {
                 // Tạo bản sao của template
-                File.Copy(filePathTemplate, filePathVitural);
+                File.Copy(filePathTemplate, filePathVirtual);
                 // Mở file template
-                handler = new ExcelFileHandler(filePathVitural, FileMode.Open);
+                handler = new ExcelFileHandler(filePathVirtual, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 IWorksheet workSheet = handler.GetWorksheet(0);
                 // Xây dựng worksheet
@@ -94,7 +94,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 handler?.Dispose();
                 // The working copy is deleted in every outcome, so a failed export does not leave
                 // a file behind.
-                File.Delete(filePathVitural);
+                File.Delete(filePathVirtual);
             }
         }
 
@@ -107,10 +107,10 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
         public async Task<MemoryStream?> GetFileExcelStockExportDetail(Guid applicationId, Guid id)
         {
             string filePathTemplate = "";
-            string filePathVitural = "";
+            string filePathVirtual = "";
             var data = await _stockInventoryServiceV2.FindAsync(applicationId, id);
             filePathTemplate = Path.Combine(_folderPath, "TemplateStockExportDetail.xlsx");
-            filePathVitural = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateStockExportDetail.xlsx");
+            filePathVirtual = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateStockExportDetail.xlsx");
             if (data == null)
             {
                 // xuất file không có dữ liệu (chỉ có templace)
@@ -120,9 +120,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             try
             {
                 // Tạo bản sao của template
-                File.Copy(filePathTemplate, filePathVitural);
+                File.Copy(filePathTemplate, filePathVirtual);
                 // Mở file template
-                handler = new ExcelFileHandler(filePathVitural, FileMode.Open);
+                handler = new ExcelFileHandler(filePathVirtual, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 IWorksheet workSheet = handler.GetWorksheet(0);
                 // Xây dựng worksheet
@@ -137,7 +137,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             finally
             {
                 handler?.Dispose();
-                File.Delete(filePathVitural);
+                File.Delete(filePathVirtual);
             }
         }
 
@@ -151,13 +151,13 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
         public async Task<MemoryStream?> GetFileExcelBookExportMinutesDetail(Guid applicationId, Guid id, RequestUser actor)
         {
             string filePathTemplate = "";
-            string filePathVitural = "";
+            string filePathVirtual = "";
             // This category code selects which node type FindAsync looks up for the stock-count
             // record.
             string categoryCode = "book-export-minutes";
             var data = await _nodeService.FindAsync(applicationId, categoryCode, id, actor);
             filePathTemplate = Path.Combine(_folderPath, "TemplateBookExportMinutesDetail.xlsx");
-            filePathVitural = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBookExportMinutesDetail.xlsx");
+            filePathVirtual = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBookExportMinutesDetail.xlsx");
             if (data == null)
             {
                 // xuất file không có dữ liệu (chỉ có templace)
@@ -167,9 +167,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             try
             {
                 // Tạo bản sao của template
-                File.Copy(filePathTemplate, filePathVitural);
+                File.Copy(filePathTemplate, filePathVirtual);
                 // Mở file template
-                handler = new ExcelFileHandler(filePathVitural, FileMode.Open);
+                handler = new ExcelFileHandler(filePathVirtual, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 IWorksheet workSheet = handler.GetWorksheet(0);
                 // Xây dựng worksheet
@@ -184,7 +184,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             finally
             {
                 handler?.Dispose();
-                File.Delete(filePathVitural);
+                File.Delete(filePathVirtual);
             }
         }
 

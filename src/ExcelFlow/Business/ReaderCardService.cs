@@ -222,13 +222,13 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
 		public async Task<MemoryStream> GetFileExcel(Guid applicationId, ResPartnerQueryModel queryModel)
         {
             string templateFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, @"TemplateCardReaderExport.xlsx");
-            string vituralFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, $@"Virtual_{Guid.NewGuid()}_TemplateCardReaderExport.xlsx");
+            string virtualFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, $@"Virtual_{Guid.NewGuid()}_TemplateCardReaderExport.xlsx");
             List<ResPartnerEntity> resPartners = await GetPartnerEntities(applicationId, queryModel);
             ExcelFileHandler? handler = null;
             try
             {
-                System.IO.File.Copy(templateFile, vituralFile, true);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                System.IO.File.Copy(templateFile, virtualFile, true);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 BuildWorkSheet(handler, resPartners);
                 return await Task.FromResult(handler.SaveMemoryStream());
@@ -240,7 +240,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             finally
             {
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 
@@ -1113,13 +1113,13 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
         public async Task<MemoryStream> GetFilterRenewalExcel(Guid applicationId, ResPartnerQueryModel queryModel)
         {
             string templateFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, @"TemplateReaderRenewal.xlsx");
-            string vituralFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, $@"Virtual_{Guid.NewGuid()}_TemplateReaderRenewal.xlsx");
+            string virtualFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, $@"Virtual_{Guid.NewGuid()}_TemplateReaderRenewal.xlsx");
             List<ResPartnerEntity> resPartners = await GetPartnerEntities(applicationId, queryModel);
             ExcelFileHandler? handler = null;
             try
             {
-                System.IO.File.Copy(templateFile, vituralFile, true);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                System.IO.File.Copy(templateFile, virtualFile, true);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 BuildWorkSheetRenewal(handler, resPartners);
                 return await Task.FromResult(handler.SaveMemoryStream());
@@ -1131,7 +1131,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             finally
             {
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 
@@ -1351,7 +1351,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
                 Constants.ExcelFlowConstants.FolderPath,
                 "TemplateSupplier.xlsx");
 
-            string vituralFile = Path.Combine(
+            string virtualFile = Path.Combine(
                 Constants.ExcelFlowConstants.FolderPath,
                 $"Virtual_{Guid.NewGuid()}_TemplateSupplier.xlsx");
 
@@ -1360,9 +1360,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
 
             try
             {
-                File.Copy(templateFile, vituralFile, true);
+                File.Copy(templateFile, virtualFile, true);
 
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
 
                 BuildSupplierExcel(handler, suppliers);
@@ -1376,7 +1376,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             finally
             {
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 
@@ -1614,7 +1614,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
         public async Task<MemoryStream> GetInfoUserCard(Guid applicationId, string code)
         {
             string templateFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, @"TemplateInfoUserCard.xlsx");
-            string vituralFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, $@"Virtual_{Guid.NewGuid()}_TemplateInfoUserCard.xlsx");
+            string virtualFile = System.IO.Path.Combine(Constants.ExcelFlowConstants.FolderPath, $@"Virtual_{Guid.NewGuid()}_TemplateInfoUserCard.xlsx");
             var resPartner = await _resPartnerService.FindByCodeAsync(applicationId, "reader-card", code);
             if (resPartner == null)
             {
@@ -1623,8 +1623,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             ExcelFileHandler? handler = null;
             try
             {
-                System.IO.File.Copy(templateFile, vituralFile, true);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                System.IO.File.Copy(templateFile, virtualFile, true);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 BuildUserCardInfo(handler, resPartner);
                 return await Task.FromResult(handler.SaveMemoryStream());
@@ -1636,7 +1636,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business
             finally
             {
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 

@@ -47,7 +47,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
             var users = await _userRepository.ListAllAsync(applicationId);
 
             var templateFile = "";
-            var vituralFile = "";
+            var virtualFile = "";
 
             queryModel.CurrentPage = 1;
             // Only the first 999 order groups are fetched; anything beyond that page never reaches
@@ -63,7 +63,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
             {
                 case "borrow-ticket":
                     templateFile = Path.Combine(_folderPath, "TemplateBorrowTicket.xlsx");
-                    vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowTicket.xlsx");
+                    virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowTicket.xlsx");
                     // With no matching records the untouched template is returned and no working
                     // copy is made.
                     if (orderGroups is null || !orderGroups.Content.Any())
@@ -73,7 +73,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
                     break;
                 case "history-borrow":
                     templateFile = Path.Combine(_folderPath, "TemplateHistoryBorrow.xlsx");
-                    vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateHistoryBorrow.xlsx");
+                    virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateHistoryBorrow.xlsx");
                     if (orderGroups is null || !orderGroups.Content.Any())
                     {
                         return await ExcelHelper.GetFileTemplate(_folderPath, "TemplateHistoryBorrow.xlsx");
@@ -88,9 +88,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
             {
                 // Each call copies the template to a working file of its own name, so concurrent
                 // exports of the same kind do not meet.
-                File.Copy(templateFile, vituralFile);
+                File.Copy(templateFile, virtualFile);
 
-                handler = new ImportExportHepler.ExcelFileHandler(vituralFile, FileMode.Open);
+                handler = new ImportExportHepler.ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 var workSheet = handler.GetWorksheet(0);
 
@@ -119,7 +119,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
                 handler?.Dispose();
 
                 // Runs even after a failed copy, removing this call's working copy.
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 

@@ -36,7 +36,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
         {
             var templateFile = Path.Combine(_folderPath, "TemplateBringExpiredBook.xlsx");
             // Each call gets a working copy of its own, so exports running together do not collide.
-            var vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBringExpiredBook.xlsx");
+            var virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBringExpiredBook.xlsx");
 
             // Starts with an empty page so an unknown type falls through to the blank-template
             // return below.
@@ -96,9 +96,9 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
             ExcelFileHandler handler = null;
             try
             {
-                File.Copy(templateFile, vituralFile);
+                File.Copy(templateFile, virtualFile);
 
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 var workSheet = handler.GetWorksheet(0);
                 BuildWorkSheet(handler, workSheet, lineItems.Content.ToList());
@@ -116,7 +116,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Circulate
                 handler?.Dispose();
 
                 // Deletes this call's working copy, even on failure.
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 

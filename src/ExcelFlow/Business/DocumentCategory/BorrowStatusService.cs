@@ -34,7 +34,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         {
             //Get data trả về pagination
             string templateFile = Path.Combine(_folderPath, "TemplateBorrowStatus.xlsx");
-            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowStatus.xlsx");
+            string virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowStatus.xlsx");
             Pagination<GALREVAN.OrderService.Entities.Interfaces.ILineItem> lineItemSlipResponse = await _orderLineItemService.GetAllAsync(applicationId, queryModel);
             // A null response or an empty page both fall back to the unfilled template rather than
             // failing.
@@ -48,8 +48,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             {
                 // The scratch file name carries a new Guid, so no leftover or concurrent copy
                 // stands in the way of File.Copy.
-                File.Copy(templateFile, vituralFile);
-                excelFileHandler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                excelFileHandler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 excelFileHandler.DefaultConfigureExcel();
 
                 var workSheet = excelFileHandler.GetWorksheet(0);
@@ -68,7 +68,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
                 // The handler is disposed before the delete so the scratch file is no longer held
                 // open when it is removed.
                 excelFileHandler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 

@@ -31,7 +31,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         {
             //Get data trả về pagination
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentAuthor.xlsx");
-            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentAuthor.xlsx");
+            string virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentAuthor.xlsx");
 
             // Records are fetched 999 a page; the pages after the first are read below, so every
             // document goes into the file.
@@ -58,8 +58,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             {
                 // The scratch path carries a new Guid, so a copy left behind or another running
                 // export does not make File.Copy throw.
-                File.Copy(templateFile, vituralFile);
-                excelFileHandler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                excelFileHandler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 excelFileHandler.DefaultConfigureExcel();
 
                 var workSheet = excelFileHandler.GetWorksheet(0);
@@ -75,7 +75,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
                 // Dispose comes before the delete so the file is no longer held open when it is
                 // removed.
                 excelFileHandler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 

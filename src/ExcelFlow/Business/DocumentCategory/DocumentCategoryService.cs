@@ -32,7 +32,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         {
             //Get data trả về pagination
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentCategory.xlsx");
-            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentCategory.xlsx");
+            string virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentCategory.xlsx");
 
 
             // The category list is loaded once per export and looked up per row, rather than
@@ -54,8 +54,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             {
                 // Each export copies to a scratch file named with a new Guid, so concurrent or
                 // interrupted exports do not collide on one path.
-                File.Copy(templateFile, vituralFile);
-                excelFileHandler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                excelFileHandler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 excelFileHandler.DefaultConfigureExcel();
 
                 var workSheet = excelFileHandler.GetWorksheet(0);
@@ -71,7 +71,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             {
                 // The handler is released first so the scratch file can be deleted.
                 excelFileHandler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
         public async Task<MemoryStream> GetFileTemplate()

@@ -42,7 +42,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcel(Guid applicationId, StockInventoryLineQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentExport.xlsx");
-            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentExport.xlsx");
+            string virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentExport.xlsx");
         
 
             // Always fetches the first page of at most 999 lines, whatever paging the caller sent.
@@ -63,8 +63,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             {
                 // Edits go to a copy so the stored template is never changed. The copy path carries
                 // a new Guid, so each call has its own.
-                File.Copy(templateFile, vituralFile);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
 
                 var workSheet = handler.GetWorksheet(0);
@@ -87,7 +87,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
                 // Runs on success and on failure: the handler is released first, then the working
                 // copy is deleted.
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
         
@@ -138,15 +138,15 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcelDeliveredExport(Guid applicationId, ThongKeSoGiaoNhanHoSoTaiLieuQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentDelivered.xlsx");
-            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentDelivered.xlsx");
+            string virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentDelivered.xlsx");
 
             var documents = await _libraryStatisticService.GetListThongKeSoGiaoNhanHoSoTaiLieu(applicationId, queryModel);
 
             ExcelFileHandler? handler = null;
             try
             {
-                File.Copy(templateFile, vituralFile);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
 
                 var workSheet = handler.GetWorksheet(0);
@@ -161,7 +161,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             finally
             {
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 
@@ -202,15 +202,15 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcelReaderBorrow(Guid applicationId, ThongKeTongSoDKCBDangChoMuonQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentReaderBorrow.xlsx");
-            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentReaderBorrow.xlsx");
+            string virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentReaderBorrow.xlsx");
 
             var documents = await _libraryStatisticService.GetListThongKeTongSoDKCBDangChoMuon(applicationId, queryModel);
 
             ExcelFileHandler? handler = null;
             try
             {
-                File.Copy(templateFile, vituralFile);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
 
                 var workSheet = handler.GetWorksheet(0);
@@ -225,7 +225,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             finally
             {
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 
@@ -256,15 +256,15 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcelReaderTypedocs(Guid applicationId, DKCBDanhMucSoQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentReaderTypedocs.xlsx");
-            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentReaderTypedocs.xlsx");
+            string virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentReaderTypedocs.xlsx");
         
             var documents = await _libraryStatisticService.GetListThongKeDBCKDanhMucSo(applicationId, queryModel);
 
             ExcelFileHandler? handler = null;
             try
             {
-                File.Copy(templateFile, vituralFile);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
 
                 var workSheet = handler.GetWorksheet(0);
@@ -279,7 +279,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             finally
             {
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
         
@@ -308,15 +308,15 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcelReaderWarehouse(Guid applicationId, DKCBTheoKhoQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentReaderWarehouse.xlsx");
-            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentReaderWarehouse.xlsx");
+            string virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentReaderWarehouse.xlsx");
 
             var documents = await _libraryStatisticService.GetListThongKeDBCKTheoKho(applicationId, queryModel);
 
             ExcelFileHandler? handler = null;
             try
             {
-                File.Copy(templateFile, vituralFile);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
 
                 var workSheet = handler.GetWorksheet(0);
@@ -331,7 +331,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             finally
             {
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 
@@ -361,15 +361,15 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcelMostCirculated(Guid applicationId)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentMostCirculated.xlsx");
-            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentMostCirculated.xlsx");
+            string virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentMostCirculated.xlsx");
 
             var documents = await _libraryStatisticService.GetListBaoCaoDanhSachTaiLieuLuuThongNhieuNhat(applicationId);
 
             ExcelFileHandler? handler = null;
             try
             {
-                File.Copy(templateFile, vituralFile);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
 
                 var workSheet = handler.GetWorksheet(0);
@@ -384,7 +384,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             finally
             {
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 
@@ -423,15 +423,15 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcelNotCirculated(Guid applicationId, ThongKeTaiLieuKhongLuuThongQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateDocumentNotCirculated.xlsx");
-            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentNotCirculated.xlsx");
+            string virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateDocumentNotCirculated.xlsx");
 
             var documents = await _libraryStatisticService.GetListThongKeTaiLieuKhongLuuThong(applicationId, queryModel);
 
             ExcelFileHandler? handler = null;
             try
             {
-                File.Copy(templateFile, vituralFile);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
 
                 var workSheet = handler.GetWorksheet(0);
@@ -446,7 +446,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             finally
             {
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 

@@ -32,7 +32,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcel(Guid applicationId, ThongKeTaiLieuQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateReportDocumentQuantity.xlsx");
-            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateReportDocumentQuantity.xlsx");
+            string virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateReportDocumentQuantity.xlsx");
 
             var documents = await _libraryStatisticService.GetListThongKeTaiLieu(applicationId, queryModel);
 
@@ -41,8 +41,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             {
                 // The copy keeps the stored template unchanged. The finally block removes it even
                 // when filling fails.
-                File.Copy(templateFile, vituralFile);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
 
                 var workSheet = handler.GetWorksheet(0);
@@ -59,7 +59,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             finally
             {
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 

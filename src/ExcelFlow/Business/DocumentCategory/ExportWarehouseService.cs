@@ -33,17 +33,17 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcel(Guid applicationId, StockQueryModel queryModel)
         {
             string templateFile = "";
-            string vituralFile = "";
+            string virtualFile = "";
             if (queryModel.VoucherType.Equals("stock-import"))
             {
                 templateFile = Path.Combine(_folderPath, "TemplateImportStock.xlsx");
-                vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowStatus.xlsx");
+                virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowStatus.xlsx");
             }
 
             if (queryModel.VoucherType.Equals("stock-export"))
             {
                 templateFile = Path.Combine(_folderPath, "TemplateExportStock.xlsx");
-                vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowStatus.xlsx");
+                virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowStatus.xlsx");
             }
 
 
@@ -89,8 +89,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             {
                 // The template is copied so it is never written to; the copy's name carries a new
                 // Guid, so two exports running at once each have their own.
-                File.Copy(templateFile, vituralFile);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
 
                 var workSheet = handler.GetWorksheet(0);
@@ -108,7 +108,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             {
                 handler?.Dispose();
                 // The handler is disposed before deleting so the copy is no longer held open.
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 

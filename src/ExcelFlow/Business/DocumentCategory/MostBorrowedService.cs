@@ -28,7 +28,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcel(Guid applicationId, OrderLineItemQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateMostBorrowedService.xlsx");
-            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateMostBorrowedService.xlsx");
+            string virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateMostBorrowedService.xlsx");
 
             var lineItems = await _orderLineItemService.GetAllAsync(applicationId, queryModel);
 
@@ -44,8 +44,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             {
                 // The working copy's name carries a new Guid, so a leftover or concurrent copy does
                 // not make File.Copy throw.
-                File.Copy(templateFile, vituralFile);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
 
                 var workSheet = handler.GetWorksheet(0);
@@ -60,7 +60,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             finally
             {
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 

@@ -28,7 +28,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
         public async Task<MemoryStream> GetFileExcel(Guid applicationId, ThongKeSachMuonVaDocNhieuNhatQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateMostReadBookByArchiveType.xlsx");
-            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateMostReadBookByArchiveType.xlsx");
+            string virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateMostReadBookByArchiveType.xlsx");
 
             // Unlike the other exports there is no empty-result fallback; an empty list yields the
             // copied template with only its headers.
@@ -40,8 +40,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             {
                 // The template is copied to a working name of this call's own, made with a new
                 // Guid.
-                File.Copy(templateFile, vituralFile);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
 
                 var workSheet = handler.GetWorksheet(0);
@@ -57,7 +57,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.DocumentCategory
             {
                 handler?.Dispose();
                 // The working copy is deleted even on failure so the next export can copy again.
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 

@@ -57,7 +57,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
         private async Task<MemoryStream> GetFileExcel(Guid applicationId, OrderLineItemQueryModel queryModel, string type)
         {
             string templateFile = "";
-            string vituralFile = "";
+            string virtualFile = "";
 
             Pagination<BaseOrderLineItemEntity>? data = await _orderLineItemRepository.GetAllAsync(applicationId, queryModel);
 
@@ -66,7 +66,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
             if (type.Equals("supplier-orders"))
             {
                 templateFile = Path.Combine(_folderPath, "TemplateAdditionalStatistics.xlsx");
-                vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateAdditionalStatistics.xlsx");
+                virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateAdditionalStatistics.xlsx");
                 if (data == null || !data.Content.Any())
                 {
                     return await ExcelHelper.GetFileTemplate(_folderPath, "TemplateAdditionalStatistics.xlsx");
@@ -75,7 +75,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
             if (type.Equals("borrow"))
             {
                 templateFile = Path.Combine(_folderPath, "TemplateBorrowingRate.xlsx");
-                vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowingRate.xlsx");
+                virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowingRate.xlsx");
                 if (data == null || !data.Content.Any())
                 {
                     return await ExcelHelper.GetFileTemplate(_folderPath, "TemplateBorrowingRate.xlsx");
@@ -88,8 +88,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
             {
                 // The handler edits a working copy of this call's own and never the template
                 // itself; the finally block deletes the copy.
-                File.Copy(templateFile, vituralFile);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 IWorksheet workSheet = handler.GetWorksheet(0);
                 // Only the "supplier-orders" type fills rows; for other types the configured
@@ -112,7 +112,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
                 // Dispose runs before the delete so the working file is no longer held open by the
                 // handler.
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 
@@ -133,7 +133,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
                await connection.QueryAsync<ThongKeTiLeDatMuonResponseModel>
                ("BctkTiLeDatMuon", parameters, null, null, CommandType.StoredProcedure);
             string templateFile = Path.Combine(_folderPath, "TemplateBorrowingRate.xlsx");
-            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowingRate.xlsx");
+            string virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateBorrowingRate.xlsx");
             // An empty result returns the plain template instead of an empty filled sheet.
             if (data == null || !data.Any())
             {
@@ -143,8 +143,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
             ExcelFileHandler? handler = null;
             try
             {
-                File.Copy(templateFile, vituralFile);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 IWorksheet workSheet = handler.GetWorksheet(0);
                 BuildWorkSheetBorrow(handler, workSheet, data!.ToList()!);
@@ -158,7 +158,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.OrderSupplier
             finally
             {
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 

@@ -33,7 +33,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Stock
         public async Task<MemoryStream> GetFileExcel(Guid applicationId, StockQueryModel queryModel)
         {
             string templateFile = Path.Combine(_folderPath, "TemplateImportExportStock.xlsx");
-            string vituralFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateImportExportStock.xlsx");
+            string virtualFile = Path.Combine(_folderPath, $"Virtual_{Guid.NewGuid()}_TemplateImportExportStock.xlsx");
             // Vouchers of the type are fetched 999 a page and every page is read; date filtering
             // happens afterwards in memory, over all of them.
             var stockQuery = new StockInventoryQueryModel()
@@ -73,8 +73,8 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Stock
             {
                 // The virtual file's name carries a new Guid, so two exports running at once on
                 // the same folder each copy their own; finally removes the copy afterwards.
-                File.Copy(templateFile, vituralFile);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
 
                 var workSheet = handler.GetWorksheet(0);
@@ -90,7 +90,7 @@ namespace GALREVAN.SLibrary.ExcelFlow.Business.Stock
             finally
             {
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 
